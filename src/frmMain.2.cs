@@ -3,7 +3,6 @@ using System.Windows.Forms;
 using System.Net.Mail;
 using System.Runtime.InteropServices;
 using QuickSMS.BusinessAccess.BeanHelper;
-using QuickSMS.Entities;
 using QuickSMS.BusinessAccess;
 using System.IO.Ports;
 using System.IO;

@@ -1,7 +1,7 @@
 using System;
 using System.Data;
 using System.Text;
-using QuickSMSSync.ApplicationHelper;
+using ApplicationHelper;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
@@ -2858,36 +2858,6 @@ namespace QuickSMSSync
         private static string EscapeSqlText(object value)
         {
             return Convert.ToString(value).Replace("'", "''");
-        }
-
-        /// <summary>
-        /// Replaces the text in each named column of every row with its HTML-encoded form, in
-        /// place. A null table is ignored and a name with no matching column is skipped, so callers
-        /// can pass a FillTable result straight in. Because the table itself is changed, a second
-        /// call on the same table encodes again: "&amp;" becomes "&amp;amp;" and then
-        /// "&amp;amp;amp;".
-        /// </summary>
-        private static void HtmlEncodeColumns(DataTable table, params string[] columnNames)
-        {
-            if (table == null)
-                return;
-            foreach (string columnName in columnNames)
-            {
-                // The DataColumnCollection indexer returns null for an unknown name instead of
-                // throwing, and the check below relies on that.
-                DataColumn column = table.Columns[columnName];
-                if (column == null)
-                    continue;
-                foreach (DataRow row in table.Rows)
-                {
-                    // Only cells that hold a string are encoded. DBNull, dates and numbers fail
-                    // the "as string" cast and keep their value. Such cells are later written
-                    // through Convert.ToString as they are.
-                    string text = row[column] as string;
-                    if (text != null)
-                        row[column] = WebUtility.HtmlEncode(text);
-                }
-            }
         }
     }
 }

@@ -387,7 +387,7 @@ namespace QuickSMSSync
                                                     sSMTPServer_IxvoTix, iSMTPPort_IxvoTix,
                                                     sSMTPUserName_IxvoTix, sSMTPPassword_IxvoTix, blnEnableSSL_IxvoTix,
                                                     string.Empty,
-                                                    out sMessage_EveryDay_Agency))
+                                                    ref sMessage_EveryDay_Agency))
                                         {
                                             // IsSent is set to 1 as soon as any one agency's mail
                                             // for this day succeeds. The agency query is still
@@ -570,7 +570,7 @@ namespace QuickSMSSync
                                                     sSMTPServer_IxvoTix, iSMTPPort_IxvoTix,
                                                     sSMTPUserName_IxvoTix, sSMTPPassword_IxvoTix, blnEnableSSL_IxvoTix,
                                                     string.Empty,
-                                                    out sMessage_EveryDay_Agency))
+                                                    ref sMessage_EveryDay_Agency))
                                         {
                                             // IsAbsentSent works like IsSent in the attendance
                                             // section. The flag is raised on the first success,
@@ -654,7 +654,7 @@ namespace QuickSMSSync
                                                             @FromDate = '" + Convert.ToString(drEmail["From_Date"]).Replace("'", "''") + @"', 
                                                             @ToDate = '" + Convert.ToString(drEmail["To_Date"]).Replace("'", "''") + @"'";
 
-                                    DataTable oDatatable_Data1 = DBHelper.FillTable(sProvider, sDBConnection, strSQL1, out sMessageErr);
+                                    DataTable oDatatable_Data1 = DBHelper.FillTable(sProvider, sDBConnection, strSQL1, ref sMessageErr);
                                     if (oDatatable_Data1 != null && oDatatable_Data1.Rows.Count > 0)
                                     {
                                         sEMailBody_Campaign = "<!DOCTYPE HTML PUBLIC \"-//W3C//DTD HTML 4.0 Transitional//EN\">";
@@ -772,7 +772,7 @@ namespace QuickSMSSync
                                                             @FromDate = '" + Convert.ToString(drEmail["From_Date"]).Replace("'", "''") + @"', 
                                                             @ToDate = '" + Convert.ToString(drEmail["To_Date"]).Replace("'", "''") + @"'";
 
-                                    DataTable oDatatable_Data1 = DBHelper.FillTable(sProvider, sDBConnection, strSQL1, out sMessageErr);
+                                    DataTable oDatatable_Data1 = DBHelper.FillTable(sProvider, sDBConnection, strSQL1, ref sMessageErr);
                                     if (oDatatable_Data1 != null && oDatatable_Data1.Rows.Count > 0)
                                     {
                                         sEMailBody_Campaign = "<!DOCTYPE HTML PUBLIC \"-//W3C//DTD HTML 4.0 Transitional//EN\">";
@@ -895,7 +895,7 @@ namespace QuickSMSSync
                                                     @FromDate = '" + Convert.ToString(drEmail["From_Date"]).Replace("'", "''") + @"', 
                                                     @ToDate = '" + Convert.ToString(drEmail["To_Date"]).Replace("'", "''") + @"'";
 
-                                    DataTable oDatatable_Data1 = DBHelper.FillTable(sProvider, sDBConnection, strSQL1, out sMessageErr);
+                                    DataTable oDatatable_Data1 = DBHelper.FillTable(sProvider, sDBConnection, strSQL1, ref sMessageErr);
                                     if (oDatatable_Data1 != null && oDatatable_Data1.Rows.Count > 0)
                                     {
                                         // AttchType 1 splits the report. The mail body holds only
@@ -1307,7 +1307,7 @@ namespace QuickSMSSync
                                                     sSMTPServer_IxvoTix, iSMTPPort_IxvoTix,
                                                     sSMTPUserName_IxvoTix, sSMTPPassword_IxvoTix, blnEnableSSL_IxvoTix,
                                                     sHTMLAttachment,
-                                                    out sMessage);
+                                                    ref sMessage);
                                     }
                                     else
                                     {
@@ -1316,7 +1316,7 @@ namespace QuickSMSSync
                                                     sSMTPServer_IxvoTix, iSMTPPort_IxvoTix,
                                                     sSMTPUserName_IxvoTix, sSMTPPassword_IxvoTix, blnEnableSSL_IxvoTix,
                                                     string.Empty,
-                                                    out sMessage);
+                                                    ref sMessage);
                                     }
 
                                     if (blnStatus)
@@ -1356,7 +1356,7 @@ namespace QuickSMSSync
                                                             @ToDate = '" + Convert.ToString(drEmail["To_Date"]).Replace("'", "''") + @"'";
 
                                     string sMessageErr_Summary = string.Empty;
-                                    DataTable oDatatable_Data_Summary = DBHelper.FillTable(sProvider, sDBConnection, strSQL1, out sMessageErr_Summary);
+                                    DataTable oDatatable_Data_Summary = DBHelper.FillTable(sProvider, sDBConnection, strSQL1, ref sMessageErr_Summary);
                                     if (oDatatable_Data_Summary != null && oDatatable_Data_Summary.Rows.Count > 0)
                                     {
                                         if (Convert.ToInt32(drEmail["AttchType"]) == 1)
@@ -1642,7 +1642,7 @@ namespace QuickSMSSync
                                                         sSMTPServer_IxvoTix, iSMTPPort_IxvoTix,
                                                         sSMTPUserName_IxvoTix, sSMTPPassword_IxvoTix, blnEnableSSL_IxvoTix,
                                                         sHTMLAttachment_Summary,
-                                                        out sMessage_Summary);
+                                                        ref sMessage_Summary);
                                         }
                                         else
                                         {
@@ -1651,7 +1651,7 @@ namespace QuickSMSSync
                                                         sSMTPServer_IxvoTix, iSMTPPort_IxvoTix,
                                                         sSMTPUserName_IxvoTix, sSMTPPassword_IxvoTix, blnEnableSSL_IxvoTix,
                                                         string.Empty,
-                                                        out sMessage_Summary);
+                                                        ref sMessage_Summary);
                                         }
 
                                         if (blnStatus_Summary)

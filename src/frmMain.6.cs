@@ -1,6 +1,5 @@
 using ApplicationHelper;
 using QuickSMS.BusinessAccess;
-using QuickSMS.DBAccess;
 using System;
 using System.ComponentModel;
 using System.Data;

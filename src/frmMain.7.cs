@@ -8,6 +8,7 @@ using Microsoft.Win32.TaskScheduler;
 using System.Data.SqlClient;
 using System.Net.Mail;
 using QuickSMS.BusinessAccess;
+using BeanHelper = QuickSMS.BusinessAccess.BeanHelper;
 
 namespace QuickSMSSync
 {

@@ -1,7 +1,11 @@
 using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Net;
 using System.Windows.Forms;
 using ApplicationHelper;
 using QuickSMS.BusinessAccess;
+using BeanHelper = QuickSMS.BusinessAccess.BeanHelper;
 using System.Net.Mail;
 using Microsoft.Win32.TaskScheduler;
 
@@ -92,19 +96,19 @@ namespace QuickSMSSync
                 }
                 else if (sParameter == "FortuneMFS")
                 {
-                    EmailSync_FortuneMFS();
+                    EmailSync_TalbeZo();
 
                     // Both MFS syncs run in order before closing. If the first one throws, the
                     // second never runs and the form is not closed.
-                    EmailSync_FortuneMFS_Khichdi();
+                    EmailSync_TalbeZo_Khichdi();
 
                     Close();
                 }
                 else if (sParameter == "FortuneFoodApp")
                 {
-                    EmailSync_FortuneFoodApp();
+                    EmailSync_NordeLix();
 
-                    EmailSync_FortuneFoodApp_Khichdi();
+                    EmailSync_NordeLix_Khichdi();
 
                     Close();
                 }
@@ -260,5 +264,180 @@ End";
                 }
             }
         }
+
+        #region Timer
+
+        /// <summary>
+        /// Runs the job's pass again on each tick of timer1 (one minute apart).
+        /// </summary>
+        private void timer1_Tick(object sender, EventArgs e)
+        {
+            if (sParameter == "QuickSMSSync")
+            {
+                UpdateSMSCredit();
+                SMSSync_MYSql();
+                SendSMS();
+                SendEmail();
+            }
+            else if (sParameter == "Zenritix")
+            {
+                SendSMS_Zenritix();
+            }
+        }
+
+        #endregion
+
+        #region SMS and E-mail Scheduler
+
+        /// <summary>
+        /// Sends each due scheduled SMS (SMSScheduler_ScheduleDate at or before now, not sent, of an
+        /// approved, undeleted SMSScheduler) to each of its numbers through the gateway's send URL,
+        /// SMSAPI.API_Send, with {0} user name, {1} password, {2} mobile number and {3} message, on
+        /// the first SMSSettings account. A date row gets IsSent = 1 once all its numbers went out.
+        /// </summary>
+        private void SendSMS()
+        {
+            DataTable dtAPI = BeanHelper.DBHelper.FillTable("Select API_Send From SMSAPI");
+            DataTable dtSMSSettings = BeanHelper.DBHelper.FillTable("Select ID, UserName, UserPassword From SMSSettings Order By ID");
+            if (dtAPI == null || dtAPI.Rows.Count == 0 || dtSMSSettings == null || dtSMSSettings.Rows.Count == 0)
+                return;
+
+            string sAPISend = Convert.ToString(dtAPI.Rows[0]["API_Send"]);
+            string sUserName = Convert.ToString(dtSMSSettings.Rows[0]["UserName"]);
+            string sUserPassword = QuickSMS.BusinessAccess.GlobalFunctions.Decrypt(Convert.ToString(dtSMSSettings.Rows[0]["UserPassword"]));
+
+            string sQry = @"Select SD.SMSScheduler_ScheduleDateId, S.SMSMessage, CM.ClientMobileNo
+From SMSScheduler_ScheduleDate SD
+	Inner Join SMSScheduler S On SD.SMSSchedulerId = S.SMSSchedulerId
+	Inner Join SMSScheduler_ClientMobile CM On S.SMSSchedulerId = CM.SMSSchedulerId
+Where SD.ScheduleDate <= GetDate() And SD.IsSent = 0 And S.IsApproved = 1 And S.DeletedOn Is Null
+Order By SD.SMSScheduler_ScheduleDateId";
+            DataTable dtData = BeanHelper.DBHelper.FillTable(sQry);
+            if (dtData == null || dtData.Rows.Count == 0)
+                return;
+
+            Dictionary<long, bool> dicSent = new Dictionary<long, bool>();
+            foreach (DataRow dr in dtData.Rows)
+            {
+                long iScheduleDateId = Convert.ToInt64(dr["SMSScheduler_ScheduleDateId"]);
+                bool blnSent = false;
+                try
+                {
+                    using (WebClient wcGateway = new WebClient())
+                    {
+                        wcGateway.DownloadString(string.Format(sAPISend, Uri.EscapeDataString(sUserName), Uri.EscapeDataString(sUserPassword),
+                            Uri.EscapeDataString(Convert.ToString(dr["ClientMobileNo"])), Uri.EscapeDataString(Convert.ToString(dr["SMSMessage"]))));
+                    }
+                    blnSent = true;
+                }
+                catch
+                {
+
+                }
+                dicSent[iScheduleDateId] = blnSent && (!dicSent.ContainsKey(iScheduleDateId) || dicSent[iScheduleDateId]);
+            }
+
+            foreach (KeyValuePair<long, bool> kvSent in dicSent)
+            {
+                BeanHelper.DBHelper.ExecuteNonQuery("Update SMSScheduler_ScheduleDate Set IsSent = @IsSent Where SMSScheduler_ScheduleDateId = @ScheduleDateId",
+                    BeanHelper.DBHelper.ConnectionString, BeanHelper.DBHelper.ProviderName,
+                    new Dictionary<string, object> { { "@IsSent", kvSent.Value ? 1 : 0 }, { "@ScheduleDateId", kvSent.Key } });
+            }
+        }
+
+        /// <summary>
+        /// The Zenritix job's pass: the due scheduled SMS, as SendSMS sends them.
+        /// </summary>
+        private void SendSMS_Zenritix()
+        {
+            SendSMS();
+        }
+
+        /// <summary>
+        /// Sends each due queued e-mail of EmailScheduler with the SMTP settings of frmMain_Load:
+        /// IsSent = 1 after a good send, 0 after a failed one.
+        /// </summary>
+        private void SendEmail()
+        {
+            DataTable dtEmail = BeanHelper.DBHelper.FillTable("Select EmailSchedulerId, ToEmails, CCEmails, Subject, Message From EmailScheduler Where ScheduleDate <= GetDate() And IsSent = 0");
+            if (dtEmail == null || dtEmail.Rows.Count == 0)
+                return;
+
+            foreach (DataRow dr in dtEmail.Rows)
+            {
+                try
+                {
+                    string sErrorString = string.Empty;
+                    bool blnSent = SendMail(Convert.ToString(dr["ToEmails"]), Convert.ToString(dr["CCEmails"]), Convert.ToString(dr["Subject"]), Convert.ToString(dr["Message"]),
+                        sSMTPServer_IxvoTix, iSMTPPort_IxvoTix, sSMTPUserName_IxvoTix, sSMTPPassword_IxvoTix, blnEnableSSL_IxvoTix, string.Empty, ref sErrorString);
+                    BeanHelper.DBHelper.ExecuteNonQuery("Update EmailScheduler Set IsSent = @IsSent Where EmailSchedulerId = @EmailSchedulerId",
+                        BeanHelper.DBHelper.ConnectionString, BeanHelper.DBHelper.ProviderName,
+                        new Dictionary<string, object> { { "@IsSent", blnSent ? 1 : 0 }, { "@EmailSchedulerId", Convert.ToInt64(dr["EmailSchedulerId"]) } });
+                }
+                catch
+                {
+
+                }
+            }
+        }
+
+        #endregion
+
+        #region Mail
+
+        /// <summary>
+        /// Sends one HTML mail from the user name through the given SMTP server. To and CC take
+        /// several addresses split on ',' or ';'; the file is attached when the path is not empty.
+        /// Gives false with the message in sError on failure.
+        /// </summary>
+        private bool SendMail(string sToEmails, string sCCEmails, string sSubject, string sBody, string sSMTPServer, int iSMTPPort, string sSMTPUserName, string sSMTPPassword, bool blnEnableSSL, string sAttachmentPath, ref string sError)
+        {
+            char[] cSeparators = new char[] { ',', ';' };
+            try
+            {
+                Message = null;
+                Message.From = new MailAddress(sSMTPUserName);
+                foreach (string sEmail in (sToEmails ?? string.Empty).Split(cSeparators, StringSplitOptions.RemoveEmptyEntries))
+                {
+                    if (!string.IsNullOrEmpty(sEmail.Trim()))
+                        Message.To.Add(sEmail.Trim());
+                }
+                foreach (string sEmail in (sCCEmails ?? string.Empty).Split(cSeparators, StringSplitOptions.RemoveEmptyEntries))
+                {
+                    if (!string.IsNullOrEmpty(sEmail.Trim()))
+                        Message.CC.Add(sEmail.Trim());
+                }
+                Message.Subject = sSubject;
+                Message.Body = sBody;
+                Message.IsBodyHtml = true;
+                if (!string.IsNullOrEmpty(sAttachmentPath))
+                    Message.Attachments.Add(new Attachment(sAttachmentPath));
+
+                SmtpServer = new SmtpClient(sSMTPServer, iSMTPPort);
+                SmtpServer.EnableSsl = blnEnableSSL;
+                SmtpServer.Credentials = new NetworkCredential(sSMTPUserName, sSMTPPassword);
+                SmtpServer.Send(Message);
+                return true;
+            }
+            catch (Exception ex)
+            {
+                sError = ex.Message;
+                return false;
+            }
+            finally
+            {
+                Message.Dispose();
+            }
+        }
+
+        /// <summary>
+        /// The amount as currency text with two decimals, 1234.5 as "1,234.50".
+        /// </summary>
+        private string FormatCurrency(object oAmount)
+        {
+            return Convert.ToDecimal(oAmount).ToString("N2");
+        }
+
+        #endregion
     }
 }
