@@ -386,9 +386,9 @@ Order By SD.SMSScheduler_ScheduleDateId";
         #region Mail
 
         /// <summary>
-        /// Sends one HTML mail from the user name through the given SMTP server. To and CC take
-        /// several addresses split on ',' or ';'; the file is attached when the path is not empty.
-        /// Gives false with the message in sError on failure.
+        /// Sends one HTML mail (UTF-8, so long lines are wrapped) from the user name through the
+        /// given SMTP server. To and CC take several addresses split on ',' or ';'; the file is
+        /// attached when the path is not empty. Gives false with the message in sError on failure.
         /// </summary>
         private bool SendMail(string sToEmails, string sCCEmails, string sSubject, string sBody, string sSMTPServer, int iSMTPPort, string sSMTPUserName, string sSMTPPassword, bool blnEnableSSL, string sAttachmentPath, ref string sError)
         {
@@ -409,6 +409,7 @@ Order By SD.SMSScheduler_ScheduleDateId";
                 }
                 Message.Subject = sSubject;
                 Message.Body = sBody;
+                Message.BodyEncoding = System.Text.Encoding.UTF8;
                 Message.IsBodyHtml = true;
                 if (!string.IsNullOrEmpty(sAttachmentPath))
                     Message.Attachments.Add(new Attachment(sAttachmentPath));
