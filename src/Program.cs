@@ -93,7 +93,7 @@ namespace QuickSMSSync
                 // exits.
                 try
                 {
-                    DatabaseHelper.QuickSMSConnectionString = "Data Source=203.0.113.10,1533;Initial Catalog=REV;User ID=sa;Password=PASSWORD_PLACEHOLDER;";
+                    DatabaseHelper.QuickSMSConnectionString = Properties.Settings.Default.MSRPConnectionString;
                     DatabaseHelper.QuickSMSDatabaseProvider = "System.Data.SqlClient";
 
                     QuickSMS.BusinessAccess.BeanHelper.DBHelper.ConnectionString = DatabaseHelper.QuickSMSConnectionString;

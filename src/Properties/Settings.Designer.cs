@@ -23,5 +23,14 @@ namespace QuickSMSSync.Properties {
                 this["MessageTitle"] = value;
             }
         }
+
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("Data Source=203.0.113.10,1533;Initial Catalog=REV;User ID=sa;Password=PASSWORD_PLACEHOLDER;")]
+        public string MSRPConnectionString {
+            get {
+                return ((string)(this["MSRPConnectionString"]));
+            }
+        }
     }
 }

@@ -38,7 +38,7 @@ namespace QuickSMSSync.Tests
         }
 
         /// <summary>Runs a command to its end and gives what it printed.</summary>
-        public static string Run(string sFile, string sArguments, string sInput = null, int iSeconds = 120, string sFolder = null)
+        public static string Run(string sFile, string sArguments, string sInput = null, int iSeconds = 120, string sFolder = null, string sHome = null)
         {
             ProcessStartInfo psi = new ProcessStartInfo(sFile, sArguments)
             {
@@ -48,6 +48,8 @@ namespace QuickSMSSync.Tests
                 RedirectStandardError = true,
                 WorkingDirectory = sFolder ?? Base,
             };
+            if (sHome != null)
+                psi.EnvironmentVariables["HOME"] = sHome;
             using (Process p = Process.Start(psi))
             {
                 StringBuilder sbError = new StringBuilder();
@@ -69,10 +71,13 @@ namespace QuickSMSSync.Tests
             }
         }
 
-        /// <summary>Starts the program for a job in a working folder; it must end by itself.</summary>
-        public static void RunJob(string sJob, string sFolder, int iSeconds = 240)
+        /// <summary>
+        /// Starts the program for a job in a working folder (and $HOME, the Personal folder); it
+        /// must end by itself.
+        /// </summary>
+        public static void RunJob(string sJob, string sFolder, string sHome = null, int iSeconds = 240)
         {
-            Run("mono", "\"" + Path.Combine(Base, "QuickSMSSync.exe") + "\" " + sJob, null, iSeconds, sFolder);
+            Run("mono", "\"" + Path.Combine(Base, "QuickSMSSync.exe") + "\" " + sJob, null, iSeconds, sFolder, sHome);
         }
 
         /// <summary>Starts a job that stays open on its timer, and ends it after some seconds.</summary>
