@@ -574,6 +574,7 @@ namespace QuickSMSSync
             {
                 foreach (DataRow sDr in dtSMSSettings.Rows)
                 {
+                    sZibraErrorMsg = string.Empty;
                     sUserName = Convert.ToString(sDr["UserName"]);
                     sUserPassword = QuickSMS.BusinessAccess.GlobalFunctions.Decrypt(Convert.ToString(sDr["UserPassword"]));
 

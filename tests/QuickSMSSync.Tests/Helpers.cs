@@ -7,6 +7,7 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
+using System.Web.Script.Serialization;
 
 namespace QuickSMSSync.Tests
 {
@@ -80,8 +81,10 @@ namespace QuickSMSSync.Tests
             Run("mono", "\"" + Path.Combine(Base, "QuickSMSSync.exe") + "\" " + sJob, null, iSeconds, sFolder, sHome);
         }
 
-        /// <summary>Starts a job that stays open on its timer, and ends it after some seconds.</summary>
-        public static void RunOpenJob(string sJob, string sFolder, int iSeconds)
+        /// <summary>
+        /// Starts a job that stays open on its timer, runs the checks while it is open, then ends it.
+        /// </summary>
+        public static void RunOpenJob(string sJob, string sFolder, Action actWhileOpen)
         {
             ProcessStartInfo psi = new ProcessStartInfo("mono", "\"" + Path.Combine(Base, "QuickSMSSync.exe") + "\" " + sJob)
             {
@@ -90,11 +93,53 @@ namespace QuickSMSSync.Tests
             };
             using (Process p = Process.Start(psi))
             {
-                if (p.WaitForExit(iSeconds * 1000))
-                    throw new InvalidOperationException(sJob + " ended by itself with code " + p.ExitCode);
-                p.Kill();
-                p.WaitForExit();
+                try
+                {
+                    actWhileOpen();
+                    if (p.HasExited)
+                        throw new InvalidOperationException(sJob + " ended by itself with code " + p.ExitCode);
+                }
+                finally
+                {
+                    if (!p.HasExited)
+                        p.Kill();
+                    p.WaitForExit();
+                }
             }
+        }
+
+        /// <summary>Waits until the condition holds; false when it did not in time.</summary>
+        public static bool WaitFor(Func<bool> fnCondition, int iSeconds)
+        {
+            for (DateTime dtEnd = DateTime.UtcNow.AddSeconds(iSeconds); DateTime.UtcNow < dtEnd; System.Threading.Thread.Sleep(500))
+            {
+                if (fnCondition())
+                    return true;
+            }
+            return fnCondition();
+        }
+
+        /// <summary>The SMS gateway stand-in's accounts (user name, password, credit); nothing sent yet.</summary>
+        public static void SetGatewayAccounts(params object[][] oAccounts)
+        {
+            File.WriteAllText(Path.Combine(Var, "smsgateway.json"), new JavaScriptSerializer().Serialize(new Dictionary<string, object>
+            {
+                { "accounts", oAccounts.ToDictionary(a => (string)a[0], a => (object)new Dictionary<string, object> { { "password", a[1] }, { "credit", a[2] } }) },
+                { "sent", new object[0] },
+            }));
+        }
+
+        /// <summary>What the SMS gateway stand-in took: "mobile: message" in order.</summary>
+        public static List<string> GatewaySent()
+        {
+            var dicData = new JavaScriptSerializer().Deserialize<Dictionary<string, object>>(File.ReadAllText(Path.Combine(Var, "smsgateway.json")));
+            return ((System.Collections.ArrayList)dicData["sent"]).Cast<Dictionary<string, object>>().Select(d => d["mobile"] + ": " + d["message"]).ToList();
+        }
+
+        /// <summary>The values of one column of a query on the SQL Server stand-in, comma-separated.</summary>
+        public static string TSqlColumn(string sDatabase, string sQry)
+        {
+            return string.Join(",", TSql(sDatabase, sQry).Rows.Cast<DataRow>().Select(r => Convert.ToString(r[0])));
         }
 
         public static string Encrypt(string sText)
