@@ -6,6 +6,10 @@ Procedure run here, with @variables kept here and written into the SQL as litera
 statement is translated to MariaDB SQL ([names], GetDate(), Convert with styles, string + string,
 date texts as SQL Server reads them, ...) and run there. Procedures are kept in the table
 tsql_procedures of each database and run statement by statement.
+
+A string that reads as a date text ('24-May-2020 21:00', '02/03/2021 14:05:00') is written to
+MariaDB in ISO form wherever it stands, so such a text stored in a character column comes back in
+ISO form.
 """
 import datetime
 import decimal
@@ -18,6 +22,7 @@ TOKEN_RE = re.compile(r"""
 |(?P<str>[Nn]?'(?:[^']|'')*')
 |(?P<bracket>\[[^\]]*\]|"[^"]*")
 |(?P<var>@@?[A-Za-z_][A-Za-z0-9_#$@]*)
+|(?P<hex>0[xX][0-9A-Fa-f]*)
 |(?P<num>\d+\.\d*|\.\d+|\d+)
 |(?P<word>[A-Za-z_#][A-Za-z0-9_#$]*)
 |(?P<op><>|!=|<=|>=|[-+*/%=<>(),.;~&|^])
@@ -447,6 +452,8 @@ class Translator(object):
             return (literal(string_value(t)), True, True), i + 1
         if t.kind == 'num':
             return (t.text, False, True), i + 1
+        if t.kind == 'hex':
+            return ("X'%s'" % t.text[2:] if len(t.text) > 2 else "''", False, True), i + 1
         if t.kind == 'var':
             name = t.text.lower()
             if name in ('@@identity',):

@@ -159,14 +159,17 @@ namespace QuickSMSSync.Tests
 
         /// <summary>
         /// A new, empty database on the SQL Server stand-in that DBConfig.QuickSMS beside the
-        /// program names, filled from T-SQL files of the repository.
+        /// program names, filled from T-SQL files of the repository (batches split on GO lines).
         /// </summary>
         public static void UseQuickSMSDatabase(string sDatabase, params string[] sTSqlFiles)
         {
             MySql("", "DROP DATABASE IF EXISTS `" + sDatabase + "`");
             WriteDBConfig(Path.Combine(Base, "DBConfig.QuickSMS"), SqlServerConnection(sDatabase), "System.Data.SqlClient");
             foreach (string sFile in sTSqlFiles)
-                TSql(sDatabase, File.ReadAllText(Path.Combine(Repo, sFile)));
+            {
+                foreach (string sBatch in Regex.Split(File.ReadAllText(Path.Combine(Repo, sFile)), @"^\s*GO\s*$", RegexOptions.Multiline))
+                    TSql(sDatabase, sBatch);
+            }
         }
 
         /// <summary>Runs T-SQL through the SQL Server stand-in; gives the first result set.</summary>
