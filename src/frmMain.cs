@@ -392,21 +392,12 @@ Order By SD.SMSScheduler_ScheduleDateId";
         /// </summary>
         private bool SendMail(string sToEmails, string sCCEmails, string sSubject, string sBody, string sSMTPServer, int iSMTPPort, string sSMTPUserName, string sSMTPPassword, bool blnEnableSSL, string sAttachmentPath, ref string sError)
         {
-            char[] cSeparators = new char[] { ',', ';' };
             try
             {
                 Message = null;
                 Message.From = new MailAddress(sSMTPUserName);
-                foreach (string sEmail in (sToEmails ?? string.Empty).Split(cSeparators, StringSplitOptions.RemoveEmptyEntries))
-                {
-                    if (!string.IsNullOrEmpty(sEmail.Trim()))
-                        Message.To.Add(sEmail.Trim());
-                }
-                foreach (string sEmail in (sCCEmails ?? string.Empty).Split(cSeparators, StringSplitOptions.RemoveEmptyEntries))
-                {
-                    if (!string.IsNullOrEmpty(sEmail.Trim()))
-                        Message.CC.Add(sEmail.Trim());
-                }
+                AddEmails(Message.To, sToEmails);
+                AddEmails(Message.CC, sCCEmails);
                 Message.Subject = sSubject;
                 Message.Body = sBody;
                 Message.BodyEncoding = System.Text.Encoding.UTF8;
@@ -428,6 +419,18 @@ Order By SD.SMSScheduler_ScheduleDateId";
             finally
             {
                 Message.Dispose();
+            }
+        }
+
+        /// <summary>
+        /// Adds each address of a list split on ',' or ';'.
+        /// </summary>
+        private static void AddEmails(MailAddressCollection macEmails, string sEmails)
+        {
+            foreach (string sEmail in (sEmails ?? string.Empty).Split(new char[] { ',', ';' }, StringSplitOptions.RemoveEmptyEntries))
+            {
+                if (!string.IsNullOrEmpty(sEmail.Trim()))
+                    macEmails.Add(sEmail.Trim());
             }
         }
 

@@ -213,6 +213,13 @@ def column_type(type_toks):
     return simple[name]
 
 
+def last_name(toks, j):
+    """Index of the last part of a dotted name (dbo.name) that starts at j."""
+    while j + 1 < len(toks) and toks[j + 1].text == '.':
+        j += 2
+    return j
+
+
 def read_type(toks, i):
     """The tokens of a type that starts at i: a name and an optional (length)."""
     j = i + 1
@@ -311,9 +318,7 @@ def parse_statement(toks, i):
         if nxt == '(':
             k = matching(toks, i + 1)
             return ('exec_text', toks[i + 2:k]), k + 1
-        j = i + 1
-        while j + 1 < len(toks) and toks[j + 1].text == '.':
-            j += 2
+        j = last_name(toks, i + 1)
         name = ident(toks[j])
         k = statement_end(toks, j + 1)
         args = []
@@ -326,9 +331,7 @@ def parse_statement(toks, i):
     if w == 'create' and nxt in ('procedure', 'proc'):
         return ('create_proc', toks[i:]), len(toks)
     if w == 'drop' and nxt in ('procedure', 'proc'):
-        j = i + 2
-        while j + 1 < len(toks) and toks[j + 1].text == '.':
-            j += 2
+        j = last_name(toks, i + 2)
         return ('drop_proc', ident(toks[j])), j + 1
     j = statement_end(toks, i)
     if w in ('print', 'return', 'set', 'begin'):
@@ -375,9 +378,7 @@ class Translator(object):
         return sum(1 if t.text == '(' else -1 if t.text == ')' else 0 for t in toks[start:end])
 
     def create_table(self, toks):
-        j = 2
-        while toks[j + 1].text == '.':
-            j += 2
+        j = last_name(toks, 2)
         name = ident(toks[j])
         k = matching(toks, j + 1)
         defs = split_commas(toks[j + 2:k])
@@ -536,9 +537,7 @@ class Translator(object):
 
 def procedure_definition(toks, source):
     """Name, parameters and body text of a Create Procedure."""
-    j = 2
-    while toks[j + 1].text == '.':
-        j += 2
+    j = last_name(toks, 2)
     name, j = ident(toks[j]), j + 1
     params = []
     if toks[j].text == '(':
