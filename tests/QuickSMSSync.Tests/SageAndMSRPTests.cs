@@ -13,6 +13,10 @@ namespace QuickSMSSync.Tests
         public void SageReportSyncMailsTheReportOfEachPendingDayOnce()
         {
             Helpers.UseQuickSMSDatabase("quicksms_sage", "tests/data/sage.sql");
+            // The job's calendar, made before the job would seed it: two pending days, one sent day
+            // and one future day.
+            Helpers.TSql("quicksms_sage", @"Create Table tblEmail_EveryDay (EveryDayId bigint IDENTITY(1,1) NOT NULL, ForDate datetime NULL, IsSent int NULL)
+Insert Into tblEmail_EveryDay (ForDate, IsSent) Values ('01-Mar-2026 21:00', 1), ('02-Mar-2026 21:00', 0), ('03-Mar-2026 21:00', 0), ('31-Dec-2030 21:00', 0)");
             string sHome = Helpers.NewFolder("sage-home");
             File.WriteAllText(Path.Combine(sHome, "SignCabProfilesettings.xml"),
                 "<Settings><Profile><Id>reports@sage.example</Id><pass>" + Helpers.Encrypt("secret") + "</pass><port>25</port>" +
@@ -37,6 +41,20 @@ namespace QuickSMSSync.Tests
 
             Helpers.ClearMails();
             Helpers.RunJob("SageReportSync", sHome, sHome);
+            Assert.Empty(Helpers.Mails());
+        }
+
+        [Fact]
+        public void SageReportSyncSeedsItsCalendarAndKeepsDaysPendingWithoutMailSettings()
+        {
+            Helpers.UseQuickSMSDatabase("quicksms_sage", "tests/data/sage.sql");
+            string sHome = Helpers.NewFolder("sage-no-settings");
+            Helpers.ClearMails();
+
+            Helpers.RunJob("SageReportSync", sHome, sHome);
+
+            DataRow drCalendar = Helpers.TSql("quicksms_sage", "Select Count(*), Convert(Varchar(20), Min(ForDate), 120), Convert(Varchar(20), Max(ForDate), 120), Sum(IsSent) From tblEmail_EveryDay").Rows[0];
+            Assert.Equal(new object[] { 3873L, "2020-05-24 21:00:00", "2030-12-30 21:00:00", 0m }, drCalendar.ItemArray);
             Assert.Empty(Helpers.Mails());
         }
 

@@ -1,5 +1,5 @@
 -- Sage's own tables and view (another application's), the plainest that uspSage_ReportGet reads,
--- in T-SQL; and the job's calendar with two pending days, one sent day and one future day.
+-- in T-SQL.
 CREATE TABLE InvNum (AutoIndex int, InvNumber nvarchar(20), AccountId int, DocType int, DocState int, InvDate datetime,
 	InvDiscAmnt float, POSAmntTendered float, POSChange float)
 CREATE TABLE Client (DCLink int, Name nvarchar(100))
@@ -20,10 +20,3 @@ Insert Into InvNum Values (1, 'INV001', 1, 4, 4, '02-Mar-2026', 34.5, 1300, 90),
 Insert Into _btblInvoiceLines Values (1, 1, 1, 1, 1, 2, 500, 300, 0, 1000), (2, 1, 1, 2, 1, 1, 234.5, 200, 0, 234.5),
 	(3, 2, 1, 2, 1, 1, 50, 40, 0, 50)
 Insert Into _bvPOSXZTenderTxFull Values ('T1', 'Cash', 1200, '02-Mar-2026 18:30'), ('T1', 'Card', -50, '02-Mar-2026 19:00')
-
-CREATE TABLE [dbo].[tblEmail_EveryDay](
-	[EveryDayId] [bigint] IDENTITY(1,1) NOT NULL,
-	[ForDate] [datetime] NULL,
-	[IsSent] [int] NULL
-) ON [PRIMARY]
-Insert Into tblEmail_EveryDay (ForDate, IsSent) Values ('01-Mar-2026 21:00', 1), ('02-Mar-2026 21:00', 0), ('03-Mar-2026 21:00', 0), ('31-Dec-2030 21:00', 0)
