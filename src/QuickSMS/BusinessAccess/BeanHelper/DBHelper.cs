@@ -45,14 +45,10 @@ namespace QuickSMS.BusinessAccess.BeanHelper
             try
             {
                 DbProviderFactory dbFactory = DbProviderFactories.GetFactory(sProvider);
-                using (DbConnection dbConnection = dbFactory.CreateConnection())
-                using (DbCommand dbCommand = dbFactory.CreateCommand())
+                using (DbCommand dbCommand = CreateCommand(dbFactory, sConnection, sQry))
+                using (dbCommand.Connection)
                 using (DbDataAdapter dbAdapter = dbFactory.CreateDataAdapter())
                 {
-                    dbConnection.ConnectionString = sConnection;
-                    dbCommand.Connection = dbConnection;
-                    dbCommand.CommandText = sQry;
-                    dbCommand.CommandTimeout = 0;
                     dbAdapter.SelectCommand = dbCommand;
                     DataSet dsData = new DataSet();
                     dbAdapter.Fill(dsData);
@@ -88,14 +84,9 @@ namespace QuickSMS.BusinessAccess.BeanHelper
         {
             try
             {
-                DbProviderFactory dbFactory = DbProviderFactories.GetFactory(sProvider);
-                using (DbConnection dbConnection = dbFactory.CreateConnection())
-                using (DbCommand dbCommand = dbFactory.CreateCommand())
+                using (DbCommand dbCommand = CreateCommand(DbProviderFactories.GetFactory(sProvider), sConnection, sQry))
+                using (dbCommand.Connection)
                 {
-                    dbConnection.ConnectionString = sConnection;
-                    dbCommand.Connection = dbConnection;
-                    dbCommand.CommandText = sQry;
-                    dbCommand.CommandTimeout = 0;
                     if (dicParameters != null)
                     {
                         foreach (KeyValuePair<string, object> kvParameter in dicParameters)
@@ -106,7 +97,7 @@ namespace QuickSMS.BusinessAccess.BeanHelper
                             dbCommand.Parameters.Add(dbParameter);
                         }
                     }
-                    dbConnection.Open();
+                    dbCommand.Connection.Open();
                     return dbCommand.ExecuteNonQuery();
                 }
             }
@@ -117,5 +108,17 @@ namespace QuickSMS.BusinessAccess.BeanHelper
         }
 
         #endregion
+
+        /// <summary>A command on a new, closed connection of the provider, with no time limit.</summary>
+        static DbCommand CreateCommand(DbProviderFactory dbFactory, string sConnection, string sQry)
+        {
+            DbConnection dbConnection = dbFactory.CreateConnection();
+            dbConnection.ConnectionString = sConnection;
+            DbCommand dbCommand = dbFactory.CreateCommand();
+            dbCommand.Connection = dbConnection;
+            dbCommand.CommandText = sQry;
+            dbCommand.CommandTimeout = 0;
+            return dbCommand;
+        }
     }
 }
