@@ -585,7 +585,7 @@ class Session(object):
     def run_batch(self, text, variables=None):
         toks = tokenize(text)
         stmts, _ = parse_block(toks, 0, False)
-        variables = {} if variables is None else variables
+        variables = {'types': {}} if variables is None else variables
         for stmt in stmts:
             self.run(stmt, variables, text)
 
@@ -614,7 +614,7 @@ class Session(object):
         elif kind in ('if', 'while'):
             _, cond, body, other = stmt
             while True:
-                truth = self.value('CASE WHEN %s THEN 1 ELSE 0 END' % Translator(variables).expression(cond)[0])
+                truth = self.value('CASE WHEN %s THEN 1 ELSE 0 END' % tr.expression(cond)[0])
                 if truth:
                     self.run(body, variables, source)
                 elif other is not None:
@@ -624,7 +624,6 @@ class Session(object):
         elif kind == 'declare':
             for name, type_toks, expr in stmt[1]:
                 variables[name] = None if expr is None else self.coerce(type_toks, tr.expression(expr)[0])
-                variables.setdefault('types', {})
                 variables['types'][name] = type_toks
         elif kind == 'set':
             _, name, expr = stmt
