@@ -119,8 +119,8 @@ namespace QuickSMSSync
 
                         // Quotes in the name are doubled so a file like O'Brien.pdf stays inside
                         // the SQL literal. The date is written as month/day/year with a 24-hour
-                        // clock, so 3 Feb 2021 14:05 becomes "02/03/2021 14:05:00".
-                        QuickSMS.BusinessAccess.BeanHelper.DBHelper.ExecuteNonQuery("Insert Into fw_msrp_Dir (msrpUIN, pdfSize, dateAdded) Values ('" + sPDFNumber.Replace("'", "''") + "', " + iPDFSize + ", '" + dDateAdded.ToString("MM/dd/yyyy HH:mm:ss") + "')");
+                        // clock in any culture, so 3 Feb 2021 14:05 becomes "02/03/2021 14:05:00".
+                        QuickSMS.BusinessAccess.BeanHelper.DBHelper.ExecuteNonQuery("Insert Into fw_msrp_Dir (msrpUIN, pdfSize, dateAdded) Values ('" + sPDFNumber.Replace("'", "''") + "', " + iPDFSize + ", '" + dDateAdded.ToString("MM/dd/yyyy HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture) + "')");
                     }
 
                     // Left join with a null msrpID keeps only staged rows whose msrpUIN is not yet

@@ -42,7 +42,7 @@ namespace QuickSMSSync
             if (string.IsNullOrEmpty(txtSource.Text.Trim()) == false && string.IsNullOrEmpty(txtDestination.Text.Trim()) == false)
             {
                 // Every file in the folder is taken. Image.FromFile throws on one GDI+ cannot
-                // read, which ends the run there.
+                // read, such as a text file; that file is skipped and not counted.
                 string[] imagesInFolder = Directory.GetFiles(txtSource.Text);
                 Application.DoEvents();
                 lbl.Visible = true;
@@ -58,31 +58,38 @@ namespace QuickSMSSync
                 int i = 0;
                 foreach (string image in imagesInFolder)
                 {
-                    using (Image imageobj = Image.FromFile(image))
+                    try
                     {
-                        int width = imageobj.Width;
-                        int height = imageobj.Height;
-
-                        // The image is drawn at its own size, so an 800x600 source is saved as
-                        // 800x600.
-                        using (Bitmap objBitmap = new Bitmap(width, height))
-                        using (Graphics objGraphics = Graphics.FromImage(objBitmap))
+                        using (Image imageobj = Image.FromFile(image))
                         {
-                            objGraphics.CompositingQuality = CompositingQuality.HighQuality;
-                            objGraphics.SmoothingMode = SmoothingMode.HighQuality;
-                            objGraphics.InterpolationMode = InterpolationMode.HighQualityBicubic;
-                            Rectangle rectangle = new Rectangle(0, 0, width, height);
-                            objGraphics.DrawImage(imageobj, rectangle);
-                            string desitnationPath = txtDestination.Text.Trim() + "\\" + Path.GetFileName(image);
-                            // RawFormat keeps the source format, so a JPEG stays JPEG, and the
-                            // file name is kept.
-                            objBitmap.Save(desitnationPath, imageobj.RawFormat);
+                            int width = imageobj.Width;
+                            int height = imageobj.Height;
+
+                            // The image is drawn at its own size, so an 800x600 source is saved as
+                            // 800x600.
+                            using (Bitmap objBitmap = new Bitmap(width, height))
+                            using (Graphics objGraphics = Graphics.FromImage(objBitmap))
+                            {
+                                objGraphics.CompositingQuality = CompositingQuality.HighQuality;
+                                objGraphics.SmoothingMode = SmoothingMode.HighQuality;
+                                objGraphics.InterpolationMode = InterpolationMode.HighQualityBicubic;
+                                Rectangle rectangle = new Rectangle(0, 0, width, height);
+                                objGraphics.DrawImage(imageobj, rectangle);
+                                string desitnationPath = txtDestination.Text.Trim() + "\\" + Path.GetFileName(image);
+                                // RawFormat keeps the source format, so a JPEG stays JPEG, and the
+                                // file name is kept.
+                                objBitmap.Save(desitnationPath, imageobj.RawFormat);
+                            }
+                            Application.DoEvents();
+                            i += 1;
+                            pg.Value = pg.Value + 1;
+                            lbl.Text = i.ToString() + " out of " + fileCount.ToString() + " file compressed successfully.";
+                            Application.DoEvents();
                         }
-                        Application.DoEvents();
-                        i += 1;
-                        pg.Value = pg.Value + 1;
-                        lbl.Text = i.ToString() + " out of " + fileCount.ToString() + " file compressed successfully.";
-                        Application.DoEvents();
+                    }
+                    catch
+                    {
+
                     }
                 }
                 Application.DoEvents();
@@ -101,17 +108,15 @@ namespace QuickSMSSync
         private void btnSouce_Click(object sender, EventArgs e)
         {
             // One dialog serves both buttons, so on Cancel SelectedPath still holds the last
-            // chosen folder and that folder is written back.
-            fld.ShowDialog();
-            if (string.IsNullOrEmpty(fld.SelectedPath) == false)
+            // chosen folder; the box is set only when a folder is chosen.
+            if (fld.ShowDialog() == DialogResult.OK && string.IsNullOrEmpty(fld.SelectedPath) == false)
             {
                 txtSource.Text = fld.SelectedPath;
             }
         }
         private void btnDestination_Click(object sender, EventArgs e)
         {
-            fld.ShowDialog();
-            if (string.IsNullOrEmpty(fld.SelectedPath) == false)
+            if (fld.ShowDialog() == DialogResult.OK && string.IsNullOrEmpty(fld.SelectedPath) == false)
             {
                 txtDestination.Text = fld.SelectedPath;
             }

@@ -115,12 +115,12 @@ namespace QuickSMSSync
                                             "\t\t                                            Inner Join (Select WTR.object_id, WT_C.name As City, WT_C.term_id As CityId \r\n" +
                                             "\t\t\t\t\t\t                                            From wp_term_relationships WTR\r\n" +
                                             "\t\t\t\t\t\t\t                                            Inner Join (Select * From wp_term_taxonomy Where taxonomy = 'category') WTT_C On WTR.term_taxonomy_id = WTT_C.term_taxonomy_id\r\n" +
-                                            "\t\t\t\t\t\t\t                                            Inner Join wp_terms WT_C On WTT_C.term_taxonomy_id = WT_C.term_id\r\n" +
+                                            "\t\t\t\t\t\t\t                                            Inner Join wp_terms WT_C On WTT_C.term_id = WT_C.term_id\r\n" +
                                             "\t\t\t\t\t\t                                            Where object_id <> 0) WP_City On WP.ID = WP_City.object_id \r\n" +
                                             "\t\t                                            Inner Join (Select WTR.object_id, WT_C.name As StoreName, Ifnull(WTTT.meta_value, '') As StoreCode, WT_C.term_id As StoreId\r\n" +
                                             "\t\t\t\t\t\t                                            From wp_term_relationships WTR\r\n" +
                                             "\t\t\t\t\t\t\t                                            Inner Join (Select * From wp_term_taxonomy Where taxonomy = 'store-list') WTT_C On WTR.term_taxonomy_id = WTT_C.term_taxonomy_id\r\n" +
-                                            "\t\t\t\t\t\t\t                                            Inner Join wp_terms WT_C On WTT_C.term_taxonomy_id = WT_C.term_id\r\n" +
+                                            "\t\t\t\t\t\t\t                                            Inner Join wp_terms WT_C On WTT_C.term_id = WT_C.term_id\r\n" +
                                             "\t\t\t\t\t\t\t                                            Left Outer Join (Select * From wp_termmeta Where meta_key = 'wpcf-store-code' And meta_value <> 'Store-Code') WTTT On WT_C.term_id = WTTT.term_id\r\n" +
                                             "\t\t\t\t\t\t                                            Where object_id <> 0) WP_Store On WP.ID = WP_Store.object_id\t\r\n" +
                                             "\t\t                                            Inner Join (Select * From wp_postmeta Where meta_value IS NOT NULL AND meta_key = '_thumbnail_id') WPM ON WPM.post_id = WP.id\r\n" +
@@ -148,7 +148,7 @@ namespace QuickSMSSync
 
                             if (dtMYSQLTable != null && dtMYSQLTable.Rows.Count > 0)
                             {
-                                sTableHTML = " < !DOCTYPE HTML PUBLIC \"-//W3C//DTD HTML 4.0 Transitional//EN\">";
+                                sTableHTML = "<!DOCTYPE HTML PUBLIC \"-//W3C//DTD HTML 4.0 Transitional//EN\">";
                                 sTableHTML = sTableHTML + "<font style='font-size:10.0pt; font-family:Calibri;'>";
                                 sTableHTML = sTableHTML + "<BR><BR><BR>";
                                 sTableHTML = sTableHTML + "<Table border='1' bgColor='#ffffff' borderColor='#000000' cellSpacing='0' cellPadding='0' style='font-size:10.0pt; font-family:Calibri; background:white;'>";
@@ -284,15 +284,15 @@ namespace QuickSMSSync
 
                                             if (!File.Exists(sMainPhotoThumbnail))
                                             {
-                                                Image opImageFile = Image.FromFile(sHTTPFileName);
-                                                Image opImage = ResizeImage(opImageFile, 150, 150, true);
-                                                SavePNG(sMainPhotoThumbnail, opImage);
+                                                using (Image opImageFile = Image.FromFile(sHTTPFileName))
+                                                using (Image opImage = ResizeImage(opImageFile, 150, 150, true))
+                                                    SavePNG(sMainPhotoThumbnail, opImage);
                                             }
 
                                             sMainPhotoThumbnail = sMainPhotoThumbnail.Replace("C:\\HostingSpaces\\retailaudit\\retailaudit.example\\wwwroot\\wp-content\\uploads\\Thumbnail\\", "http://www.retailaudit.example/wp-content/uploads/Thumbnail/");
                                         }
                                     }
-                                    catch { }
+                                    catch { sMainPhotoThumbnail = string.Empty; }
 
                                     try
                                     {
@@ -312,15 +312,15 @@ namespace QuickSMSSync
 
                                             if (!File.Exists(sStorePhotoThumbnail1))
                                             {
-                                                Image opImageFile = Image.FromFile(sHTTPFileName);
-                                                Image opImage = ResizeImage(opImageFile, 150, 150, true);
-                                                SavePNG(sStorePhotoThumbnail1, opImage);
+                                                using (Image opImageFile = Image.FromFile(sHTTPFileName))
+                                                using (Image opImage = ResizeImage(opImageFile, 150, 150, true))
+                                                    SavePNG(sStorePhotoThumbnail1, opImage);
                                             }
 
                                             sStorePhotoThumbnail1 = sStorePhotoThumbnail1.Replace("C:\\HostingSpaces\\retailaudit\\retailaudit.example\\wwwroot\\wp-content\\uploads\\Thumbnail\\", "http://www.retailaudit.example/wp-content/uploads/Thumbnail/");
                                         }
                                     }
-                                    catch { }
+                                    catch { sStorePhotoThumbnail1 = string.Empty; }
 
                                     try
                                     {
@@ -340,15 +340,15 @@ namespace QuickSMSSync
 
                                             if (!File.Exists(sStorePhotoThumbnail2))
                                             {
-                                                Image opImageFile = Image.FromFile(sHTTPFileName);
-                                                Image opImage = ResizeImage(opImageFile, 150, 150, true);
-                                                SavePNG(sStorePhotoThumbnail2, opImage);
+                                                using (Image opImageFile = Image.FromFile(sHTTPFileName))
+                                                using (Image opImage = ResizeImage(opImageFile, 150, 150, true))
+                                                    SavePNG(sStorePhotoThumbnail2, opImage);
                                             }
 
                                             sStorePhotoThumbnail2 = sStorePhotoThumbnail2.Replace("C:\\HostingSpaces\\retailaudit\\retailaudit.example\\wwwroot\\wp-content\\uploads\\Thumbnail\\", "http://www.retailaudit.example/wp-content/uploads/Thumbnail/");
                                         }
                                     }
-                                    catch { }
+                                    catch { sStorePhotoThumbnail2 = string.Empty; }
 
                                     sTableHTML = sTableHTML + "<td>";
                                     sTableHTML = sTableHTML + "<img src='" + System.Net.WebUtility.HtmlEncode(sMainPhotoThumbnail) + "' width='150px' height='150px' alt=''>";

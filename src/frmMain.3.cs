@@ -75,6 +75,7 @@ namespace QuickSMSSync
                         DataTable dtAgency = DBHelper.FillTable(strDBConfiguration, strConnection, strSQL);
                         if (dtAgency != null && dtAgency.Rows.Count > 0)
                         {
+                            bool blnAgencyFailed = false;
                             for (int j = 0; j < dtAgency.Rows.Count; j++)
                             {
                                 string strText = string.Empty;
@@ -270,18 +271,18 @@ namespace QuickSMSSync
                                                 // again.
                                                 if (!File.Exists(fileName1Thumbnail))
                                                 {
-                                                    Image image1 = Image.FromFile(fileName1);
                                                     // The 150 x 150 size matches the width and height
                                                     // set on the img tags below.
-                                                    Image thumb1 = ResizeImage(image1, 150, 150, true);
-                                                    SavePNG(fileName1Thumbnail, thumb1, Convert.ToString(drcRecord["InTime"]));
+                                                    using (Image image1 = Image.FromFile(fileName1))
+                                                    using (Image thumb1 = ResizeImage(image1, 150, 150, true))
+                                                        SavePNG(fileName1Thumbnail, thumb1, Convert.ToString(drcRecord["InTime"]));
                                                 }
                                                 // Turns the local thumbnail path back into the
                                                 // public URL that the mail's img tag loads.
                                                 fileName1Thumbnail = fileName1Thumbnail.Replace(@"C:\HostingSpaces\tenant\mfs.fieldreports.example\wwwroot\WebService\Thumbnail\", "http://mfs.fieldreports.example/webservice/Thumbnail/");
                                             }
                                         }
-                                        catch { }
+                                        catch { fileName1Thumbnail = string.Empty; }
 
                                         try
                                         {
@@ -292,14 +293,14 @@ namespace QuickSMSSync
                                                 fileName2Thumbnail = @"C:\HostingSpaces\tenant\mfs.fieldreports.example\wwwroot\WebService\Thumbnail\" + Path.GetFileName(fileName2);
                                                 if (!File.Exists(fileName2Thumbnail))
                                                 {
-                                                    Image image2 = Image.FromFile(fileName2);
-                                                    Image thumb2 = ResizeImage(image2, 150, 150, true);
-                                                    SavePNG(fileName2Thumbnail, thumb2, Convert.ToString(drcRecord["MidDay"]));
+                                                    using (Image image2 = Image.FromFile(fileName2))
+                                                    using (Image thumb2 = ResizeImage(image2, 150, 150, true))
+                                                        SavePNG(fileName2Thumbnail, thumb2, Convert.ToString(drcRecord["MidDay"]));
                                                 }
                                                 fileName2Thumbnail = fileName2Thumbnail.Replace(@"C:\HostingSpaces\tenant\mfs.fieldreports.example\wwwroot\WebService\Thumbnail\", "http://mfs.fieldreports.example/webservice/Thumbnail/");
                                             }
                                         }
-                                        catch { }
+                                        catch { fileName2Thumbnail = string.Empty; }
 
                                         try
                                         {
@@ -310,14 +311,14 @@ namespace QuickSMSSync
                                                 fileName3Thumbnail = @"C:\HostingSpaces\tenant\mfs.fieldreports.example\wwwroot\WebService\Thumbnail\" + Path.GetFileName(fileName3);
                                                 if (!File.Exists(fileName3Thumbnail))
                                                 {
-                                                    Image image3 = Image.FromFile(fileName3);
-                                                    Image thumb3 = ResizeImage(image3, 150, 150, true);
-                                                    SavePNG(fileName3Thumbnail, thumb3, Convert.ToString(drcRecord["OutTime"]));
+                                                    using (Image image3 = Image.FromFile(fileName3))
+                                                    using (Image thumb3 = ResizeImage(image3, 150, 150, true))
+                                                        SavePNG(fileName3Thumbnail, thumb3, Convert.ToString(drcRecord["OutTime"]));
                                                 }
                                                 fileName3Thumbnail = fileName3Thumbnail.Replace(@"C:\HostingSpaces\tenant\mfs.fieldreports.example\wwwroot\WebService\Thumbnail\", "http://mfs.fieldreports.example/webservice/Thumbnail/");
                                             }
                                         }
-                                        catch { }
+                                        catch { fileName3Thumbnail = string.Empty; }
 
                                         strText = strText + "<td>";
                                         // A record without this photo leaves the variable empty,
@@ -354,10 +355,11 @@ namespace QuickSMSSync
                                             if (SendMail(strToEmails, strCCEmails, "Field Reports - MFS - Attendance Report - " + Convert.ToString(dtAgency.Rows[j]["AgencyName"]) + " - " + Convert.ToDateTime(dtTable.Rows[i]["ForDate"]).ToString("dd-MMM-yyyy"), strText.ToString(), sSMTPServer_IxvoTix, iSMTPPort_IxvoTix, sSMTPUserName_IxvoTix, sSMTPPassword_IxvoTix, blnEnableSSL_IxvoTix, string.Empty, ref strErrorMessage))
                                             {
                                                 // On success two records are written: the day flag,
-                                                // and a tblEmail_Sent row for this agency. The
-                                                // per-agency row is what keeps this agency out of
-                                                // the join above for the same day.
-                                                strSQL = "Update tblEmail_EveryDay Set IsSent = 1 Where EveryDayId = " + Convert.ToString(dtTable.Rows[i]["EveryDayId"]);
+                                                // 1 unless an earlier agency of this day failed, and a
+                                                // tblEmail_Sent row for this agency. The per-agency
+                                                // row is what keeps this agency out of the join above
+                                                // for the same day.
+                                                strSQL = "Update tblEmail_EveryDay Set IsSent = " + (blnAgencyFailed ? 0 : 1) + " Where EveryDayId = " + Convert.ToString(dtTable.Rows[i]["EveryDayId"]);
                                                 DBHelper.ExecuteNonQuery(strSQL, strConnection, strDBConfiguration);
                                                 strSQL = "Insert Into tblEmail_Sent (EveryDayId, AgencyId) Values (" + Convert.ToString(dtTable.Rows[i]["EveryDayId"]) + ", " + Convert.ToString(dtAgency.Rows[j]["AgencyId"]) + ")";
                                                 DBHelper.ExecuteNonQuery(strSQL, strConnection, strDBConfiguration);
@@ -370,6 +372,7 @@ namespace QuickSMSSync
                                                 // those tried again.
                                                 strSQL = "Update tblEmail_EveryDay Set IsSent = 0 Where EveryDayId = " + Convert.ToString(dtTable.Rows[i]["EveryDayId"]);
                                                 DBHelper.ExecuteNonQuery(strSQL, strConnection, strDBConfiguration);
+                                                blnAgencyFailed = true;
                                             }
                                         }
                                         catch { }
@@ -406,6 +409,7 @@ namespace QuickSMSSync
                         DataTable dtAgency = DBHelper.FillTable(strDBConfiguration, strConnection, strSQL);
                         if (dtAgency != null && dtAgency.Rows.Count > 0)
                         {
+                            bool blnAgencyFailed = false;
                             for (int j = 0; j < dtAgency.Rows.Count; j++)
                             {
                                 string strText = string.Empty;
@@ -521,10 +525,11 @@ namespace QuickSMSSync
 
                                             if (SendMail(strToEmails, strCCEmails, "Field Reports - MFS - Absent Report - " + Convert.ToString(dtAgency.Rows[j]["AgencyName"]) + " - " + Convert.ToDateTime(dtTable.Rows[i]["ForDate"]).ToString("dd-MMM-yyyy"), strText.ToString(), sSMTPServer_IxvoTix, iSMTPPort_IxvoTix, sSMTPUserName_IxvoTix, sSMTPPassword_IxvoTix, blnEnableSSL_IxvoTix, string.Empty, ref strErrorMessage))
                                             {
-                                                // On success the absence flag is set and this agency
+                                                // On success the absence flag is set (unless an
+                                                // earlier agency of this day failed) and this agency
                                                 // gets a tblEmail_Absent row, which keeps it out of
                                                 // the join above for this day.
-                                                strSQL = "Update tblEmail_EveryDay Set IsAbsentSent = 1 Where EveryDayId = " + Convert.ToString(dtTable.Rows[i]["EveryDayId"]);
+                                                strSQL = "Update tblEmail_EveryDay Set IsAbsentSent = " + (blnAgencyFailed ? 0 : 1) + " Where EveryDayId = " + Convert.ToString(dtTable.Rows[i]["EveryDayId"]);
                                                 DBHelper.ExecuteNonQuery(strSQL, strConnection, strDBConfiguration);
                                                 strSQL = "Insert Into tblEmail_Absent (EveryDayId, AgencyId) Values (" + Convert.ToString(dtTable.Rows[i]["EveryDayId"]) + ", " + Convert.ToString(dtAgency.Rows[j]["AgencyId"]) + ")";
                                                 DBHelper.ExecuteNonQuery(strSQL, strConnection, strDBConfiguration);
@@ -535,6 +540,7 @@ namespace QuickSMSSync
                                                 // day is picked up again on the next run.
                                                 strSQL = "Update tblEmail_EveryDay Set IsAbsentSent = 0 Where EveryDayId = " + Convert.ToString(dtTable.Rows[i]["EveryDayId"]);
                                                 DBHelper.ExecuteNonQuery(strSQL, strConnection, strDBConfiguration);
+                                                blnAgencyFailed = true;
                                             }
                                         }
                                         catch { }
@@ -730,16 +736,16 @@ namespace QuickSMSSync
                                                 fileName1Thumbnail = @"C:\HostingSpaces\tenant\mfs.fieldreports.example\wwwroot\WebService\Thumbnail\" + Path.GetFileName(fileName1);
                                                 if (!File.Exists(fileName1Thumbnail))
                                                 {
-                                                    Image image1 = Image.FromFile(fileName1);
-                                                    Image thumb1 = ResizeImage(image1, 150, 150, true);
                                                     // The CreatedOn text is passed here, where the
                                                     // attendance blocks pass InTime, MidDay or OutTime.
-                                                    SavePNG(fileName1Thumbnail, thumb1, Convert.ToString(drcRecord["CreatedOn"]));
+                                                    using (Image image1 = Image.FromFile(fileName1))
+                                                    using (Image thumb1 = ResizeImage(image1, 150, 150, true))
+                                                        SavePNG(fileName1Thumbnail, thumb1, Convert.ToString(drcRecord["CreatedOn"]));
                                                 }
                                                 fileName1Thumbnail = fileName1Thumbnail.Replace(@"C:\HostingSpaces\tenant\mfs.fieldreports.example\wwwroot\WebService\Thumbnail\", "http://mfs.fieldreports.example/webservice/Thumbnail/");
                                             }
                                         }
-                                        catch { }
+                                        catch { fileName1Thumbnail = string.Empty; }
 
                                         strText = strText + "<td>";
                                         strText += "<img src='" + fileName1Thumbnail + "' width='150px' height='150px' alt=''>";
@@ -897,14 +903,14 @@ namespace QuickSMSSync
                                                 fileName1Thumbnail = @"C:\HostingSpaces\tenant\mfs.fieldreports.example\wwwroot\WebService\Thumbnail\" + Path.GetFileName(fileName1);
                                                 if (!File.Exists(fileName1Thumbnail))
                                                 {
-                                                    Image image1 = Image.FromFile(fileName1);
-                                                    Image thumb1 = ResizeImage(image1, 150, 150, true);
-                                                    SavePNG(fileName1Thumbnail, thumb1, Convert.ToString(drcRecord["CreatedOn"]));
+                                                    using (Image image1 = Image.FromFile(fileName1))
+                                                    using (Image thumb1 = ResizeImage(image1, 150, 150, true))
+                                                        SavePNG(fileName1Thumbnail, thumb1, Convert.ToString(drcRecord["CreatedOn"]));
                                                 }
                                                 fileName1Thumbnail = fileName1Thumbnail.Replace(@"C:\HostingSpaces\tenant\mfs.fieldreports.example\wwwroot\WebService\Thumbnail\", "http://mfs.fieldreports.example/webservice/Thumbnail/");
                                             }
                                         }
-                                        catch { }
+                                        catch { fileName1Thumbnail = string.Empty; }
 
                                         strText = strText + "<td>";
                                         strText += "<img src='" + fileName1Thumbnail + "' width='150px' height='150px' alt=''>";
@@ -1005,6 +1011,7 @@ namespace QuickSMSSync
                     {
                         foreach (DataRow drcEmail in dtEmail.Rows)
                         {
+                            bool blnMainSent = false;
                             // PromoterType 11 with Level 1 builds the city-wise table, and
                             // PromoterType 11 with Level 2 builds the promoter-wise one. Every
                             // other combination, including Level 0, goes to the general total-post
@@ -1187,7 +1194,7 @@ namespace QuickSMSSync
                                         DBHelper.ExecuteNonQuery(strSQL, strConnection, strDBConfiguration);
                                     }
                                 }
-                                catch { }
+                                catch { strText = string.Empty; strText_Attachment = string.Empty; }
                                 #endregion
 
                                 if (!string.IsNullOrEmpty(strText) || !string.IsNullOrEmpty(strText_Attachment))
@@ -1523,9 +1530,10 @@ namespace QuickSMSSync
                                     {
                                         strSQL = "Update EmailStatus Set Status = '1' Where EmailStatusId = " + Convert.ToString(drcEmail["EmailStatusId"]);
                                         DBHelper.ExecuteNonQuery(strSQL, strConnection, strDBConfiguration);
+                                        blnMainSent = true;
                                     }
                                 }
-                                catch { }
+                                catch { strText = string.Empty; strText_Attachment = string.Empty; }
                                 #endregion
 
                                 if (!string.IsNullOrEmpty(strText) || !string.IsNullOrEmpty(strText_Attachment))
@@ -1566,6 +1574,7 @@ namespace QuickSMSSync
                                         {
                                             strSQL = "Update EmailStatus Set Status = '1' Where EmailStatusId = " + Convert.ToString(drcEmail["EmailStatusId"]);
                                             DBHelper.ExecuteNonQuery(strSQL, strConnection, strDBConfiguration);
+                                            blnMainSent = true;
                                         }
                                         else
                                         {
@@ -1578,8 +1587,9 @@ namespace QuickSMSSync
 
                                 #region Email - Summary
                                 // The summary mail is built and sent after the main mail of this
-                                // request, whatever the main mail's outcome was. Its Status update
-                                // runs later and replaces the value written for the main mail.
+                                // request, whatever the main mail's outcome was. Status follows the
+                                // main mail: the summary neither closes a request whose main mail
+                                // failed nor reopens one whose main mail went.
                                 if (Convert.ToInt32(drcEmail["IsSummary"]) == 1)
                                 {
                                     string strText_Summary = string.Empty, strText_Attachment_Summary = string.Empty, strLocalFileName_Summary = string.Empty;
@@ -1861,15 +1871,15 @@ namespace QuickSMSSync
                                                 #endregion
                                             }
                                         }
-                                        else
+                                        else if (blnMainSent)
                                         {
-                                            // No summary rows were returned, so the request is
-                                            // marked done without a summary mail.
+                                            // No summary rows were returned, so a request whose
+                                            // main mail went is marked done without a summary mail.
                                             strSQL = "Update EmailStatus Set Status = '1' Where EmailStatusId = " + Convert.ToString(drcEmail["EmailStatusId"]);
                                             DBHelper.ExecuteNonQuery(strSQL, strConnection, strDBConfiguration);
                                         }
                                     }
-                                    catch { }
+                                    catch { strText_Summary = string.Empty; strText_Attachment_Summary = string.Empty; }
                                     #endregion
 
                                     if (!string.IsNullOrEmpty(strText_Summary) || !string.IsNullOrEmpty(strText_Attachment_Summary))
@@ -1900,12 +1910,12 @@ namespace QuickSMSSync
                                                             "Field Reports - MFS - Status Report - Summary - " + Convert.ToString(drcEmail["PostTypeName"]) + " - " + strISTTime,
                                                             strText_Summary.ToString(), sSMTPServer_IxvoTix, iSMTPPort_IxvoTix, sSMTPUserName_IxvoTix, sSMTPPassword_IxvoTix, blnEnableSSL_IxvoTix, string.Empty, ref strErrorMessage);
                                             }
-                                            if (blnSendMail)
+                                            if (blnSendMail && blnMainSent)
                                             {
                                                 strSQL = "Update EmailStatus Set Status = '1' Where EmailStatusId = " + Convert.ToString(drcEmail["EmailStatusId"]);
                                                 DBHelper.ExecuteNonQuery(strSQL, strConnection, strDBConfiguration);
                                             }
-                                            else
+                                            else if (!blnMainSent)
                                             {
                                                 strSQL = "Update EmailStatus Set Status = '0' Where EmailStatusId = " + Convert.ToString(drcEmail["EmailStatusId"]);
                                                 DBHelper.ExecuteNonQuery(strSQL, strConnection, strDBConfiguration);
@@ -2133,14 +2143,14 @@ namespace QuickSMSSync
                                                         fileName1Thumbnail = @"C:\HostingSpaces\tenant\mfs.fieldreports.example\wwwroot\WebService\Thumbnail\" + Path.GetFileName(fileName1);
                                                         if (!File.Exists(fileName1Thumbnail))
                                                         {
-                                                            Image image1 = Image.FromFile(fileName1);
-                                                            Image thumb1 = ResizeImage(image1, 150, 150, true);
-                                                            SavePNG(fileName1Thumbnail, thumb1, Convert.ToString(drcRecord["InTime"]));
+                                                            using (Image image1 = Image.FromFile(fileName1))
+                                                            using (Image thumb1 = ResizeImage(image1, 150, 150, true))
+                                                                SavePNG(fileName1Thumbnail, thumb1, Convert.ToString(drcRecord["InTime"]));
                                                         }
                                                         fileName1Thumbnail = fileName1Thumbnail.Replace(@"C:\HostingSpaces\tenant\mfs.fieldreports.example\wwwroot\WebService\Thumbnail\", "http://mfs.fieldreports.example/webservice/Thumbnail/");
                                                     }
                                                 }
-                                                catch { }
+                                                catch { fileName1Thumbnail = string.Empty; }
 
                                                 try
                                                 {
@@ -2151,14 +2161,14 @@ namespace QuickSMSSync
                                                         fileName2Thumbnail = @"C:\HostingSpaces\tenant\mfs.fieldreports.example\wwwroot\WebService\Thumbnail\" + Path.GetFileName(fileName2);
                                                         if (!File.Exists(fileName2Thumbnail))
                                                         {
-                                                            Image image2 = Image.FromFile(fileName2);
-                                                            Image thumb2 = ResizeImage(image2, 150, 150, true);
-                                                            SavePNG(fileName2Thumbnail, thumb2, Convert.ToString(drcRecord["MidDay"]));
+                                                            using (Image image2 = Image.FromFile(fileName2))
+                                                            using (Image thumb2 = ResizeImage(image2, 150, 150, true))
+                                                                SavePNG(fileName2Thumbnail, thumb2, Convert.ToString(drcRecord["MidDay"]));
                                                         }
                                                         fileName2Thumbnail = fileName2Thumbnail.Replace(@"C:\HostingSpaces\tenant\mfs.fieldreports.example\wwwroot\WebService\Thumbnail\", "http://mfs.fieldreports.example/webservice/Thumbnail/");
                                                     }
                                                 }
-                                                catch { }
+                                                catch { fileName2Thumbnail = string.Empty; }
 
                                                 try
                                                 {
@@ -2169,14 +2179,14 @@ namespace QuickSMSSync
                                                         fileName3Thumbnail = @"C:\HostingSpaces\tenant\mfs.fieldreports.example\wwwroot\WebService\Thumbnail\" + Path.GetFileName(fileName3);
                                                         if (!File.Exists(fileName3Thumbnail))
                                                         {
-                                                            Image image3 = Image.FromFile(fileName3);
-                                                            Image thumb3 = ResizeImage(image3, 150, 150, true);
-                                                            SavePNG(fileName3Thumbnail, thumb3, Convert.ToString(drcRecord["OutTime"]));
+                                                            using (Image image3 = Image.FromFile(fileName3))
+                                                            using (Image thumb3 = ResizeImage(image3, 150, 150, true))
+                                                                SavePNG(fileName3Thumbnail, thumb3, Convert.ToString(drcRecord["OutTime"]));
                                                         }
                                                         fileName3Thumbnail = fileName3Thumbnail.Replace(@"C:\HostingSpaces\tenant\mfs.fieldreports.example\wwwroot\WebService\Thumbnail\", "http://mfs.fieldreports.example/webservice/Thumbnail/");
                                                     }
                                                 }
-                                                catch { }
+                                                catch { fileName3Thumbnail = string.Empty; }
 
                                                 strText = strText + "<td>";
                                                 strText += "<img src='" + fileName1Thumbnail + "' width='150px' height='150px' alt=''>";
@@ -2388,14 +2398,14 @@ namespace QuickSMSSync
                                                         fileName1Thumbnail = @"C:\HostingSpaces\tenant\mfs.fieldreports.example\wwwroot\WebService\Thumbnail\" + Path.GetFileName(fileName1);
                                                         if (!File.Exists(fileName1Thumbnail))
                                                         {
-                                                            Image image1 = Image.FromFile(fileName1);
-                                                            Image thumb1 = ResizeImage(image1, 150, 150, true);
-                                                            SavePNG(fileName1Thumbnail, thumb1, Convert.ToString(drcRecord["InTime"]));
+                                                            using (Image image1 = Image.FromFile(fileName1))
+                                                            using (Image thumb1 = ResizeImage(image1, 150, 150, true))
+                                                                SavePNG(fileName1Thumbnail, thumb1, Convert.ToString(drcRecord["InTime"]));
                                                         }
                                                         fileName1Thumbnail = fileName1Thumbnail.Replace(@"C:\HostingSpaces\tenant\mfs.fieldreports.example\wwwroot\WebService\Thumbnail\", "http://mfs.fieldreports.example/webservice/Thumbnail/");
                                                     }
                                                 }
-                                                catch { }
+                                                catch { fileName1Thumbnail = string.Empty; }
 
                                                 try
                                                 {
@@ -2406,14 +2416,14 @@ namespace QuickSMSSync
                                                         fileName2Thumbnail = @"C:\HostingSpaces\tenant\mfs.fieldreports.example\wwwroot\WebService\Thumbnail\" + Path.GetFileName(fileName2);
                                                         if (!File.Exists(fileName2Thumbnail))
                                                         {
-                                                            Image image2 = Image.FromFile(fileName2);
-                                                            Image thumb2 = ResizeImage(image2, 150, 150, true);
-                                                            SavePNG(fileName2Thumbnail, thumb2, Convert.ToString(drcRecord["MidDay"]));
+                                                            using (Image image2 = Image.FromFile(fileName2))
+                                                            using (Image thumb2 = ResizeImage(image2, 150, 150, true))
+                                                                SavePNG(fileName2Thumbnail, thumb2, Convert.ToString(drcRecord["MidDay"]));
                                                         }
                                                         fileName2Thumbnail = fileName2Thumbnail.Replace(@"C:\HostingSpaces\tenant\mfs.fieldreports.example\wwwroot\WebService\Thumbnail\", "http://mfs.fieldreports.example/webservice/Thumbnail/");
                                                     }
                                                 }
-                                                catch { }
+                                                catch { fileName2Thumbnail = string.Empty; }
 
                                                 try
                                                 {
@@ -2424,14 +2434,14 @@ namespace QuickSMSSync
                                                         fileName3Thumbnail = @"C:\HostingSpaces\tenant\mfs.fieldreports.example\wwwroot\WebService\Thumbnail\" + Path.GetFileName(fileName3);
                                                         if (!File.Exists(fileName3Thumbnail))
                                                         {
-                                                            Image image3 = Image.FromFile(fileName3);
-                                                            Image thumb3 = ResizeImage(image3, 150, 150, true);
-                                                            SavePNG(fileName3Thumbnail, thumb3, Convert.ToString(drcRecord["OutTime"]));
+                                                            using (Image image3 = Image.FromFile(fileName3))
+                                                            using (Image thumb3 = ResizeImage(image3, 150, 150, true))
+                                                                SavePNG(fileName3Thumbnail, thumb3, Convert.ToString(drcRecord["OutTime"]));
                                                         }
                                                         fileName3Thumbnail = fileName3Thumbnail.Replace(@"C:\HostingSpaces\tenant\mfs.fieldreports.example\wwwroot\WebService\Thumbnail\", "http://mfs.fieldreports.example/webservice/Thumbnail/");
                                                     }
                                                 }
-                                                catch { }
+                                                catch { fileName3Thumbnail = string.Empty; }
 
                                                 strText = strText + "<td>";
                                                 strText += "<img src='" + fileName1Thumbnail + "' width='150px' height='150px' alt=''>";
@@ -2453,9 +2463,10 @@ namespace QuickSMSSync
                                         // done without a mail.
                                         strSQL = "Update EmailStatus Set Status = '1' Where EmailStatusId = " + Convert.ToString(drcEmail["EmailStatusId"]);
                                         DBHelper.ExecuteNonQuery(strSQL, strConnection, strDBConfiguration);
+                                        blnMainSent = true;
                                     }
                                 }
-                                catch { }
+                                catch { strText = string.Empty; strText_Attachment = string.Empty; }
 
                                 if (!string.IsNullOrEmpty(strText) || !string.IsNullOrEmpty(strText_Attachment))
                                 {
@@ -2490,6 +2501,7 @@ namespace QuickSMSSync
                                         {
                                             strSQL = "Update EmailStatus Set Status = '1' Where EmailStatusId = " + Convert.ToString(drcEmail["EmailStatusId"]);
                                             DBHelper.ExecuteNonQuery(strSQL, strConnection, strDBConfiguration);
+                                            blnMainSent = true;
                                         }
                                         else
                                         {
@@ -2502,8 +2514,9 @@ namespace QuickSMSSync
 
                                 #region Email - Summary
                                 // The summary mail is built and sent after the main mail of this
-                                // request, whatever the main mail's outcome was. Its Status update
-                                // runs later and replaces the value written for the main mail.
+                                // request, whatever the main mail's outcome was. Status follows the
+                                // main mail: the summary neither closes a request whose main mail
+                                // failed nor reopens one whose main mail went.
                                 if (Convert.ToInt32(drcEmail["IsSummary"]) == 1)
                                 {
                                     string strText_Summary = string.Empty, strText_Attachment_Summary = string.Empty, strLocalFileName_Summary = string.Empty;
@@ -2781,13 +2794,13 @@ namespace QuickSMSSync
                                                 #endregion
                                             }
                                         }
-                                        else
+                                        else if (blnMainSent)
                                         {
                                             strSQL = "Update EmailStatus Set Status = '1' Where EmailStatusId = " + Convert.ToString(drcEmail["EmailStatusId"]);
                                             DBHelper.ExecuteNonQuery(strSQL, strConnection, strDBConfiguration);
                                         }
                                     }
-                                    catch { }
+                                    catch { strText_Summary = string.Empty; strText_Attachment_Summary = string.Empty; }
                                     #endregion
 
                                     if (!string.IsNullOrEmpty(strText_Summary) || !string.IsNullOrEmpty(strText_Attachment_Summary))
@@ -2818,12 +2831,12 @@ namespace QuickSMSSync
                                                             "Field Reports - MFS - Status Report - Summary - " + Convert.ToString(drcEmail["PostTypeName"]) + " - " + strISTTime,
                                                             strText_Summary.ToString(), sSMTPServer_IxvoTix, iSMTPPort_IxvoTix, sSMTPUserName_IxvoTix, sSMTPPassword_IxvoTix, blnEnableSSL_IxvoTix, string.Empty, ref strErrorMessage);
                                             }
-                                            if (blnSendMail)
+                                            if (blnSendMail && blnMainSent)
                                             {
                                                 strSQL = "Update EmailStatus Set Status = '1' Where EmailStatusId = " + Convert.ToString(drcEmail["EmailStatusId"]);
                                                 DBHelper.ExecuteNonQuery(strSQL, strConnection, strDBConfiguration);
                                             }
-                                            else
+                                            else if (!blnMainSent)
                                             {
                                                 strSQL = "Update EmailStatus Set Status = '0' Where EmailStatusId = " + Convert.ToString(drcEmail["EmailStatusId"]);
                                                 DBHelper.ExecuteNonQuery(strSQL, strConnection, strDBConfiguration);

@@ -36,7 +36,7 @@ namespace QuickSMSSync
                     // The whole folder is emptied at the start of each pass. Any HTML file left
                     // here is treated as disposable, and the catch ignores a locked or missing
                     // file.
-                    string DumpPath = "C:\\HostingSpaces\\brightmark\\mfs.brightmark.example\\wwwroot\\WebService\\HTML";
+                    string DumpPath = "C:\\HostingSpaces\\brightmark\\mfs.brightmark.example\\wwwroot\\WebService_Khichdi\\HTML";
                     if (Directory.Exists(DumpPath))
                     {
                         foreach (var v_File in Directory.GetFiles(DumpPath))
@@ -81,6 +81,7 @@ namespace QuickSMSSync
                         DataTable oDatatable_EveryDay_Agency = DBHelper.FillTable(sProvider, sDBConnection, sSQL_EveryDay_Agency);
                         if (oDatatable_EveryDay_Agency != null && oDatatable_EveryDay_Agency.Rows.Count>0)
                         {
+                            bool blnAgencyFailed = false;
                             for (int iCount_EveryDay_Agency = 0; iCount_EveryDay_Agency < oDatatable_EveryDay_Agency.Rows.Count; iCount_EveryDay_Agency++)
                             {
                                 string sEMailBody_EveryDay_Agency = string.Empty;
@@ -265,15 +266,15 @@ namespace QuickSMSSync
                                                 // changed source photo keeps its old thumbnail.
                                                 if (!File.Exists(sThumbnailPath))
                                                 {
-                                                    Image img = Image.FromFile(sInTimeThumbnail);
                                                     // The thumbnail fits within 150x150. The boolean
                                                     // argument is passed the same way at every call
                                                     // site.
-                                                    Image imgNew = ResizeImage(img, 150, 150, true);
                                                     // The row's InTime text is passed with the
                                                     // thumbnail. Each photo slot passes the time that
                                                     // belongs to it.
-                                                    SavePNG(sThumbnailPath, imgNew, Convert.ToString(oDataRow["InTime"]));
+                                                    using (Image img = Image.FromFile(sInTimeThumbnail))
+                                                    using (Image imgNew = ResizeImage(img, 150, 150, true))
+                                                        SavePNG(sThumbnailPath, imgNew, Convert.ToString(oDataRow["InTime"]));
                                                 }
 
                                                 // Turns the local thumbnail path back into a web
@@ -281,14 +282,12 @@ namespace QuickSMSSync
                                                 // embedding it. Recipients need access to that host
                                                 // to see the picture.
                                                 sThumbnailPath = sThumbnailPath.Replace(@"C:\HostingSpaces\brightmark\mfs.brightmark.example\wwwroot\WebService_Khichdi\Thumbnail\", @"http://mfs.brightmark.example/webservice_khichdi/Thumbnail/");
-                                                // On any failure before this line, the variable
-                                                // keeps the earlier value: empty, or the converted
-                                                // local PostPics path if the failure came after the
-                                                // first Replace.
+                                                // On any failure before this line, the catch
+                                                // empties the variable, so the cell gets an empty src.
                                                 sInTimeThumbnail = sThumbnailPath;
                                             }
                                         }
-                                        catch { }
+                                        catch { sInTimeThumbnail = string.Empty; }
 
                                         try
                                         {
@@ -301,16 +300,16 @@ namespace QuickSMSSync
 
                                                 if (!File.Exists(sThumbnailPath))
                                                 {
-                                                    Image img = Image.FromFile(sMidTimeThumbnail);
-                                                    Image imgNew = ResizeImage(img, 150, 150, true);
-                                                    SavePNG(sThumbnailPath, imgNew, Convert.ToString(oDataRow["MidDay"]));
+                                                    using (Image img = Image.FromFile(sMidTimeThumbnail))
+                                                    using (Image imgNew = ResizeImage(img, 150, 150, true))
+                                                        SavePNG(sThumbnailPath, imgNew, Convert.ToString(oDataRow["MidDay"]));
                                                 }
 
                                                 sThumbnailPath = sThumbnailPath.Replace(@"C:\HostingSpaces\brightmark\mfs.brightmark.example\wwwroot\WebService_Khichdi\Thumbnail\", @"http://mfs.brightmark.example/webservice_khichdi/Thumbnail/");
                                                 sMidTimeThumbnail = sThumbnailPath;
                                             }
                                         }
-                                        catch { }
+                                        catch { sMidTimeThumbnail = string.Empty; }
 
                                         try
                                         {
@@ -323,16 +322,16 @@ namespace QuickSMSSync
 
                                                 if (!File.Exists(sThumbnailPath))
                                                 {
-                                                    Image img = Image.FromFile(sOutTimeThumbnail);
-                                                    Image imgNew = ResizeImage(img, 150, 150, true);
-                                                    SavePNG(sThumbnailPath, imgNew, Convert.ToString(oDataRow["OutTime"]));
+                                                    using (Image img = Image.FromFile(sOutTimeThumbnail))
+                                                    using (Image imgNew = ResizeImage(img, 150, 150, true))
+                                                        SavePNG(sThumbnailPath, imgNew, Convert.ToString(oDataRow["OutTime"]));
                                                 }
 
                                                 sThumbnailPath = sThumbnailPath.Replace(@"C:\HostingSpaces\brightmark\mfs.brightmark.example\wwwroot\WebService_Khichdi\Thumbnail\", @"http://mfs.brightmark.example/webservice_khichdi/Thumbnail/");
                                                 sOutTimeThumbnail = sThumbnailPath;
                                             }
                                         }
-                                        catch { }
+                                        catch { sOutTimeThumbnail = string.Empty; }
                                         #endregion
 
                                         sEMailBody_EveryDay_Agency += "<td>";
@@ -389,12 +388,11 @@ namespace QuickSMSSync
                                                     string.Empty,
                                                     ref sMessage_EveryDay_Agency))
                                         {
-                                            // IsSent is set to 1 as soon as any one agency's mail
-                                            // for this day succeeds. The agency query is still
-                                            // keyed on tblEmail_Sent, though, so an agency that
-                                            // failed keeps coming back only while this day row is
-                                            // still selected with IsSent = 0.
-                                            sSQL = "Update tblEmail_EveryDay_Khichdi Set IsSent = 1 Where EveryDayId = " + Convert.ToInt32(oDatatable.Rows[iCount_Everyday]["EveryDayId"]);
+                                            // IsSent is set to 1 on a success unless an earlier
+                                            // agency of this day failed in this pass. An agency
+                                            // that failed keeps coming back only while this day
+                                            // row is still selected with IsSent = 0.
+                                            sSQL = "Update tblEmail_EveryDay_Khichdi Set IsSent = " + (blnAgencyFailed ? 0 : 1) + " Where EveryDayId = " + Convert.ToInt32(oDatatable.Rows[iCount_Everyday]["EveryDayId"]);
                                             DBHelper.ExecuteNonQuery(sSQL, sDBConnection, sProvider);
 
                                             sSQL = "Insert Into tblEmail_Sent (EveryDayId, AgencyId) Values (" + Convert.ToInt32(oDatatable.Rows[iCount_Everyday]["EveryDayId"]) + ", " + Convert.ToInt32(oDatatable_EveryDay_Agency.Rows[iCount_EveryDay_Agency]["AgencyId"]) + ")";
@@ -407,6 +405,7 @@ namespace QuickSMSSync
                                             // left join and is picked again on the next pass.
                                             sSQL = "Update tblEmail_EveryDay_Khichdi Set IsSent = 0 Where EveryDayId = " + Convert.ToInt32(oDatatable.Rows[iCount_Everyday]["EveryDayId"]);
                                             DBHelper.ExecuteNonQuery(sSQL, sDBConnection, sProvider);
+                                            blnAgencyFailed = true;
                                         }
                                     }
                                     catch { }
@@ -447,6 +446,7 @@ namespace QuickSMSSync
                         DataTable oDatatable_EveryDay_Agency = DBHelper.FillTable(sProvider, sDBConnection, sSQL_EveryDay_Agency);
                         if (oDatatable_EveryDay_Agency != null && oDatatable_EveryDay_Agency.Rows.Count > 0)
                         {
+                            bool blnAgencyFailed = false;
                             for (int iCount_EveryDay_Agency = 0; iCount_EveryDay_Agency < oDatatable_EveryDay_Agency.Rows.Count; iCount_EveryDay_Agency++)
                             {
                                 string sEMailBody_EveryDay_Agency = string.Empty;
@@ -573,10 +573,10 @@ namespace QuickSMSSync
                                                     ref sMessage_EveryDay_Agency))
                                         {
                                             // IsAbsentSent works like IsSent in the attendance
-                                            // section. The flag is raised on the first success,
-                                            // while tblEmail_Absent decides which agencies are
-                                            // still pending.
-                                            sSQL = "Update tblEmail_EveryDay_Khichdi Set IsAbsentSent = 1 Where EveryDayId = " + Convert.ToInt32(oDatatable.Rows[iCount_Everyday]["EveryDayId"]);
+                                            // section. The flag is raised on a success unless an
+                                            // earlier agency failed, while tblEmail_Absent decides
+                                            // which agencies are still pending.
+                                            sSQL = "Update tblEmail_EveryDay_Khichdi Set IsAbsentSent = " + (blnAgencyFailed ? 0 : 1) + " Where EveryDayId = " + Convert.ToInt32(oDatatable.Rows[iCount_Everyday]["EveryDayId"]);
                                             DBHelper.ExecuteNonQuery(sSQL, sDBConnection, sProvider);
 
                                             sSQL = "Insert Into tblEmail_Absent (EveryDayId, AgencyId) Values (" + Convert.ToInt32(oDatatable.Rows[iCount_Everyday]["EveryDayId"]) + ", " + Convert.ToInt32(oDatatable_EveryDay_Agency.Rows[iCount_EveryDay_Agency]["AgencyId"]) + ")";
@@ -586,6 +586,7 @@ namespace QuickSMSSync
                                         {
                                             sSQL = "Update tblEmail_EveryDay_Khichdi Set IsAbsentSent = 0 Where EveryDayId = " + Convert.ToInt32(oDatatable.Rows[iCount_Everyday]["EveryDayId"]);
                                             DBHelper.ExecuteNonQuery(sSQL, sDBConnection, sProvider);
+                                            blnAgencyFailed = true;
                                         }
                                     }
                                     catch { }
@@ -624,6 +625,7 @@ namespace QuickSMSSync
                     {
                         foreach (DataRow drEmail in oDatatable_Email.Rows)
                         {
+                            bool blnMainSent = false;
                             int iCount_Atten = 0;
                             string sEMailBody_Campaign = string.Empty;
                             string sEMailBody_Campaign_Promoter = string.Empty;
@@ -757,6 +759,7 @@ namespace QuickSMSSync
                                         // retried.
                                         sSQL = "Update EmailStatus Set Status = '1' Where EmailStatusId = " + Convert.ToInt32(drEmail["EmailStatusId"]);
                                         DBHelper.ExecuteNonQuery(sSQL, sDBConnection, sProvider);
+                                        blnMainSent = true;
                                     }
                                 }
                                 else if (Convert.ToInt32(drEmail["Level"]) == 2)
@@ -880,6 +883,7 @@ namespace QuickSMSSync
                                     {
                                         sSQL = "Update EmailStatus Set Status = '1' Where EmailStatusId = " + Convert.ToInt32(drEmail["EmailStatusId"]);
                                         DBHelper.ExecuteNonQuery(sSQL, sDBConnection, sProvider);
+                                        blnMainSent = true;
                                     }
                                 }
                                 else if (Convert.ToInt32(drEmail["Level"]) == 3)
@@ -1064,15 +1068,15 @@ namespace QuickSMSSync
 
                                                         if (!File.Exists(tThumbnailPath_AllPost))
                                                         {
-                                                            Image img = Image.FromFile(sThumbnailPath_AllPost);
-                                                            Image imgNew = ResizeImage(img, 150, 150, true);
-                                                            SavePNG(tThumbnailPath_AllPost, imgNew, Convert.ToString(drCamp["PostTime"]));
+                                                            using (Image img = Image.FromFile(sThumbnailPath_AllPost))
+                                                            using (Image imgNew = ResizeImage(img, 150, 150, true))
+                                                                SavePNG(tThumbnailPath_AllPost, imgNew, Convert.ToString(drCamp["PostTime"]));
                                                         }
 
                                                         tThumbnailPath_AllPost = tThumbnailPath_AllPost.Replace(@"C:\HostingSpaces\brightmark\mfs.brightmark.example\wwwroot\WebService_Khichdi\Thumbnail\", @"http://mfs.brightmark.example/webservice_khichdi/Thumbnail/");
                                                     }
                                                 }
-                                                catch { }
+                                                catch { tThumbnailPath_AllPost = string.Empty; }
 
                                                 sEMailBody_Campaign_Promoter += "<td>";
                                                 sEMailBody_Campaign_Promoter += "<img src='" + tThumbnailPath_AllPost + "' width='150px' height='150px' alt=''>";
@@ -1249,15 +1253,15 @@ namespace QuickSMSSync
 
                                                         if (!File.Exists(tThumbnailPath_AllPost))
                                                         {
-                                                            Image img = Image.FromFile(sThumbnailPath_AllPost);
-                                                            Image imgNew = ResizeImage(img, 150, 150, true);
-                                                            SavePNG(tThumbnailPath_AllPost, imgNew, Convert.ToString(drCamp["PostTime"]));
+                                                            using (Image img = Image.FromFile(sThumbnailPath_AllPost))
+                                                            using (Image imgNew = ResizeImage(img, 150, 150, true))
+                                                                SavePNG(tThumbnailPath_AllPost, imgNew, Convert.ToString(drCamp["PostTime"]));
                                                         }
 
                                                         tThumbnailPath_AllPost = tThumbnailPath_AllPost.Replace(@"C:\HostingSpaces\brightmark\mfs.brightmark.example\wwwroot\WebService_Khichdi\Thumbnail\", @"http://mfs.brightmark.example/webservice_khichdi/Thumbnail/");
                                                     }
                                                 }
-                                                catch { }
+                                                catch { tThumbnailPath_AllPost = string.Empty; }
 
                                                 sEMailBody_Campaign += "<td>";
                                                 sEMailBody_Campaign += "<img src='" + tThumbnailPath_AllPost + "' width='150px' height='150px' alt=''>";
@@ -1271,10 +1275,11 @@ namespace QuickSMSSync
                                     {
                                         sSQL = "Update EmailStatus Set Status = '1' Where EmailStatusId = " + Convert.ToInt32(drEmail["EmailStatusId"]);
                                         DBHelper.ExecuteNonQuery(sSQL, sDBConnection, sProvider);
+                                        blnMainSent = true;
                                     }
                                 }
                             }
-                            catch { }
+                            catch { sEMailBody_Campaign = string.Empty; sEMailBody_Campaign_Promoter = string.Empty; }
 
                             // The main report is sent when either body part exists. With AttchType
                             // 1, the body holds only the criteria and description, and the table
@@ -1323,6 +1328,7 @@ namespace QuickSMSSync
                                     {
                                         sSQL = "Update EmailStatus Set Status = '1' Where EmailStatusId = " + Convert.ToInt32(drEmail["EmailStatusId"]);
                                         DBHelper.ExecuteNonQuery(sSQL, sDBConnection, sProvider);
+                                        blnMainSent = true;
                                     }
                                     else
                                     {
@@ -1336,7 +1342,7 @@ namespace QuickSMSSync
 
                             #region Post Summary Email
                             // The summary runs for every queued row with IsSummary = 1, whether or
-                            // not the main report was sent.
+                            // not the main report was sent; Status follows the main report.
                             if (Convert.ToInt32(drEmail["IsSummary"]) == 1)
                             {
                                 string sEMailBody_Summary = string.Empty;
@@ -1608,15 +1614,15 @@ namespace QuickSMSSync
                                             sEMailBody_Summary += "</Table>";
                                         }
                                     }
-                                    else
+                                    else if (blnMainSent)
                                     {
-                                        // With no summary data, the row is marked done here, even
-                                        // if the main report set it back to 0 after a failed send.
+                                        // With no summary data, the row is marked done here when
+                                        // the main report went.
                                         sSQL = "Update EmailStatus Set Status = '1' Where EmailStatusId = " + Convert.ToInt32(drEmail["EmailStatusId"]);
                                         DBHelper.ExecuteNonQuery(sSQL, sDBConnection, sProvider);
                                     }
                                 }
-                                catch { }
+                                catch { sEMailBody_Summary = string.Empty; sEMailBody_Summary_Promoter = string.Empty; }
 
                                 if (!String.IsNullOrEmpty(sEMailBody_Summary) || !String.IsNullOrEmpty(sEMailBody_Summary_Promoter))
                                 {
@@ -1654,15 +1660,14 @@ namespace QuickSMSSync
                                                         ref sMessage_Summary);
                                         }
 
-                                        if (blnStatus_Summary)
+                                        if (blnStatus_Summary && blnMainSent)
                                         {
-                                            // The summary result overwrites the Status that the
-                                            // main report wrote, so the final Status reflects the
-                                            // summary send.
+                                            // The summary result neither closes a row whose main
+                                            // report failed nor reopens one whose main report went.
                                             sSQL = "Update EmailStatus Set Status = '1' Where EmailStatusId = " + Convert.ToInt32(drEmail["EmailStatusId"]);
                                             DBHelper.ExecuteNonQuery(sSQL, sDBConnection, sProvider);
                                         }
-                                        else
+                                        else if (!blnMainSent)
                                         {
                                             sSQL = "Update EmailStatus Set Status = '0' Where EmailStatusId = " + Convert.ToInt32(drEmail["EmailStatusId"]);
                                             DBHelper.ExecuteNonQuery(sSQL, sDBConnection, sProvider);

@@ -96,6 +96,7 @@ namespace QuickSMSSync
                         {
                             // Each agency gets its own report and email; a failure for one agency
                             // does not stop the others.
+                            bool blnAgencyFailed = false;
                             for (int x = 0; x < dtEmail.Rows.Count; x++)
                             {
                                 #region Get HTML From DB
@@ -308,19 +309,17 @@ namespace QuickSMSSync
                                                 // Thumbnails are cached on disk across runs and
                                                 // across reports, and an existing file is reused
                                                 // without comparing it to the photo. If loading,
-                                                // resizing or saving below throws, the catch leaves
-                                                // this variable holding the local disk path assigned
-                                                // above. That disk path, not a URL, is then what
-                                                // goes into the img tag.
+                                                // resizing or saving below throws, the catch empties
+                                                // this variable, so the img tag gets an empty src
+                                                // rather than the local disk path assigned above.
                                                 if (!File.Exists(sInTime_Thumbnail))
                                                 {
-                                                    Image objImage = Image.FromFile(sInTime_AttchmentPath);
-                                                    Image objThumbnail = ResizeImage(objImage, 150, 150, true);
-
                                                     // Runs only when no thumbnail exists yet, so a later
                                                     // change to the InTime text does not reach a
                                                     // thumbnail already on disk.
-                                                    SavePNG(sInTime_Thumbnail, objThumbnail, Convert.ToString(dr["InTime"]));
+                                                    using (Image objImage = Image.FromFile(sInTime_AttchmentPath))
+                                                    using (Image objThumbnail = ResizeImage(objImage, 150, 150, true))
+                                                        SavePNG(sInTime_Thumbnail, objThumbnail, Convert.ToString(dr["InTime"]));
                                                 }
 
                                                 // The mail links to the thumbnail by URL rather than
@@ -331,6 +330,7 @@ namespace QuickSMSSync
                                         }
                                         catch
                                         {
+                                            sInTime_Thumbnail = string.Empty;
                                         }
 
                                         #endregion In Time Image
@@ -351,10 +351,9 @@ namespace QuickSMSSync
 
                                                 if (!File.Exists(sMidDay_Thumbnail))
                                                 {
-                                                    Image objImage = Image.FromFile(sMidDay_AttchmentPath);
-                                                    Image objThumbnail = ResizeImage(objImage, 150, 150, true);
-
-                                                    SavePNG(sMidDay_Thumbnail, objThumbnail, Convert.ToString(dr["MidDay"]));
+                                                    using (Image objImage = Image.FromFile(sMidDay_AttchmentPath))
+                                                    using (Image objThumbnail = ResizeImage(objImage, 150, 150, true))
+                                                        SavePNG(sMidDay_Thumbnail, objThumbnail, Convert.ToString(dr["MidDay"]));
                                                 }
 
                                                 sMidDay_Thumbnail = sMidDay_Thumbnail.Replace("C:\\HostingSpaces\\contoso\\foodapp.contoso-merch.example\\wwwroot\\WebService\\Thumbnail\\", "http://foodapp.contoso-merch.example/webservice/Thumbnail/");
@@ -362,6 +361,7 @@ namespace QuickSMSSync
                                         }
                                         catch
                                         {
+                                            sMidDay_Thumbnail = string.Empty;
                                         }
 
                                         #endregion MidDay Image
@@ -382,10 +382,9 @@ namespace QuickSMSSync
 
                                                 if (!File.Exists(sOutTime_Thumbnail))
                                                 {
-                                                    Image objImage = Image.FromFile(sOutTime_AttchmentPath);
-                                                    Image objThumbnail = ResizeImage(objImage, 150, 150, true);
-
-                                                    SavePNG(sOutTime_Thumbnail, objThumbnail, Convert.ToString(dr["OutTime"]));
+                                                    using (Image objImage = Image.FromFile(sOutTime_AttchmentPath))
+                                                    using (Image objThumbnail = ResizeImage(objImage, 150, 150, true))
+                                                        SavePNG(sOutTime_Thumbnail, objThumbnail, Convert.ToString(dr["OutTime"]));
                                                 }
 
                                                 sOutTime_Thumbnail = sOutTime_Thumbnail.Replace("C:\\HostingSpaces\\contoso\\foodapp.contoso-merch.example\\wwwroot\\WebService\\Thumbnail\\", "http://foodapp.contoso-merch.example/webservice/Thumbnail/");
@@ -393,6 +392,7 @@ namespace QuickSMSSync
                                         }
                                         catch
                                         {
+                                            sOutTime_Thumbnail = string.Empty;
                                         }
 
                                         #endregion Out Time Image
@@ -444,15 +444,14 @@ namespace QuickSMSSync
                                                                         );
                                             if (bEmailSent)
                                             {
-                                                // IsSent is set after each successful agency and
-                                                // cleared after each failed one, so after the loop
-                                                // it holds the result of the last agency that
-                                                // reached SendMail. If a later agency fails after an
-                                                // earlier one succeeded, the day is selected again
-                                                // on the next run. Agencies already recorded in
-                                                // tblEmail_Sent are then skipped, and only the rest
-                                                // are retried.
-                                                sQuery = "Update tblEmail_EveryDay Set IsSent = 1 Where EveryDayId = " + Convert.ToString(dt.Rows[i]["EveryDayId"]) + "";
+                                                // IsSent is set after each successful agency unless
+                                                // an earlier one of this day failed, and cleared
+                                                // after each failed one, so after the loop it is 1
+                                                // only when no agency failed. Otherwise the day is
+                                                // selected again on the next run. Agencies already
+                                                // recorded in tblEmail_Sent are then skipped, and
+                                                // only the rest are retried.
+                                                sQuery = "Update tblEmail_EveryDay Set IsSent = " + (blnAgencyFailed ? 0 : 1) + " Where EveryDayId = " + Convert.ToString(dt.Rows[i]["EveryDayId"]) + "";
                                                 DBHelper.ExecuteNonQuery(sQuery, sConnectionString, sProvider);
 
                                                 sQuery = "Insert Into tblEmail_Sent (EveryDayId, AgencyId) Values (" + Convert.ToString(dt.Rows[i]["EveryDayId"]) + ", " + Convert.ToString(dtEmail.Rows[x]["AgencyId"]) + ")";
@@ -465,6 +464,7 @@ namespace QuickSMSSync
                                                 // this same loop had already set it to 1.
                                                 sQuery = "Update tblEmail_EveryDay Set IsSent = 0 Where EveryDayId = " + Convert.ToString(dt.Rows[i]["EveryDayId"]) + "";
                                                 DBHelper.ExecuteNonQuery(sQuery, sConnectionString, sProvider);
+                                                blnAgencyFailed = true;
                                             }
                                         }
                                         catch
@@ -516,6 +516,7 @@ namespace QuickSMSSync
                         dtEmail = DBHelper.FillTable(sProvider, sConnectionString, sQuery);
                         if (dtEmail != null && dtEmail.Rows.Count > 0)
                         {
+                            bool blnAgencyFailed = false;
                             for (int x = 0; x < dtEmail.Rows.Count; x++)
                             {
                                 #region Get HTML From DB
@@ -659,10 +660,9 @@ namespace QuickSMSSync
                                                                         );
                                             if (bEmailSent)
                                             {
-                                                // As with IsSent, IsAbsentSent ends up holding the
-                                                // result of the last agency that reached SendMail in
-                                                // this loop.
-                                                sQuery = "Update tblEmail_EveryDay Set IsAbsentSent = 1 Where EveryDayId = " + Convert.ToString(dt.Rows[i]["EveryDayId"]) + "";
+                                                // As with IsSent, IsAbsentSent ends up 1 only when no
+                                                // agency that reached SendMail in this loop failed.
+                                                sQuery = "Update tblEmail_EveryDay Set IsAbsentSent = " + (blnAgencyFailed ? 0 : 1) + " Where EveryDayId = " + Convert.ToString(dt.Rows[i]["EveryDayId"]) + "";
                                                 DBHelper.ExecuteNonQuery(sQuery, sConnectionString, sProvider);
 
                                                 sQuery = "Insert Into tblEmail_Absent (EveryDayId, AgencyId) Values (" + Convert.ToString(dt.Rows[i]["EveryDayId"]) + ", " + Convert.ToString(dtEmail.Rows[x]["AgencyId"]) + ")";
@@ -676,6 +676,7 @@ namespace QuickSMSSync
                                                 // tblEmail_Absent are skipped on that run.
                                                 sQuery = "Update tblEmail_EveryDay Set IsAbsentSent = 0 Where EveryDayId = " + Convert.ToString(dt.Rows[i]["EveryDayId"]) + "";
                                                 DBHelper.ExecuteNonQuery(sQuery, sConnectionString, sProvider);
+                                                blnAgencyFailed = true;
                                             }
                                         }
                                         catch
@@ -893,7 +894,7 @@ namespace QuickSMSSync
                                         {
                                             // Same path mapping and cache as the attendance
                                             // photos. A failure after the thumbnail path is
-                                            // assigned leaves the local disk path in the img tag.
+                                            // assigned leaves the img tag with an empty src.
                                             if (!string.IsNullOrEmpty(Convert.ToString(dri["PostPhoto1"])))
                                             {
                                                 sAttchmentPath = Convert.ToString(dri["PostPhoto1"]);
@@ -903,10 +904,9 @@ namespace QuickSMSSync
 
                                                 if (!File.Exists(sThubmnailPath))
                                                 {
-                                                    Image objImage = Image.FromFile(sAttchmentPath);
-                                                    Image objThumbnail = ResizeImage(objImage, 150, 150, true);
-
-                                                    SavePNG(sThubmnailPath, objThumbnail, Convert.ToString(dri["CreatedOn"]));
+                                                    using (Image objImage = Image.FromFile(sAttchmentPath))
+                                                    using (Image objThumbnail = ResizeImage(objImage, 150, 150, true))
+                                                        SavePNG(sThubmnailPath, objThumbnail, Convert.ToString(dri["CreatedOn"]));
                                                 }
 
                                                 sThubmnailPath = sThubmnailPath.Replace("C:\\HostingSpaces\\contoso\\foodapp.contoso-merch.example\\wwwroot\\WebService\\Thumbnail\\", "http://foodapp.contoso-merch.example/webservice/Thumbnail/");
@@ -914,6 +914,7 @@ namespace QuickSMSSync
                                         }
                                         catch
                                         {
+                                            sThubmnailPath = string.Empty;
                                         }
 
                                         sHTMLReport = sHTMLReport + "<td>";
@@ -1082,7 +1083,7 @@ namespace QuickSMSSync
                                         {
                                             // Same path mapping and cache as the attendance
                                             // photos. A failure after the thumbnail path is
-                                            // assigned leaves the local disk path in the img tag.
+                                            // assigned leaves the img tag with an empty src.
                                             if (!string.IsNullOrEmpty(Convert.ToString(dri["PostPhoto1"])))
                                             {
                                                 sAttchmentPath = Convert.ToString(dri["PostPhoto1"]);
@@ -1092,10 +1093,9 @@ namespace QuickSMSSync
 
                                                 if (!File.Exists(sThubmnailPath))
                                                 {
-                                                    Image objImage = Image.FromFile(sAttchmentPath);
-                                                    Image objThumbnail = ResizeImage(objImage, 150, 150, true);
-
-                                                    SavePNG(sThubmnailPath, objThumbnail, Convert.ToString(dri["CreatedOn"]));
+                                                    using (Image objImage = Image.FromFile(sAttchmentPath))
+                                                    using (Image objThumbnail = ResizeImage(objImage, 150, 150, true))
+                                                        SavePNG(sThubmnailPath, objThumbnail, Convert.ToString(dri["CreatedOn"]));
                                                 }
 
                                                 sThubmnailPath = sThubmnailPath.Replace("C:\\HostingSpaces\\contoso\\foodapp.contoso-merch.example\\wwwroot\\WebService\\Thumbnail\\", "http://foodapp.contoso-merch.example/webservice/Thumbnail/");
@@ -1103,6 +1103,7 @@ namespace QuickSMSSync
                                         }
                                         catch
                                         {
+                                            sThubmnailPath = string.Empty;
                                         }
 
                                         sHTMLReport = sHTMLReport + "<td>";
@@ -1239,6 +1240,7 @@ namespace QuickSMSSync
                     {
                         foreach (DataRow dr in dt.Rows)
                         {
+                            bool blnMainSent = false;
                             // PromoterType 11 with Level 1 builds the city-wise table, and with
                             // Level 2 the promoter-wise table. Every other combination, including
                             // PromoterType 11 with any other Level, goes to Fetch All.
@@ -1458,6 +1460,7 @@ namespace QuickSMSSync
                                 }
                                 catch
                                 {
+                                    sHTMLReport = string.Empty; sHTMLReport_Attach = string.Empty;
                                 }
 
                                 // sHTMLReport_Attach is never filled in this branch, so only a
@@ -1866,10 +1869,12 @@ namespace QuickSMSSync
                                         // With no data the request is closed without sending.
                                         sSpEmail = "Update EmailStatus Set Status = '1' Where EmailStatusId = " + Convert.ToString(dr["EmailStatusId"]);
                                         DBHelper.ExecuteNonQuery(sSpEmail, sConnectionString, sProvider);
+                                        blnMainSent = true;
                                     }
                                 }
                                 catch
                                 {
+                                    sHTMLReport = string.Empty; sHTMLReport_Attach = string.Empty;
                                 }
 
                                 // sHTMLReport_Attach is never filled in this branch, so only a
@@ -1931,12 +1936,13 @@ namespace QuickSMSSync
                                                                         sAttchPath,
                                                                         ref sErrorDescription
                                                                         );
-                                        // Status may be changed again by the summary send below
-                                        // when IsSummary is 1.
+                                        // The summary send below, when IsSummary is 1, keeps
+                                        // this Status.
                                         if (isMsgSent)
                                         {
                                             sQuery = "Update EmailStatus Set Status = '1' Where EmailStatusId = " + Convert.ToString(dr["EmailStatusId"]);
                                             DBHelper.ExecuteNonQuery(sQuery, sConnectionString, sProvider);
+                                            blnMainSent = true;
                                         }
                                         else
                                         {
@@ -1950,7 +1956,7 @@ namespace QuickSMSSync
                                 }
 
                                 // Runs whether or not the main email above succeeded, and as a
-                                // separate email.
+                                // separate email; Status follows the main email.
                                 if (Convert.ToInt32(dr["IsSummary"]) == 1)
                                 {
                                     #region Summary
@@ -2271,17 +2277,17 @@ namespace QuickSMSSync
                                                 #endregion Create HTML For Email Body
                                             }
                                         }
-                                        else
+                                        else if (blnMainSent)
                                         {
-                                            // With no summary rows the request is closed here,
-                                            // whatever the outcome of the main email above. A '0'
-                                            // left by a failed main send is overwritten with '1'.
+                                            // With no summary rows the request is closed here
+                                            // when the main email above went.
                                             sSpEmail = "Update EmailStatus Set Status = '1' Where EmailStatusId = " + Convert.ToString(dr["EmailStatusId"]);
                                             DBHelper.ExecuteNonQuery(sSpEmail, sConnectionString, sProvider);
                                         }
                                     }
                                     catch
                                     {
+                                        sHTMLReport_Plain = string.Empty; sHTMLReport_Attach_Plain = string.Empty;
                                     }
 
                                     // Only one of the two strings is filled, depending on
@@ -2333,19 +2339,19 @@ namespace QuickSMSSync
                                                                                 ref sErrorDescription
                                                                                 );
                                             }
-                                            if (isMsgSent)
+                                            if (isMsgSent && blnMainSent)
                                             {
-                                                // Success closes the request, including the main
-                                                // report sent above.
+                                                // Success closes the request when the main report
+                                                // above went too.
                                                 sQuery = "Update EmailStatus Set Status = '1' Where EmailStatusId = " + Convert.ToString(dr["EmailStatusId"]);
                                                 DBHelper.ExecuteNonQuery(sQuery, sConnectionString, sProvider);
                                             }
-                                            else
+                                            else if (!blnMainSent)
                                             {
                                                 // Status is shared with the main email sent above. A
-                                                // summary failure sets it back to '0' even when the
-                                                // main email already went out, and the next run then
-                                                // builds and sends both emails again.
+                                                // summary failure leaves it at '1' when the main
+                                                // email already went out, so that one is not sent
+                                                // again.
                                                 sQuery = "Update EmailStatus Set Status = '0' Where EmailStatusId = " + Convert.ToString(dr["EmailStatusId"]);
                                                 DBHelper.ExecuteNonQuery(sQuery, sConnectionString, sProvider);
                                             }
@@ -2596,7 +2602,7 @@ namespace QuickSMSSync
                                                 try
                                                 {
                                                     // Same path mapping and cache as in the daily
-                                                    // attendance report, including the local path left
+                                                    // attendance report, including the empty src left
                                                     // in the cell when a later step throws.
                                                     if (!string.IsNullOrEmpty(Convert.ToString(dri["InTime_PostPhoto"])))
                                                     {
@@ -2607,10 +2613,9 @@ namespace QuickSMSSync
 
                                                         if (!File.Exists(sInTime_Thumbnail))
                                                         {
-                                                            Image objImage = Image.FromFile(sInTime_AttchmentPath);
-                                                            Image objThumbnail = ResizeImage(objImage, 150, 150, true);
-
-                                                            SavePNG(sInTime_Thumbnail, objThumbnail, Convert.ToString(dri["InTime"]));
+                                                            using (Image objImage = Image.FromFile(sInTime_AttchmentPath))
+                                                            using (Image objThumbnail = ResizeImage(objImage, 150, 150, true))
+                                                                SavePNG(sInTime_Thumbnail, objThumbnail, Convert.ToString(dri["InTime"]));
                                                         }
 
                                                         sInTime_Thumbnail = sInTime_Thumbnail.Replace("C:\\HostingSpaces\\contoso\\foodapp.contoso-merch.example\\wwwroot\\WebService\\Thumbnail\\", "http://foodapp.contoso-merch.example/webservice/Thumbnail/");
@@ -2618,6 +2623,7 @@ namespace QuickSMSSync
                                                 }
                                                 catch
                                                 {
+                                                    sInTime_Thumbnail = string.Empty;
                                                 }
 
                                                 #endregion In Time Image
@@ -2635,10 +2641,9 @@ namespace QuickSMSSync
 
                                                         if (!File.Exists(sMidDay_Thumbnail))
                                                         {
-                                                            Image objImage = Image.FromFile(sMidDay_AttchmentPath);
-                                                            Image objThumbnail = ResizeImage(objImage, 150, 150, true);
-
-                                                            SavePNG(sMidDay_Thumbnail, objThumbnail, Convert.ToString(dri["MidDay"]));
+                                                            using (Image objImage = Image.FromFile(sMidDay_AttchmentPath))
+                                                            using (Image objThumbnail = ResizeImage(objImage, 150, 150, true))
+                                                                SavePNG(sMidDay_Thumbnail, objThumbnail, Convert.ToString(dri["MidDay"]));
                                                         }
 
                                                         sMidDay_Thumbnail = sMidDay_Thumbnail.Replace("C:\\HostingSpaces\\contoso\\foodapp.contoso-merch.example\\wwwroot\\WebService\\Thumbnail\\", "http://foodapp.contoso-merch.example/webservice/Thumbnail/");
@@ -2646,6 +2651,7 @@ namespace QuickSMSSync
                                                 }
                                                 catch
                                                 {
+                                                    sMidDay_Thumbnail = string.Empty;
                                                 }
 
                                                 #endregion MidDay Image
@@ -2663,10 +2669,9 @@ namespace QuickSMSSync
 
                                                         if (!File.Exists(sOutTime_Thumbnail))
                                                         {
-                                                            Image objImage = Image.FromFile(sOutTime_AttchmentPath);
-                                                            Image objThumbnail = ResizeImage(objImage, 150, 150, true);
-
-                                                            SavePNG(sOutTime_Thumbnail, objThumbnail, Convert.ToString(dri["OutTime"]));
+                                                            using (Image objImage = Image.FromFile(sOutTime_AttchmentPath))
+                                                            using (Image objThumbnail = ResizeImage(objImage, 150, 150, true))
+                                                                SavePNG(sOutTime_Thumbnail, objThumbnail, Convert.ToString(dri["OutTime"]));
                                                         }
 
                                                         sOutTime_Thumbnail = sOutTime_Thumbnail.Replace("C:\\HostingSpaces\\contoso\\foodapp.contoso-merch.example\\wwwroot\\WebService\\Thumbnail\\", "http://foodapp.contoso-merch.example/webservice/Thumbnail/");
@@ -2674,6 +2679,7 @@ namespace QuickSMSSync
                                                 }
                                                 catch
                                                 {
+                                                    sOutTime_Thumbnail = string.Empty;
                                                 }
 
                                                 #endregion Out Time Image
@@ -2901,7 +2907,7 @@ namespace QuickSMSSync
                                                 try
                                                 {
                                                     // Same path mapping and cache as in the daily
-                                                    // attendance report, including the local path left
+                                                    // attendance report, including the empty src left
                                                     // in the cell when a later step throws.
                                                     if (!string.IsNullOrEmpty(Convert.ToString(dri["InTime_PostPhoto"])))
                                                     {
@@ -2912,10 +2918,9 @@ namespace QuickSMSSync
 
                                                         if (!File.Exists(sInTime_Thumbnail))
                                                         {
-                                                            Image objImage = Image.FromFile(sInTime_AttchmentPath);
-                                                            Image objThumbnail = ResizeImage(objImage, 150, 150, true);
-
-                                                            SavePNG(sInTime_Thumbnail, objThumbnail, Convert.ToString(dri["InTime"]));
+                                                            using (Image objImage = Image.FromFile(sInTime_AttchmentPath))
+                                                            using (Image objThumbnail = ResizeImage(objImage, 150, 150, true))
+                                                                SavePNG(sInTime_Thumbnail, objThumbnail, Convert.ToString(dri["InTime"]));
                                                         }
 
                                                         sInTime_Thumbnail = sInTime_Thumbnail.Replace("C:\\HostingSpaces\\contoso\\foodapp.contoso-merch.example\\wwwroot\\WebService\\Thumbnail\\", "http://foodapp.contoso-merch.example/webservice/Thumbnail/");
@@ -2923,6 +2928,7 @@ namespace QuickSMSSync
                                                 }
                                                 catch
                                                 {
+                                                    sInTime_Thumbnail = string.Empty;
                                                 }
 
                                                 #endregion In Time Image
@@ -2940,10 +2946,9 @@ namespace QuickSMSSync
 
                                                         if (!File.Exists(sMidDay_Thumbnail))
                                                         {
-                                                            Image objImage = Image.FromFile(sMidDay_AttchmentPath);
-                                                            Image objThumbnail = ResizeImage(objImage, 150, 150, true);
-
-                                                            SavePNG(sMidDay_Thumbnail, objThumbnail, Convert.ToString(dri["MidDay"]));
+                                                            using (Image objImage = Image.FromFile(sMidDay_AttchmentPath))
+                                                            using (Image objThumbnail = ResizeImage(objImage, 150, 150, true))
+                                                                SavePNG(sMidDay_Thumbnail, objThumbnail, Convert.ToString(dri["MidDay"]));
                                                         }
 
                                                         sMidDay_Thumbnail = sMidDay_Thumbnail.Replace("C:\\HostingSpaces\\contoso\\foodapp.contoso-merch.example\\wwwroot\\WebService\\Thumbnail\\", "http://foodapp.contoso-merch.example/webservice/Thumbnail/");
@@ -2951,6 +2956,7 @@ namespace QuickSMSSync
                                                 }
                                                 catch
                                                 {
+                                                    sMidDay_Thumbnail = string.Empty;
                                                 }
 
                                                 #endregion MidDay Image
@@ -2968,10 +2974,9 @@ namespace QuickSMSSync
 
                                                         if (!File.Exists(sOutTime_Thumbnail))
                                                         {
-                                                            Image objImage = Image.FromFile(sOutTime_AttchmentPath);
-                                                            Image objThumbnail = ResizeImage(objImage, 150, 150, true);
-
-                                                            SavePNG(sOutTime_Thumbnail, objThumbnail, Convert.ToString(dri["OutTime"]));
+                                                            using (Image objImage = Image.FromFile(sOutTime_AttchmentPath))
+                                                            using (Image objThumbnail = ResizeImage(objImage, 150, 150, true))
+                                                                SavePNG(sOutTime_Thumbnail, objThumbnail, Convert.ToString(dri["OutTime"]));
                                                         }
 
                                                         sOutTime_Thumbnail = sOutTime_Thumbnail.Replace("C:\\HostingSpaces\\contoso\\foodapp.contoso-merch.example\\wwwroot\\WebService\\Thumbnail\\", "http://foodapp.contoso-merch.example/webservice/Thumbnail/");
@@ -2979,6 +2984,7 @@ namespace QuickSMSSync
                                                 }
                                                 catch
                                                 {
+                                                    sOutTime_Thumbnail = string.Empty;
                                                 }
 
                                                 #endregion Out Time Image
@@ -3006,10 +3012,12 @@ namespace QuickSMSSync
                                         // With no rows the request is closed without sending.
                                         sSpEmail = "Update EmailStatus Set Status = '1' Where EmailStatusId = " + Convert.ToString(dr["EmailStatusId"]);
                                         DBHelper.ExecuteNonQuery(sSpEmail, sConnectionString, sProvider);
+                                        blnMainSent = true;
                                     }
                                 }
                                 catch
                                 {
+                                    sHTMLReport = string.Empty; sHTMLReport_Attach = string.Empty;
                                 }
 
                                 // Either string being set means a report was built; the no-data
@@ -3064,10 +3072,11 @@ namespace QuickSMSSync
                                         }
                                         if (isMsgSent)
                                         {
-                                            // Status may be changed again by the summary send
-                                            // below when IsSummary is 1.
+                                            // The summary send below, when IsSummary is 1, keeps
+                                            // this Status.
                                             sQuery = "Update EmailStatus Set Status = '1' Where EmailStatusId = " + Convert.ToString(dr["EmailStatusId"]);
                                             DBHelper.ExecuteNonQuery(sQuery, sConnectionString, sProvider);
+                                            blnMainSent = true;
                                         }
                                         else
                                         {
@@ -3083,7 +3092,7 @@ namespace QuickSMSSync
                                 }
 
                                 // Runs whether or not the main email above succeeded, and as a
-                                // separate email.
+                                // separate email; Status follows the main email.
                                 if (Convert.ToInt32(dr["IsSummary"]) == 1)
                                 {
                                     #region Summary
@@ -3402,17 +3411,17 @@ namespace QuickSMSSync
                                                 #endregion Create HTML For Email Body
                                             }
                                         }
-                                        else
+                                        else if (blnMainSent)
                                         {
-                                            // With no summary rows the request is closed here,
-                                            // overwriting any '0' that a failed main send above
-                                            // just wrote.
+                                            // With no summary rows the request is closed here
+                                            // when the main email above went.
                                             sSpEmail = "Update EmailStatus Set Status = '1' Where EmailStatusId = " + Convert.ToString(dr["EmailStatusId"]);
                                             DBHelper.ExecuteNonQuery(sSpEmail, sConnectionString, sProvider);
                                         }
                                     }
                                     catch
                                     {
+                                        sHTMLReport_Plain = string.Empty; sHTMLReport_Attach_Plain = string.Empty;
                                     }
 
                                     // Only one of the two strings is filled, depending on
@@ -3464,18 +3473,18 @@ namespace QuickSMSSync
                                                                                 ref sErrorDescription
                                                                                 );
                                             }
-                                            if (isMsgSent)
+                                            if (isMsgSent && blnMainSent)
                                             {
-                                                // Success closes the request, including the main
-                                                // report sent above.
+                                                // Success closes the request when the main report
+                                                // above went too.
                                                 sQuery = "Update EmailStatus Set Status = '1' Where EmailStatusId = " + Convert.ToString(dr["EmailStatusId"]);
                                                 DBHelper.ExecuteNonQuery(sQuery, sConnectionString, sProvider);
                                             }
-                                            else
+                                            else if (!blnMainSent)
                                             {
                                                 // Status is shared with the main email sent above. A
-                                                // summary failure sets it back to '0' even when the
-                                                // main email went out, so the next run resends both.
+                                                // summary failure leaves it at '1' when the main
+                                                // email went out, so that one is not sent again.
                                                 sQuery = "Update EmailStatus Set Status = '0' Where EmailStatusId = " + Convert.ToString(dr["EmailStatusId"]);
                                                 DBHelper.ExecuteNonQuery(sQuery, sConnectionString, sProvider);
                                             }

@@ -65,6 +65,7 @@ namespace QuickSMSSync
 
                         if (dtLevel_2 != null && dtLevel_2.Rows.Count > 0)
                         {
+                            bool blnAgencyFailed = false;
                             for (int j = 0; j < dtLevel_2.Rows.Count; j++)
                             {
                                 String strMessage;
@@ -290,15 +291,15 @@ namespace QuickSMSSync
 
                                                 if (!File.Exists(strInTime_PostPhotoThumbnail))
                                                 {
-                                                    System.Drawing.Image img_Source = System.Drawing.Image.FromFile(strInTime_PostPhoto);
-                                                    System.Drawing.Image thumbnail = ResizeImage(img_Source, 150, 150, true);
-                                                    SavePNG(strInTime_PostPhotoThumbnail, thumbnail, Convert.ToString(dr["InTime"]));
+                                                    using (System.Drawing.Image img_Source = System.Drawing.Image.FromFile(strInTime_PostPhoto))
+                                                    using (System.Drawing.Image thumbnail = ResizeImage(img_Source, 150, 150, true))
+                                                        SavePNG(strInTime_PostPhotoThumbnail, thumbnail, Convert.ToString(dr["InTime"]));
                                                 }
 
                                                 strInTime_PostPhotoThumbnail = strInTime_PostPhotoThumbnail.Replace(@"C:\HostingSpaces\portal\foodapp.promo-portal.example\wwwroot\WebService\Thumbnail\", @"http://foodapp.promo-portal.example/webservice/Thumbnail/");
                                             }
                                         }
-                                        catch { }
+                                        catch { strInTime_PostPhotoThumbnail = string.Empty; }
 
                                         try
                                         {
@@ -310,15 +311,15 @@ namespace QuickSMSSync
 
                                                 if (!File.Exists(strMidDay_PostPhotoThumbnail))
                                                 {
-                                                    System.Drawing.Image img_Source = System.Drawing.Image.FromFile(strMidDay_PostPhoto);
-                                                    System.Drawing.Image thumbnail = ResizeImage(img_Source, 150, 150, true);
-                                                    SavePNG(strMidDay_PostPhotoThumbnail, thumbnail, Convert.ToString(dr["MidDay"]));
+                                                    using (System.Drawing.Image img_Source = System.Drawing.Image.FromFile(strMidDay_PostPhoto))
+                                                    using (System.Drawing.Image thumbnail = ResizeImage(img_Source, 150, 150, true))
+                                                        SavePNG(strMidDay_PostPhotoThumbnail, thumbnail, Convert.ToString(dr["MidDay"]));
                                                 }
 
                                                 strMidDay_PostPhotoThumbnail = strMidDay_PostPhotoThumbnail.Replace(@"C:\HostingSpaces\portal\foodapp.promo-portal.example\wwwroot\WebService\Thumbnail\", @"http://foodapp.promo-portal.example/webservice/Thumbnail/");
                                             }
                                         }
-                                        catch { }
+                                        catch { strMidDay_PostPhotoThumbnail = string.Empty; }
 
                                         try
                                         {
@@ -330,15 +331,15 @@ namespace QuickSMSSync
 
                                                 if (!File.Exists(strOutTime_PostPhotoThumbnail))
                                                 {
-                                                    System.Drawing.Image img_Source = System.Drawing.Image.FromFile(strOutTime_PostPhoto);
-                                                    System.Drawing.Image thumbnail = ResizeImage(img_Source, 150, 150, true);
-                                                    SavePNG(strOutTime_PostPhotoThumbnail, thumbnail, Convert.ToString(dr["OutTime"]));
+                                                    using (System.Drawing.Image img_Source = System.Drawing.Image.FromFile(strOutTime_PostPhoto))
+                                                    using (System.Drawing.Image thumbnail = ResizeImage(img_Source, 150, 150, true))
+                                                        SavePNG(strOutTime_PostPhotoThumbnail, thumbnail, Convert.ToString(dr["OutTime"]));
                                                 }
 
                                                 strOutTime_PostPhotoThumbnail = strOutTime_PostPhotoThumbnail.Replace(@"C:\HostingSpaces\portal\foodapp.promo-portal.example\wwwroot\WebService\Thumbnail\", @"http://foodapp.promo-portal.example/webservice/Thumbnail/");
                                             }
                                         }
-                                        catch { }
+                                        catch { strOutTime_PostPhotoThumbnail = string.Empty; }
 
                                         #endregion
 
@@ -385,7 +386,7 @@ namespace QuickSMSSync
 
                                             if (SendMail(strToMailId, strCCMailId, strEmailSubject, strMessage.ToString(), sSMTPServer_IxvoTix, iSMTPPort_IxvoTix, sSMTPUserName_IxvoTix, sSMTPPassword_IxvoTix, blnEnableSSL_IxvoTix, string.Empty, ref strResult))
                                             {
-                                                sSQL = "Update tblEmail_EveryDay_Khichdi Set IsSent = 1 Where EveryDayId = " + Convert.ToString(dtResult.Rows[i]["EveryDayId"]);
+                                                sSQL = "Update tblEmail_EveryDay_Khichdi Set IsSent = " + (blnAgencyFailed ? 0 : 1) + " Where EveryDayId = " + Convert.ToString(dtResult.Rows[i]["EveryDayId"]);
                                                 DBHelper.ExecuteNonQuery(sSQL, DBConnection, DBProvider);
 
                                                 sSQL = "Insert Into tblEmail_Sent (EveryDayId, AgencyId) Values (" + Convert.ToString(dtResult.Rows[i]["EveryDayId"]) + ", " + Convert.ToString(dtLevel_2.Rows[j]["AgencyId"]) + ")";
@@ -395,6 +396,7 @@ namespace QuickSMSSync
                                             {
                                                 sSQL = "Update tblEmail_EveryDay_Khichdi Set IsSent = 0 Where EveryDayId = " + Convert.ToString(dtResult.Rows[i]["EveryDayId"]);
                                                 DBHelper.ExecuteNonQuery(sSQL, DBConnection, DBProvider);
+                                                blnAgencyFailed = true;
                                             }
                                         }
                                         catch { }
@@ -428,6 +430,7 @@ namespace QuickSMSSync
 
                         if (dtLevel_2 != null && dtLevel_2.Rows.Count > 0)
                         {
+                            bool blnAgencyFailed = false;
                             for (int j = 0; j < dtLevel_2.Rows.Count; j++)
                             {
                                 String strMessageOnlyAbsent;
@@ -581,7 +584,7 @@ namespace QuickSMSSync
 
                                             if (SendMail(strToMailId, strCCMailId_Absent, strEmailSubject_Absent, strMessageOnlyAbsent.ToString(), sSMTPServer_IxvoTix, iSMTPPort_IxvoTix, sSMTPUserName_IxvoTix, sSMTPPassword_IxvoTix, blnEnableSSL_IxvoTix, string.Empty, ref strResult_Absent))
                                             {
-                                                sSQL = "Update tblEmail_EveryDay_Khichdi Set IsAbsentSent = 1 Where EveryDayId = " + Convert.ToString(dtResult.Rows[i]["EveryDayId"]);
+                                                sSQL = "Update tblEmail_EveryDay_Khichdi Set IsAbsentSent = " + (blnAgencyFailed ? 0 : 1) + " Where EveryDayId = " + Convert.ToString(dtResult.Rows[i]["EveryDayId"]);
                                                 DBHelper.ExecuteNonQuery(sSQL, DBConnection, DBProvider);
 
                                                 sSQL = "Insert Into tblEmail_Absent (EveryDayId, AgencyId) Values (" + Convert.ToString(dtResult.Rows[i]["EveryDayId"]) + ", " + Convert.ToString(dtLevel_2.Rows[j]["AgencyId"]) + ")";
@@ -591,6 +594,7 @@ namespace QuickSMSSync
                                             {
                                                 sSQL = "Update tblEmail_EveryDay_Khichdi Set IsAbsentSent = 0 Where EveryDayId = " + Convert.ToString(dtResult.Rows[i]["EveryDayId"]);
                                                 DBHelper.ExecuteNonQuery(sSQL, DBConnection, DBProvider);
+                                                blnAgencyFailed = true;
                                             }
                                         }
                                         catch { }
@@ -629,6 +633,7 @@ namespace QuickSMSSync
                     {
                         foreach (DataRow dtr_result in dtResult_2.Rows)
                         {
+                            bool blnMainSent = false;
                             int iPromoterId = 0;
 
                             string strMessage = string.Empty;
@@ -774,6 +779,7 @@ namespace QuickSMSSync
                                     {
                                         sSQL = "Update EmailStatus Set Status = '1' Where EmailStatusId = " + Convert.ToString(dtr_result["EmailStatusId"]);
                                         DBHelper.ExecuteNonQuery(sSQL, DBConnection, DBProvider);
+                                        blnMainSent = true;
                                     }
                                 }
                                 #endregion
@@ -924,6 +930,7 @@ namespace QuickSMSSync
                                     {
                                         sSQL = "Update EmailStatus Set Status = '1' Where EmailStatusId = " + Convert.ToString(dtr_result["EmailStatusId"]);
                                         DBHelper.ExecuteNonQuery(sSQL, DBConnection, DBProvider);
+                                        blnMainSent = true;
                                     }
                                 }
                                 #endregion
@@ -1129,15 +1136,15 @@ namespace QuickSMSSync
 
                                                         if (!File.Exists(strMidDay_PostPhotoThumbnail))
                                                         {
-                                                            System.Drawing.Image img_Source = System.Drawing.Image.FromFile(strPostPhoto);
-                                                            System.Drawing.Image thumbnail = ResizeImage(img_Source, 150, 150, true);
-                                                            SavePNG(strMidDay_PostPhotoThumbnail, thumbnail, Convert.ToString(dr["PostTime"]));
+                                                            using (System.Drawing.Image img_Source = System.Drawing.Image.FromFile(strPostPhoto))
+                                                            using (System.Drawing.Image thumbnail = ResizeImage(img_Source, 150, 150, true))
+                                                                SavePNG(strMidDay_PostPhotoThumbnail, thumbnail, Convert.ToString(dr["PostTime"]));
                                                         }
 
                                                         strMidDay_PostPhotoThumbnail = strMidDay_PostPhotoThumbnail.Replace(@"C:\HostingSpaces\portal\foodapp.promo-portal.example\wwwroot\WebService\Thumbnail\", @"http://foodapp.promo-portal.example/webservice/Thumbnail/");
                                                     }
                                                 }
-                                                catch { }
+                                                catch { strMidDay_PostPhotoThumbnail = string.Empty; }
 
                                                 #endregion
 
@@ -1347,15 +1354,15 @@ namespace QuickSMSSync
 
                                                         if (!File.Exists(strMidDay_PostPhotoThumbnail))
                                                         {
-                                                            System.Drawing.Image img_Source = System.Drawing.Image.FromFile(strPostPhoto);
-                                                            System.Drawing.Image thumbnail = ResizeImage(img_Source, 150, 150, true);
-                                                            SavePNG(strMidDay_PostPhotoThumbnail, thumbnail, Convert.ToString(dr["PostTime"]));
+                                                            using (System.Drawing.Image img_Source = System.Drawing.Image.FromFile(strPostPhoto))
+                                                            using (System.Drawing.Image thumbnail = ResizeImage(img_Source, 150, 150, true))
+                                                                SavePNG(strMidDay_PostPhotoThumbnail, thumbnail, Convert.ToString(dr["PostTime"]));
                                                         }
 
                                                         strMidDay_PostPhotoThumbnail = strMidDay_PostPhotoThumbnail.Replace(@"C:\HostingSpaces\portal\foodapp.promo-portal.example\wwwroot\WebService\Thumbnail\", @"http://foodapp.promo-portal.example/webservice/Thumbnail/");
                                                     }
                                                 }
-                                                catch { }
+                                                catch { strMidDay_PostPhotoThumbnail = string.Empty; }
 
                                                 #endregion
 
@@ -1374,11 +1381,12 @@ namespace QuickSMSSync
                                     {
                                         sSQL = "Update EmailStatus Set Status = '1' Where EmailStatusId = " + Convert.ToString(dtr_result["EmailStatusId"]);
                                         DBHelper.ExecuteNonQuery(sSQL, DBConnection, DBProvider);
+                                        blnMainSent = true;
                                     }
                                 }
                                 #endregion
                             }
-                            catch { }
+                            catch { strMessage = string.Empty; strMessageAtt = string.Empty; }
 
                             #region Sending Email
                             if (!String.IsNullOrEmpty(strMessage) || (!String.IsNullOrEmpty(strMessageAtt)))
@@ -1395,7 +1403,9 @@ namespace QuickSMSSync
 
                                     bool blnResult = false;
 
-                                    if (Convert.ToInt32(dtr_result["AttchType"]) == 1)
+                                    // Levels 1 and 2 build no attachment, so their report goes in
+                                    // the body whatever AttchType says.
+                                    if (Convert.ToInt32(dtr_result["AttchType"]) == 1 && !String.IsNullOrEmpty(strMessageAtt))
                                     {
                                         blnResult = SendMail(Convert.ToString(dtr_result["ToEmails"]), Convert.ToString(dtr_result["CCEmails"]), "Promo Portal - Food App - " + Convert.ToString(dtr_result["PostTypeName"]) + " - " + strTimeStamp,
                                                                     strMessageAtt.ToString(), sSMTPServer_IxvoTix, iSMTPPort_IxvoTix, sSMTPUserName_IxvoTix, sSMTPPassword_IxvoTix, blnEnableSSL_IxvoTix, strMessageFilePath, ref strResult_Att);
@@ -1410,6 +1420,7 @@ namespace QuickSMSSync
                                     {
                                         sSQL = "Update EmailStatus Set Status = '1' Where EmailStatusId = " + Convert.ToString(dtr_result["EmailStatusId"]);
                                         DBHelper.ExecuteNonQuery(sSQL, DBConnection, DBProvider);
+                                        blnMainSent = true;
                                     }
                                     else
                                     {
@@ -1758,13 +1769,13 @@ namespace QuickSMSSync
                                             #endregion
                                         }
                                     }
-                                    else
+                                    else if (blnMainSent)
                                     {
                                         sSQL = "Update EmailStatus Set Status = '1' Where EmailStatusId = " + Convert.ToString(dtr_result["EmailStatusId"]);
                                         DBHelper.ExecuteNonQuery(sSQL, DBConnection, DBProvider);
                                     }
                                 }
-                                catch { }
+                                catch { strMessage_Att_Email = string.Empty; strMessage_Att = string.Empty; }
 
                                 #region Sending Email
                                 if (!String.IsNullOrEmpty(strMessage_Att_Email) || !String.IsNullOrEmpty(strMessage_Att))
@@ -1788,12 +1799,12 @@ namespace QuickSMSSync
                                                                     strMessage_Att_Email.ToString(), sSMTPServer_IxvoTix, iSMTPPort_IxvoTix, sSMTPUserName_IxvoTix, sSMTPPassword_IxvoTix, blnEnableSSL_IxvoTix, string.Empty, ref strResult_Att);
                                         }
 
-                                        if (blnResult_Att)
+                                        if (blnResult_Att && blnMainSent)
                                         {
                                             sSQL = "Update EmailStatus Set Status = '1' Where EmailStatusId = " + Convert.ToString(dtr_result["EmailStatusId"]);
                                             DBHelper.ExecuteNonQuery(sSQL, DBConnection, DBProvider);
                                         }
-                                        else
+                                        else if (!blnMainSent)
                                         {
                                             sSQL = "Update EmailStatus Set Status = '0' Where EmailStatusId = " + Convert.ToString(dtr_result["EmailStatusId"]);
                                             DBHelper.ExecuteNonQuery(sSQL, DBConnection, DBProvider);

@@ -228,17 +228,24 @@ namespace QuickSMSSync
                 {
                     for (int rCounter = 0; rCounter < dtReport.Rows.Count; rCounter++)
                     {
-                        byte[] bPic1 = GetImageFromDB(Conn, Convert.ToInt64(dtReport.Rows[rCounter]["PostId"]));
-                        string ErrorMessage = string.Empty;
-
-                        string filename1 = filename + Convert.ToString(dtReport.Rows[rCounter]["PostId"]) + ".png";
-
-                        bool bResult = ConvertBinaryToFile(filename1, bPic1, ref ErrorMessage);
-
-                        if (bResult)
+                        try
                         {
-                            sQry = "Delete From tblPostImage Where PostImageId = " + Convert.ToString(dtReport.Rows[rCounter]["PostImageId"]);
-                            BeanHelper.DBHelper.ExecuteNonQuery(sQry, Conn, DBProvider);
+                            byte[] bPic1 = GetImageFromDB(Conn, Convert.ToInt64(dtReport.Rows[rCounter]["PostId"]));
+                            string ErrorMessage = string.Empty;
+
+                            string filename1 = filename + Convert.ToString(dtReport.Rows[rCounter]["PostId"]) + ".png";
+
+                            bool bResult = ConvertBinaryToFile(filename1, bPic1, ref ErrorMessage);
+
+                            if (bResult)
+                            {
+                                sQry = "Delete From tblPostImage Where PostImageId = " + Convert.ToString(dtReport.Rows[rCounter]["PostImageId"]);
+                                BeanHelper.DBHelper.ExecuteNonQuery(sQry, Conn, DBProvider);
+                            }
+                        }
+                        catch
+                        {
+
                         }
                     }
                 }
@@ -262,18 +269,24 @@ namespace QuickSMSSync
                 {
                     for (int rCounter = 0; rCounter < dtReport.Rows.Count; rCounter++)
                     {
-
-                        byte[] bPic1 = GetImageFromDB_Promoter(Conn, Convert.ToInt64(dtReport.Rows[rCounter]["Post_PromoterId"]));
-                        string ErrorMessage = string.Empty;
-
-                        string filename1 = filename + Convert.ToString(dtReport.Rows[rCounter]["Post_PromoterId"]) + ".png";
-
-                        bool bResult = ConvertBinaryToFile(filename1, bPic1, ref ErrorMessage);
-
-                        if (bResult)
+                        try
                         {
-                            sQry = "Delete From tblPost_PromoterImage Where Post_PromoterImageId = " + Convert.ToString(dtReport.Rows[rCounter]["Post_PromoterImageId"]);
-                            BeanHelper.DBHelper.ExecuteNonQuery(sQry, Conn, DBProvider);
+                            byte[] bPic1 = GetImageFromDB_Promoter(Conn, Convert.ToInt64(dtReport.Rows[rCounter]["Post_PromoterId"]));
+                            string ErrorMessage = string.Empty;
+
+                            string filename1 = filename + Convert.ToString(dtReport.Rows[rCounter]["Post_PromoterId"]) + ".png";
+
+                            bool bResult = ConvertBinaryToFile(filename1, bPic1, ref ErrorMessage);
+
+                            if (bResult)
+                            {
+                                sQry = "Delete From tblPost_PromoterImage Where Post_PromoterImageId = " + Convert.ToString(dtReport.Rows[rCounter]["Post_PromoterImageId"]);
+                                BeanHelper.DBHelper.ExecuteNonQuery(sQry, Conn, DBProvider);
+                            }
+                        }
+                        catch
+                        {
+
                         }
                     }
                 }
@@ -299,17 +312,24 @@ namespace QuickSMSSync
                 {
                     for (int rCounter = 0; rCounter < dtReport.Rows.Count; rCounter++)
                     {
-                        byte[] bPic1 = GetImageFromDB(Conn, Convert.ToInt64(dtReport.Rows[rCounter]["PostId"]));
-                        string ErrorMessage = string.Empty;
-
-                        string filename1 = filename + Convert.ToString(dtReport.Rows[rCounter]["PostId"]) + ".png";
-
-                        bool bResult = ConvertBinaryToFile(filename1, bPic1, ref ErrorMessage);
-
-                        if (bResult)
+                        try
                         {
-                            sQry = "Delete From tblPostImage Where PostImageId = " + Convert.ToString(dtReport.Rows[rCounter]["PostImageId"]);
-                            BeanHelper.DBHelper.ExecuteNonQuery(sQry, Conn, DBProvider);
+                            byte[] bPic1 = GetImageFromDB(Conn, Convert.ToInt64(dtReport.Rows[rCounter]["PostId"]));
+                            string ErrorMessage = string.Empty;
+
+                            string filename1 = filename + Convert.ToString(dtReport.Rows[rCounter]["PostId"]) + ".png";
+
+                            bool bResult = ConvertBinaryToFile(filename1, bPic1, ref ErrorMessage);
+
+                            if (bResult)
+                            {
+                                sQry = "Delete From tblPostImage Where PostImageId = " + Convert.ToString(dtReport.Rows[rCounter]["PostImageId"]);
+                                BeanHelper.DBHelper.ExecuteNonQuery(sQry, Conn, DBProvider);
+                            }
+                        }
+                        catch
+                        {
+
                         }
                     }
                 }
@@ -333,18 +353,24 @@ namespace QuickSMSSync
                 {
                     for (int rCounter = 0; rCounter < dtReport.Rows.Count; rCounter++)
                     {
-
-                        byte[] bPic1 = GetImageFromDB_Promoter(Conn, Convert.ToInt64(dtReport.Rows[rCounter]["Post_PromoterId"]));
-                        string ErrorMessage = string.Empty;
-
-                        string filename1 = filename + Convert.ToString(dtReport.Rows[rCounter]["Post_PromoterId"]) + ".png";
-
-                        bool bResult = ConvertBinaryToFile(filename1, bPic1, ref ErrorMessage);
-
-                        if (bResult)
+                        try
                         {
-                            sQry = "Delete From tblPost_PromoterImage Where Post_PromoterImageId = " + Convert.ToString(dtReport.Rows[rCounter]["Post_PromoterImageId"]);
-                            BeanHelper.DBHelper.ExecuteNonQuery(sQry, Conn, DBProvider);
+                            byte[] bPic1 = GetImageFromDB_Promoter(Conn, Convert.ToInt64(dtReport.Rows[rCounter]["Post_PromoterId"]));
+                            string ErrorMessage = string.Empty;
+
+                            string filename1 = filename + Convert.ToString(dtReport.Rows[rCounter]["Post_PromoterId"]) + ".png";
+
+                            bool bResult = ConvertBinaryToFile(filename1, bPic1, ref ErrorMessage);
+
+                            if (bResult)
+                            {
+                                sQry = "Delete From tblPost_PromoterImage Where Post_PromoterImageId = " + Convert.ToString(dtReport.Rows[rCounter]["Post_PromoterImageId"]);
+                                BeanHelper.DBHelper.ExecuteNonQuery(sQry, Conn, DBProvider);
+                            }
+                        }
+                        catch
+                        {
+
                         }
                     }
                 }
@@ -360,17 +386,19 @@ namespace QuickSMSSync
         {
             try
             {
-                SqlConnection myConnection = new SqlConnection();
-                myConnection.ConnectionString = Conn;
+                using (SqlConnection myConnection = new SqlConnection())
+                {
+                    myConnection.ConnectionString = Conn;
 
-                myConnection.Open();
-                SqlCommand myCommand = new SqlCommand("uspPostImageGet", myConnection);
-                myCommand.CommandType = CommandType.StoredProcedure;
-                myCommand.Parameters.Add("PostId", SqlDbType.Int).Value = PostId;
-                byte[] imageFromDB = myCommand.ExecuteScalar() as byte[];
-                myConnection.Close();
+                    myConnection.Open();
+                    SqlCommand myCommand = new SqlCommand("uspPostImageGet", myConnection);
+                    myCommand.CommandType = CommandType.StoredProcedure;
+                    myCommand.Parameters.Add("PostId", SqlDbType.Int).Value = PostId;
+                    byte[] imageFromDB = myCommand.ExecuteScalar() as byte[];
+                    myConnection.Close();
 
-                return imageFromDB;
+                    return imageFromDB;
+                }
             }
             catch
             {
@@ -382,17 +410,19 @@ namespace QuickSMSSync
         {
             try
             {
-                SqlConnection myConnection = new SqlConnection();
-                myConnection.ConnectionString = Conn;
+                using (SqlConnection myConnection = new SqlConnection())
+                {
+                    myConnection.ConnectionString = Conn;
 
-                myConnection.Open();
-                SqlCommand myCommand = new SqlCommand("uspPost_PromoterImageGet", myConnection);
-                myCommand.CommandType = CommandType.StoredProcedure;
-                myCommand.Parameters.Add("Post_PromoterId", SqlDbType.Int).Value = Post_PromoterId;
-                byte[] imageFromDB = myCommand.ExecuteScalar() as byte[];
-                myConnection.Close();
+                    myConnection.Open();
+                    SqlCommand myCommand = new SqlCommand("uspPost_PromoterImageGet", myConnection);
+                    myCommand.CommandType = CommandType.StoredProcedure;
+                    myCommand.Parameters.Add("Post_PromoterId", SqlDbType.Int).Value = Post_PromoterId;
+                    byte[] imageFromDB = myCommand.ExecuteScalar() as byte[];
+                    myConnection.Close();
 
-                return imageFromDB;
+                    return imageFromDB;
+                }
             }
             catch
             {
@@ -410,14 +440,13 @@ namespace QuickSMSSync
                     return false;
                 }
 
-                FileStream fs = new FileStream(filePath, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.ReadWrite);
-                BinaryWriter bw = new BinaryWriter(fs);
-                bw.Write(Pic);
-                bw.Flush();
-                fs.Flush();
-
-                fs.Close();
-                bw.Close();
+                using (FileStream fs = new FileStream(filePath, FileMode.Create, FileAccess.ReadWrite, FileShare.ReadWrite))
+                using (BinaryWriter bw = new BinaryWriter(fs))
+                {
+                    bw.Write(Pic);
+                    bw.Flush();
+                    fs.Flush();
+                }
                 return true;
             }
             catch (Exception ex)
@@ -520,6 +549,7 @@ namespace QuickSMSSync
                                             "DorleNix";
 
                         string sMobileNo = string.Empty;
+                        bool blnSaved = true;
 
                         try
                         {
@@ -528,21 +558,27 @@ namespace QuickSMSSync
                         }
                         catch
                         {
-                            
+                            blnSaved = false;
                         }
 
                         try
                         {
                             sMobileNo = Convert.ToString(dr["CMobileNo"]);
-                            SaveSMS(10, sSMSText, sMobileNo);
+                            if (!string.IsNullOrEmpty(sMobileNo))
+                                SaveSMS(10, sSMSText, sMobileNo);
                         }
                         catch
                         {
-
+                            blnSaved = false;
                         }
 
-                        sQry = "Update wp_ewd_otp_order_statuses Set IsSent = 1 Where Order_Status_ID = " + Convert.ToString(dr["Order_Status_ID"]);
-                        BeanHelper.DBHelper.ExecuteNonQuery(sQry, connString, sProvider);
+                        // The status stays unsent when an SMS could not be saved, so the next pass
+                        // queues it again.
+                        if (blnSaved)
+                        {
+                            sQry = "Update wp_ewd_otp_order_statuses Set IsSent = 1 Where Order_Status_ID = " + Convert.ToString(dr["Order_Status_ID"]);
+                            BeanHelper.DBHelper.ExecuteNonQuery(sQry, connString, sProvider);
+                        }
                     }
                 }
             }
@@ -553,7 +589,8 @@ namespace QuickSMSSync
             string sSafeMessage = (Message ?? string.Empty).Replace("'", "''");
             string sSafeMobileNo = (MobileNo ?? string.Empty).Replace("'", "''");
             string sQry = "Declare @SMSSchedulerId As BigInt = 0\r\nDeclare @ProfileName As nVarchar(Max) = ''\r\nDeclare @ScheduleDate As nVarchar(Max) = ''\r\n\r\nSet @SMSSchedulerId = 0\r\nSet @ProfileName = 'Profile_' + Replace(Convert(Varchar(11), GetDate(), 104), '.', '') + '_' + Replace(Convert(Varchar(8), GetDate(), 108), ':', '')\r\nSet @ScheduleDate = Replace(Convert(Varchar(11), GetDate(), 113), ' ', '-') + ' ' + Convert(Varchar(5), GetDate(), 108)\r\n\r\nInsert Into SMSScheduler (ProfileName, SMSMessage, SMSType, SchedulerStartDate, RecurrenceRule, RecurrenceProperty, CreatedOn, DeletedOn, CompanyId, IsApproved, SecondDiff)\r\nValues (@ProfileName, '" + sSafeMessage + "', 0, @ScheduleDate, '', '', @ScheduleDate, Null, " + CompanyId + ", 1, 0)\r\n\r\nSet @SMSSchedulerId = Scope_Identity()\r\n\r\nInsert Into SMSScheduler_ClientMobile (SMSSchedulerId, ClientMobileNo, ClientId)\r\nValues (@SMSSchedulerId, '" + sSafeMobileNo + "', 0)\r\n\r\nInsert Into SMSScheduler_ScheduleDate (SMSSchedulerId, ScheduleDate)\r\nValues (@SMSSchedulerId, @ScheduleDate)";
-            BeanHelper.DBHelper.ExecuteNonQuery(sQry, ApplicationHelper.DatabaseHelper.QuickSMSConnectionString, ApplicationHelper.DatabaseHelper.QuickSMSDatabaseProvider);
+            if (BeanHelper.DBHelper.ExecuteNonQuery(sQry, ApplicationHelper.DatabaseHelper.QuickSMSConnectionString, ApplicationHelper.DatabaseHelper.QuickSMSDatabaseProvider) < 0)
+                throw new InvalidOperationException("The SMS to " + MobileNo + " was not saved.");
         }
 
         private void UpdateSMSCredit()

@@ -26,7 +26,7 @@ namespace QuickSMSSync
             }
             set
             {
-                _Message = new MailMessage();
+                _Message = value;
             }
         }
         SmtpClient SmtpServer;
@@ -66,9 +66,9 @@ namespace QuickSMSSync
                 QuickSMS.BusinessAccess.BeanHelper.DBHelper.ProviderName = ApplicationHelper.DatabaseHelper.QuickSMSDatabaseProvider;
             }
 
-            // These SMTP settings are assigned on every load, before any mode runs. Port 25 is
-            // used with SSL turned off.
-            sSMTPServer_IxvoTix = "mail.sender-company.example"; sSMTPUserName_IxvoTix = "info@sender-company.example"; sSMTPPassword_IxvoTix = "<SMTP_PASSWORD>"; iSMTPPort_IxvoTix = 25; blnEnableSSL_IxvoTix = false;
+            // These SMTP settings are read from the application settings (QuickSMSSync.exe.config)
+            // on every load, before any mode runs: by default port 25 with SSL turned off.
+            sSMTPServer_IxvoTix = Properties.Settings.Default.SMTPServer; sSMTPUserName_IxvoTix = Properties.Settings.Default.SMTPUserName; sSMTPPassword_IxvoTix = Properties.Settings.Default.SMTPPassword; iSMTPPort_IxvoTix = Properties.Settings.Default.SMTPPort; blnEnableSSL_IxvoTix = Properties.Settings.Default.SMTPEnableSSL;
 
             // Every mode needs a reachable database. If the config file is missing, the connection
             // string stays empty, nothing runs and the form stays open.

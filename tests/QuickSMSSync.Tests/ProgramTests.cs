@@ -32,6 +32,8 @@ namespace QuickSMSSync.Tests
                 bmpRed.Save(Path.Combine(sSource, "red.png"), ImageFormat.Png);
                 bmpBlue.Save(Path.Combine(sSource, "blue.jpg"), ImageFormat.Jpeg);
             }
+            // A file that is not an image is skipped; the others are still compressed.
+            File.WriteAllText(Path.Combine(sSource, "notes.txt"), "not an image");
 
             using (frmMDI frmManagement = new frmMDI())
             {
@@ -49,7 +51,7 @@ namespace QuickSMSSync.Tests
 
                 Field<TextBox>(frmCompress, "txtDestination").Text = sDestination;
                 Field<Button>(frmCompress, "btnCompress").PerformClick();
-                Assert.Equal("2 out of 2 file compressed successfully.", Field<Label>(frmCompress, "lbl").Text);
+                Assert.Equal("2 out of 3 file compressed successfully.", Field<Label>(frmCompress, "lbl").Text);
                 Assert.True(Field<Button>(frmCompress, "btnCompress").Enabled);
                 frmManagement.Close();
             }

@@ -53,6 +53,23 @@ namespace QuickSMSSync.Tests
         }
 
         [Fact]
+        public void OrderStatusStaysUnsentWhenItsSMSCannotBeSaved()
+        {
+            Prepare();
+            Helpers.SetGatewayAccounts(new object[] { "shop", "pw1", 50 });
+
+            Helpers.RunOpenJob("QuickSMSSync", Helpers.NewFolder("unsaved"), () =>
+            {
+                Assert.True(Helpers.WaitFor(() => Column("Select IsSent From EmailScheduler") == "1", 60), "the first pass did not end");
+                // Without its numbers table the scheduler takes the tick's SMS but not their numbers.
+                Helpers.TSql(Database, "Drop Table SMSScheduler_ClientMobile");
+                Assert.True(Helpers.WaitFor(() => Column("Select Count(*) From SMSScheduler") == "5", 100), "the tick saved nothing");
+                System.Threading.Thread.Sleep(3000);
+            });
+            Assert.Equal("0\n1\n", Helpers.MySql("dorlenixdb", "SELECT IsSent FROM wp_ewd_otp_order_statuses ORDER BY Order_Status_ID"));
+        }
+
+        [Fact]
         public void ZenritixSendsDueSMSOnly()
         {
             Prepare();

@@ -1,7 +1,9 @@
 -- The field-report web service's database (the MFS and the Food App each have one; another
 -- application's), in T-SQL: the plainest tables and procedures that return the columns the two
 -- jobs read. A pending day with two active agencies, North with one attendance post and South
--- with none; agency 6 and an ended agency are never mailed; one stored post photo.
+-- with none; agency 6 and an ended agency are never mailed; one stored post photo. The Khichdi
+-- attendance procedures are the same; the total-post and Khichdi sampling reports have
+-- no summary procedures, so they find no summary rows.
 CREATE TABLE tblEmail_EveryDay (EveryDayId bigint IDENTITY(1,1) NOT NULL PRIMARY KEY, ForDate datetime, IsSent int, IsAbsentSent int)
 CREATE TABLE tblEmail_EveryDay_Khichdi (EveryDayId bigint IDENTITY(1,1) NOT NULL PRIMARY KEY, ForDate datetime, IsSent int, IsAbsentSent int)
 CREATE TABLE tblAgency (AgencyId int, AgencyName nvarchar(100), AgencyEmailId nvarchar(200), EndDate datetime)
@@ -49,3 +51,20 @@ Create Procedure uspPostInfo @PromoterId nvarchar(50), @CityId nvarchar(50), @St
 Select Row_Number() Over (Order By PostId) As SrNo, CityName, StoreName, StoreCode, AgencyName, SupervisorName, PromoterName,
 	'In-Time Selfie' As PostTypeName, CreatedOn, PostPhoto1, ProductName, StockValue, MTD, 'Posts from ' + @FromDate + ' to ' + @ToDate As Criteria
 From tblPost Where PostType = @PostType
+GO
+Create Procedure uspPostInfo_Attendance_Khichdi @AgencyId int, @ForDate date As Exec uspPostInfo_Attendance @AgencyId = @AgencyId, @ForDate = @ForDate
+GO
+Create Procedure uspPostInfo_Absent_Khichdi @AgencyId int, @ForDate date As Exec uspPostInfo_Absent @AgencyId = @AgencyId, @ForDate = @ForDate
+GO
+Create Procedure uspPostInfo_AllPost @PromoterId nvarchar(50), @CityId nvarchar(50), @StateId nvarchar(50), @AgencyId nvarchar(50),
+	@SupervisorId nvarchar(50), @ProductId nvarchar(50), @FromDate nvarchar(20), @ToDate nvarchar(20) As
+Select Row_Number() Over (Order By AgencyId) As SrNo, ForDate, AgencyId As PromoterId, AgencyName, SupervisorName, CityName, PromoterName,
+	StoreName, StoreCode, StoreAddress, InTime, MidDay, OutTime, TimeDiffDisp, StockValue, MTD, InTime_PostPhoto, MidDay_PostPhoto,
+	OutTime_PostPhoto, 'Posts from ' + @FromDate + ' to ' + @ToDate As Criteria
+From tblAttendance
+GO
+Create Procedure uspPostInfo_KhichdiSummary @PromoterId nvarchar(50), @CityId nvarchar(50), @StateId nvarchar(50), @AgencyId nvarchar(50),
+	@SupervisorId nvarchar(50), @ProductId nvarchar(50), @FromDate nvarchar(20), @ToDate nvarchar(20) As
+Select Row_Number() Over (Order By AgencyId) As SrNo, AgencyName, 1 As TotalPromoter, 1 As TotalDays, 1 As TotalManDays, 1 As ManDaysWorking,
+	25 As SampleQty, 25 As AvgSalesQty, StockValue, 'Sampling from ' + @FromDate + ' to ' + @ToDate As Criteria
+From tblAttendance
