@@ -39,7 +39,7 @@ namespace QuickSMSSync
             btnCompress.Enabled = false;
             // Both paths must be non-blank after trimming. Otherwise nothing runs and the button
             // is re-enabled.
-            if (string.IsNullOrEmpty(txtSource.Text.Trim()) == false && string.IsNullOrEmpty(txtDestination.Text.Trim()) == false)
+            if (!string.IsNullOrEmpty(txtSource.Text.Trim()) && !string.IsNullOrEmpty(txtDestination.Text.Trim()))
             {
                 // Every file in the folder is taken. Image.FromFile throws on one GDI+ cannot
                 // read, such as a text file; that file is skipped and not counted.
@@ -109,14 +109,14 @@ namespace QuickSMSSync
         {
             // One dialog serves both buttons, so on Cancel SelectedPath still holds the last
             // chosen folder; the box is set only when a folder is chosen.
-            if (fld.ShowDialog() == DialogResult.OK && string.IsNullOrEmpty(fld.SelectedPath) == false)
+            if (fld.ShowDialog() == DialogResult.OK && !string.IsNullOrEmpty(fld.SelectedPath))
             {
                 txtSource.Text = fld.SelectedPath;
             }
         }
         private void btnDestination_Click(object sender, EventArgs e)
         {
-            if (fld.ShowDialog() == DialogResult.OK && string.IsNullOrEmpty(fld.SelectedPath) == false)
+            if (fld.ShowDialog() == DialogResult.OK && !string.IsNullOrEmpty(fld.SelectedPath))
             {
                 txtDestination.Text = fld.SelectedPath;
             }

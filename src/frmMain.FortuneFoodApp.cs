@@ -418,7 +418,6 @@ namespace QuickSMSSync
                                         try
                                         {
                                             string sError = string.Empty;
-                                            string sSentEmail = string.Empty;
                                             string sErrorDescription = string.Empty;
 
                                             DateTime dServerDateTime = DateTime.UtcNow;
@@ -433,7 +432,7 @@ namespace QuickSMSSync
                                             bool bEmailSent = SendMail(Convert.ToString(dtEmail.Rows[x]["AgencyEmailId"]),
                                                                         "reports1@contoso-foods.example;reports2@contoso-foods.example;reports3@contoso-foods.example;reports4@contoso-foods.example",
                                                                         "Contoso Merch - Food App - Attendance Report - " + Convert.ToString(dtEmail.Rows[x]["AgencyName"]) + " - " + Convert.ToDateTime(dt.Rows[i]["ForDate"]).ToString("dd-MMM-yyyy"),
-                                                                        sHTMLData.ToString(),
+                                                                        sHTMLData,
                                                                         sSMTPServer_IxvoTix,
                                                                         iSMTPPort_IxvoTix,
                                                                         sSMTPUserName_IxvoTix,
@@ -636,7 +635,6 @@ namespace QuickSMSSync
                                         try
                                         {
                                             string sError = string.Empty;
-                                            string sSentEmail = string.Empty;
                                             string sErrorDescription = string.Empty;
 
                                             DateTime dServerDateTime = DateTime.UtcNow;
@@ -649,7 +647,7 @@ namespace QuickSMSSync
                                             bool bEmailSent = SendMail(Convert.ToString(dtEmail.Rows[x]["AgencyEmailId"]),
                                                                         "reports1@contoso-foods.example;reports2@contoso-foods.example;reports3@contoso-foods.example;reports4@contoso-foods.example",
                                                                         "Contoso Merch - Food App - Absent Report - " + Convert.ToString(dtEmail.Rows[x]["AgencyName"]) + " - " + Convert.ToDateTime(dt.Rows[i]["ForDate"]).ToString("dd-MMM-yyyy"),
-                                                                        sHTMLData.ToString(),
+                                                                        sHTMLData,
                                                                         sSMTPServer_IxvoTix,
                                                                         iSMTPPort_IxvoTix,
                                                                         sSMTPUserName_IxvoTix,
@@ -1143,7 +1141,6 @@ namespace QuickSMSSync
                                 try
                                 {
                                     string sError = string.Empty;
-                                    string sSentEmail = string.Empty;
                                     string sErrorDescription = string.Empty;
                                     bool isMsgSent = false;
 
@@ -1166,7 +1163,7 @@ namespace QuickSMSSync
                                         isMsgSent = SendMail(Convert.ToString(dr["ToEmails"]),
                                                                         Convert.ToString(dr["CCEmails"]),
                                                                         "Contoso Merch - Food App - Status Report - " + Convert.ToString(dr["PostTypeName"]) + " - " + sEmailSubject,
-                                                                        sHTMLReport_Attach.ToString(),
+                                                                        sHTMLReport_Attach,
                                                                         sSMTPServer_IxvoTix,
                                                                         iSMTPPort_IxvoTix,
                                                                         sSMTPUserName_IxvoTix,
@@ -1181,7 +1178,7 @@ namespace QuickSMSSync
                                         isMsgSent = SendMail(Convert.ToString(dr["ToEmails"]),
                                                                         Convert.ToString(dr["CCEmails"]),
                                                                         "Contoso Merch - Food App - Status Report - " + Convert.ToString(dr["PostTypeName"]) + " - " + sEmailSubject,
-                                                                        sHTMLReport.ToString(),
+                                                                        sHTMLReport,
                                                                         sSMTPServer_IxvoTix,
                                                                         iSMTPPort_IxvoTix,
                                                                         sSMTPUserName_IxvoTix,
@@ -1470,7 +1467,6 @@ namespace QuickSMSSync
                                     try
                                     {
                                         string sError = string.Empty;
-                                        string sSentEmail = string.Empty;
                                         string sErrorDescription = string.Empty;
 
                                         #region Subject
@@ -1485,7 +1481,7 @@ namespace QuickSMSSync
                                         isMsgSent = SendMail(Convert.ToString(dr["ToEmails"]),
                                                                         Convert.ToString(dr["CCEmails"]),
                                                                         "Contoso Merch - Food App - " + Convert.ToString(dr["PostTypeName"]) + " - " + sEmailSubject,
-                                                                        sHTMLReport.ToString(),
+                                                                        sHTMLReport,
                                                                         sSMTPServer_IxvoTix,
                                                                         iSMTPPort_IxvoTix,
                                                                         sSMTPUserName_IxvoTix,
@@ -1913,7 +1909,6 @@ namespace QuickSMSSync
                                         #endregion Write To File If Summary First
 
                                         string sError = string.Empty;
-                                        string sSentEmail = string.Empty;
                                         string sErrorDescription = string.Empty;
 
                                         #region Subject
@@ -1927,7 +1922,7 @@ namespace QuickSMSSync
                                         isMsgSent = SendMail(Convert.ToString(dr["ToEmails"]),
                                                                         Convert.ToString(dr["CCEmails"]),
                                                                         "Contoso Merch - Food App - " + Convert.ToString(dr["PostTypeName"]) + " - " + sEmailSubject,
-                                                                        sHTMLReport.ToString(),
+                                                                        sHTMLReport,
                                                                         sSMTPServer_IxvoTix,
                                                                         iSMTPPort_IxvoTix,
                                                                         sSMTPUserName_IxvoTix,
@@ -2297,7 +2292,6 @@ namespace QuickSMSSync
                                         try
                                         {
                                             string sError = string.Empty;
-                                            string sSentEmail = string.Empty;
                                             string sErrorDescription = string.Empty;
 
                                             #region Subject
@@ -2314,7 +2308,7 @@ namespace QuickSMSSync
                                                 isMsgSent = SendMail(Convert.ToString(dr["ToEmails"]),
                                                                                 Convert.ToString(dr["CCEmails"]),
                                                                                 "Contoso Merch - Food App - Status Report - Summary - " + Convert.ToString(dr["PostTypeName"]) + " - " + sEmailSubject,
-                                                                                sHTMLReport_Attach_Plain.ToString(),
+                                                                                sHTMLReport_Attach_Plain,
                                                                                 sSMTPServer_IxvoTix,
                                                                                 iSMTPPort_IxvoTix,
                                                                                 sSMTPUserName_IxvoTix,
@@ -2329,7 +2323,7 @@ namespace QuickSMSSync
                                                 isMsgSent = SendMail(Convert.ToString(dr["ToEmails"]),
                                                                                 Convert.ToString(dr["CCEmails"]),
                                                                                 "Contoso Merch - Food App - Status Report - Summary - " + Convert.ToString(dr["PostTypeName"]) + " - " + sEmailSubject,
-                                                                                sHTMLReport_Plain.ToString(),
+                                                                                sHTMLReport_Plain,
                                                                                 sSMTPServer_IxvoTix,
                                                                                 iSMTPPort_IxvoTix,
                                                                                 sSMTPUserName_IxvoTix,
@@ -3027,7 +3021,6 @@ namespace QuickSMSSync
                                     try
                                     {
                                         string sError = string.Empty;
-                                        string sSentEmail = string.Empty;
                                         string sErrorDescription = string.Empty;
 
                                         #region Subject
@@ -3045,7 +3038,7 @@ namespace QuickSMSSync
                                             isMsgSent = SendMail(Convert.ToString(dr["ToEmails"]),
                                                                             Convert.ToString(dr["CCEmails"]),
                                                                             "Contoso Merch - Food App - Status Report - " + Convert.ToString(dr["PostTypeName"]) + " - " + sEmailSubject,
-                                                                            sHTMLReport_Attach.ToString(),
+                                                                            sHTMLReport_Attach,
                                                                             sSMTPServer_IxvoTix,
                                                                             iSMTPPort_IxvoTix,
                                                                             sSMTPUserName_IxvoTix,
@@ -3060,7 +3053,7 @@ namespace QuickSMSSync
                                             isMsgSent = SendMail(Convert.ToString(dr["ToEmails"]),
                                                                             Convert.ToString(dr["CCEmails"]),
                                                                             "Contoso Merch - Food App - Status Report - " + Convert.ToString(dr["PostTypeName"]) + " - " + sEmailSubject,
-                                                                            sHTMLReport.ToString(),
+                                                                            sHTMLReport,
                                                                             sSMTPServer_IxvoTix,
                                                                             iSMTPPort_IxvoTix,
                                                                             sSMTPUserName_IxvoTix,
@@ -3431,7 +3424,6 @@ namespace QuickSMSSync
                                         try
                                         {
                                             string sError = string.Empty;
-                                            string sSentEmail = string.Empty;
                                             string sErrorDescription = string.Empty;
 
                                             #region Subject
@@ -3448,7 +3440,7 @@ namespace QuickSMSSync
                                                 isMsgSent = SendMail(Convert.ToString(dr["ToEmails"]),
                                                                                 Convert.ToString(dr["CCEmails"]),
                                                                                 "Contoso Merch - Food App - Status Report - Summary - " + Convert.ToString(dr["PostTypeName"]) + " - " + sEmailSubject,
-                                                                                sHTMLReport_Attach_Plain.ToString(),
+                                                                                sHTMLReport_Attach_Plain,
                                                                                 sSMTPServer_IxvoTix,
                                                                                 iSMTPPort_IxvoTix,
                                                                                 sSMTPUserName_IxvoTix,
@@ -3463,7 +3455,7 @@ namespace QuickSMSSync
                                                 isMsgSent = SendMail(Convert.ToString(dr["ToEmails"]),
                                                                                 Convert.ToString(dr["CCEmails"]),
                                                                                 "Contoso Merch - Food App - Status Report - Summary - " + Convert.ToString(dr["PostTypeName"]) + " - " + sEmailSubject,
-                                                                                sHTMLReport_Plain.ToString(),
+                                                                                sHTMLReport_Plain,
                                                                                 sSMTPServer_IxvoTix,
                                                                                 iSMTPPort_IxvoTix,
                                                                                 sSMTPUserName_IxvoTix,

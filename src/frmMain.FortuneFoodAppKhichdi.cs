@@ -373,7 +373,6 @@ namespace QuickSMSSync
 
                                         try
                                         {
-                                            string strAttchmntPath = string.Empty;
                                             string strMessageFilePath = string.Empty;
                                             string strMessageFilePath_Att = string.Empty;
 
@@ -384,7 +383,7 @@ namespace QuickSMSSync
 
                                             strCCMailId = "field.lead1@client-mail.example;field.lead2@client-mail.example;field.lead3@client-mail.example;field.lead4@client-mail.example;field.lead5@client-mail.example;field.lead6@client-mail.example;field.lead7@client-mail.example;field.lead8@client-mail.example";
 
-                                            if (SendMail(strToMailId, strCCMailId, strEmailSubject, strMessage.ToString(), sSMTPServer_IxvoTix, iSMTPPort_IxvoTix, sSMTPUserName_IxvoTix, sSMTPPassword_IxvoTix, blnEnableSSL_IxvoTix, string.Empty, ref strResult))
+                                            if (SendMail(strToMailId, strCCMailId, strEmailSubject, strMessage, sSMTPServer_IxvoTix, iSMTPPort_IxvoTix, sSMTPUserName_IxvoTix, sSMTPPassword_IxvoTix, blnEnableSSL_IxvoTix, string.Empty, ref strResult))
                                             {
                                                 sSQL = "Update tblEmail_EveryDay_Khichdi Set IsSent = " + (blnAgencyFailed ? 0 : 1) + " Where EveryDayId = " + Convert.ToString(dtResult.Rows[i]["EveryDayId"]);
                                                 DBHelper.ExecuteNonQuery(sSQL, DBConnection, DBProvider);
@@ -571,9 +570,7 @@ namespace QuickSMSSync
 
                                         try
                                         {
-                                            string strAttchmntPath = string.Empty;
                                             string strMessageFilePath = string.Empty;
-                                            string strMessageFilePath_Absent = string.Empty;
 
                                             strEmailSubject_Absent = "Promo Portal - Khichdi - Food App - Absent Report - " + Convert.ToString(dtLevel_2.Rows[j]["AgencyName"]) + " - " +
                                                                         Convert.ToDateTime(dtResult.Rows[i]["ForDate"]).ToString("dd-MMM-yyyy");
@@ -582,7 +579,7 @@ namespace QuickSMSSync
 
                                             strCCMailId_Absent = "field.lead1@client-mail.example;field.lead2@client-mail.example;field.lead3@client-mail.example;field.lead4@client-mail.example;field.lead5@client-mail.example;field.lead6@client-mail.example;field.lead7@client-mail.example;field.lead8@client-mail.example";
 
-                                            if (SendMail(strToMailId, strCCMailId_Absent, strEmailSubject_Absent, strMessageOnlyAbsent.ToString(), sSMTPServer_IxvoTix, iSMTPPort_IxvoTix, sSMTPUserName_IxvoTix, sSMTPPassword_IxvoTix, blnEnableSSL_IxvoTix, string.Empty, ref strResult_Absent))
+                                            if (SendMail(strToMailId, strCCMailId_Absent, strEmailSubject_Absent, strMessageOnlyAbsent, sSMTPServer_IxvoTix, iSMTPPort_IxvoTix, sSMTPUserName_IxvoTix, sSMTPPassword_IxvoTix, blnEnableSSL_IxvoTix, string.Empty, ref strResult_Absent))
                                             {
                                                 sSQL = "Update tblEmail_EveryDay_Khichdi Set IsAbsentSent = " + (blnAgencyFailed ? 0 : 1) + " Where EveryDayId = " + Convert.ToString(dtResult.Rows[i]["EveryDayId"]);
                                                 DBHelper.ExecuteNonQuery(sSQL, DBConnection, DBProvider);
@@ -1391,10 +1388,8 @@ namespace QuickSMSSync
                             #region Sending Email
                             if (!String.IsNullOrEmpty(strMessage) || (!String.IsNullOrEmpty(strMessageAtt)))
                             {
-                                String strResult;
                                 try
                                 {
-                                    string strAttchmntPath = string.Empty;
 
                                     string strResult_Att = string.Empty;
                                     string strTimeStamp = String.Empty;
@@ -1408,12 +1403,12 @@ namespace QuickSMSSync
                                     if (Convert.ToInt32(dtr_result["AttchType"]) == 1 && !String.IsNullOrEmpty(strMessageAtt))
                                     {
                                         blnResult = SendMail(Convert.ToString(dtr_result["ToEmails"]), Convert.ToString(dtr_result["CCEmails"]), "Promo Portal - Food App - " + Convert.ToString(dtr_result["PostTypeName"]) + " - " + strTimeStamp,
-                                                                    strMessageAtt.ToString(), sSMTPServer_IxvoTix, iSMTPPort_IxvoTix, sSMTPUserName_IxvoTix, sSMTPPassword_IxvoTix, blnEnableSSL_IxvoTix, strMessageFilePath, ref strResult_Att);
+                                                                    strMessageAtt, sSMTPServer_IxvoTix, iSMTPPort_IxvoTix, sSMTPUserName_IxvoTix, sSMTPPassword_IxvoTix, blnEnableSSL_IxvoTix, strMessageFilePath, ref strResult_Att);
                                     }
                                     else
                                     {
                                         blnResult = SendMail(Convert.ToString(dtr_result["ToEmails"]), Convert.ToString(dtr_result["CCEmails"]), "Promo Portal - Food App - " + Convert.ToString(dtr_result["PostTypeName"]) + " - " + strTimeStamp,
-                                                                    strMessage.ToString(), sSMTPServer_IxvoTix, iSMTPPort_IxvoTix, sSMTPUserName_IxvoTix, sSMTPPassword_IxvoTix, blnEnableSSL_IxvoTix, string.Empty, ref strResult_Att);
+                                                                    strMessage, sSMTPServer_IxvoTix, iSMTPPort_IxvoTix, sSMTPUserName_IxvoTix, sSMTPPassword_IxvoTix, blnEnableSSL_IxvoTix, string.Empty, ref strResult_Att);
                                     }
 
                                     if (blnResult)
@@ -1791,12 +1786,12 @@ namespace QuickSMSSync
                                         if (Convert.ToInt32(dtr_result["AttchType"]) == 1)
                                         {
                                             blnResult_Att = SendMail(Convert.ToString(dtr_result["ToEmails"]), Convert.ToString(dtr_result["CCEmails"]), "Promo Portal - Khichdi - Food App - Status Report - Summary - " + Convert.ToString(dtr_result["PostTypeName"]) + " - " + strTimeStamp,
-                                                                    strMessage_Att.ToString(), sSMTPServer_IxvoTix, iSMTPPort_IxvoTix, sSMTPUserName_IxvoTix, sSMTPPassword_IxvoTix, blnEnableSSL_IxvoTix, strMessageFilePath_Att, ref strResult_Att);
+                                                                    strMessage_Att, sSMTPServer_IxvoTix, iSMTPPort_IxvoTix, sSMTPUserName_IxvoTix, sSMTPPassword_IxvoTix, blnEnableSSL_IxvoTix, strMessageFilePath_Att, ref strResult_Att);
                                         }
                                         else
                                         {
                                             blnResult_Att = SendMail(Convert.ToString(dtr_result["ToEmails"]), Convert.ToString(dtr_result["CCEmails"]), "Promo Portal - Khichdi - Food App - Status Report - Summary - " + Convert.ToString(dtr_result["PostTypeName"]) + " - " + strTimeStamp,
-                                                                    strMessage_Att_Email.ToString(), sSMTPServer_IxvoTix, iSMTPPort_IxvoTix, sSMTPUserName_IxvoTix, sSMTPPassword_IxvoTix, blnEnableSSL_IxvoTix, string.Empty, ref strResult_Att);
+                                                                    strMessage_Att_Email, sSMTPServer_IxvoTix, iSMTPPort_IxvoTix, sSMTPUserName_IxvoTix, sSMTPPassword_IxvoTix, blnEnableSSL_IxvoTix, string.Empty, ref strResult_Att);
                                         }
 
                                         if (blnResult_Att && blnMainSent)

@@ -372,11 +372,9 @@ namespace QuickSMSSync
                             {
                                 try
                                 {
-                                    string sCC = string.Empty;
-                                    string sBCC = string.Empty;
                                     string sErrorString = string.Empty;
 
-                                    if (SendMail(Convert.ToString(dr["toemails"]), Convert.ToString(dr["ccemails"]), "Retail Audit - Status Report - " + Convert.ToString(dr["posttitle"]) + " - " + DateTime.UtcNow.AddMinutes(330).ToString("dd-MMM-yyyy HH:mm"), Convert.ToString(dr["description"]) + "\r\n" + sTableHTML.ToString(), sSMTPServer_IxvoTix, iSMTPPort_IxvoTix, sSMTPUserName_IxvoTix, sSMTPPassword_IxvoTix, blnEnableSSL_IxvoTix, string.Empty, ref sErrorString))
+                                    if (SendMail(Convert.ToString(dr["toemails"]), Convert.ToString(dr["ccemails"]), "Retail Audit - Status Report - " + Convert.ToString(dr["posttitle"]) + " - " + DateTime.UtcNow.AddMinutes(330).ToString("dd-MMM-yyyy HH:mm"), Convert.ToString(dr["description"]) + "\r\n" + sTableHTML, sSMTPServer_IxvoTix, iSMTPPort_IxvoTix, sSMTPUserName_IxvoTix, sSMTPPassword_IxvoTix, blnEnableSSL_IxvoTix, string.Empty, ref sErrorString))
                                     {
                                         sQry = "Update tblemail Set status = '1' Where id = " + Convert.ToString(dr["id"]);
                                         DBHelper.ExecuteNonQuery(sQry, sConnectionString, sProviderName);

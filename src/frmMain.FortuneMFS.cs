@@ -339,7 +339,7 @@ namespace QuickSMSSync
                                     {
                                         try
                                         {
-                                            string strEmailStatusId = string.Empty, strURL = string.Empty, strErrorMessage = string.Empty;
+                                            string strErrorMessage = string.Empty;
                                             // Adds 330 minutes (5 h 30 min) to UTC, so 18:45 UTC
                                             // becomes 00:15 of the next day.
                                             DateTime dtIST = DateTime.UtcNow;
@@ -352,7 +352,7 @@ namespace QuickSMSSync
 
                                             // The subject date comes from the day row's ForDate,
                                             // not from the time of sending.
-                                            if (SendMail(strToEmails, strCCEmails, "Field Reports - MFS - Attendance Report - " + Convert.ToString(dtAgency.Rows[j]["AgencyName"]) + " - " + Convert.ToDateTime(dtTable.Rows[i]["ForDate"]).ToString("dd-MMM-yyyy"), strText.ToString(), sSMTPServer_IxvoTix, iSMTPPort_IxvoTix, sSMTPUserName_IxvoTix, sSMTPPassword_IxvoTix, blnEnableSSL_IxvoTix, string.Empty, ref strErrorMessage))
+                                            if (SendMail(strToEmails, strCCEmails, "Field Reports - MFS - Attendance Report - " + Convert.ToString(dtAgency.Rows[j]["AgencyName"]) + " - " + Convert.ToDateTime(dtTable.Rows[i]["ForDate"]).ToString("dd-MMM-yyyy"), strText, sSMTPServer_IxvoTix, iSMTPPort_IxvoTix, sSMTPUserName_IxvoTix, sSMTPPassword_IxvoTix, blnEnableSSL_IxvoTix, string.Empty, ref strErrorMessage))
                                             {
                                                 // On success two records are written: the day flag,
                                                 // 1 unless an earlier agency of this day failed, and a
@@ -514,7 +514,7 @@ namespace QuickSMSSync
                                     {
                                         try
                                         {
-                                            string strEmailStatusId = string.Empty, strURL = string.Empty, strErrorMessage = string.Empty;
+                                            string strErrorMessage = string.Empty;
                                             DateTime dtIST = DateTime.UtcNow;
                                             dtIST = dtIST.AddMinutes(330);
                                             string strISTTime = dtIST.ToString("dd-MMM-yyyy HH:mm");
@@ -523,7 +523,7 @@ namespace QuickSMSSync
                                             string strToEmails = Convert.ToString(dtAgency.Rows[j]["AgencyEmailId"]);
                                             string strCCEmails = "regional.head@client.example;sales.manager@client.example;zone.manager.north@client.example;zone.manager.west@client.example;zone.manager.east@client.example;zone.manager.south@client.example;trade.marketing@client.example;key.accounts@client.example";
 
-                                            if (SendMail(strToEmails, strCCEmails, "Field Reports - MFS - Absent Report - " + Convert.ToString(dtAgency.Rows[j]["AgencyName"]) + " - " + Convert.ToDateTime(dtTable.Rows[i]["ForDate"]).ToString("dd-MMM-yyyy"), strText.ToString(), sSMTPServer_IxvoTix, iSMTPPort_IxvoTix, sSMTPUserName_IxvoTix, sSMTPPassword_IxvoTix, blnEnableSSL_IxvoTix, string.Empty, ref strErrorMessage))
+                                            if (SendMail(strToEmails, strCCEmails, "Field Reports - MFS - Absent Report - " + Convert.ToString(dtAgency.Rows[j]["AgencyName"]) + " - " + Convert.ToDateTime(dtTable.Rows[i]["ForDate"]).ToString("dd-MMM-yyyy"), strText, sSMTPServer_IxvoTix, iSMTPPort_IxvoTix, sSMTPUserName_IxvoTix, sSMTPPassword_IxvoTix, blnEnableSSL_IxvoTix, string.Empty, ref strErrorMessage))
                                             {
                                                 // On success the absence flag is set (unless an
                                                 // earlier agency of this day failed) and this agency
@@ -944,7 +944,7 @@ namespace QuickSMSSync
                             {
                                 try
                                 {
-                                    string strEmailStatusId = string.Empty, strURL = string.Empty, strErrorMessage = string.Empty;
+                                    string strErrorMessage = string.Empty;
                                     DateTime dtIST = DateTime.UtcNow;
                                     // The send time goes into the subject, so repeated mails for
                                     // the same request can be told apart by when they were sent.
@@ -959,14 +959,14 @@ namespace QuickSMSSync
                                         blnSendMail = SendMail(Convert.ToString(drcEmail["ToEmails"]),
                                                     Convert.ToString(drcEmail["CCEmails"]),
                                                     "Field Reports - MFS - Status Report - " + Convert.ToString(drcEmail["PostTypeName"]) + " - " + strISTTime,
-                                                    strText_Attachment.ToString(), sSMTPServer_IxvoTix, iSMTPPort_IxvoTix, sSMTPUserName_IxvoTix, sSMTPPassword_IxvoTix, blnEnableSSL_IxvoTix, strLocalFileName, ref strErrorMessage);
+                                                    strText_Attachment, sSMTPServer_IxvoTix, iSMTPPort_IxvoTix, sSMTPUserName_IxvoTix, sSMTPPassword_IxvoTix, blnEnableSSL_IxvoTix, strLocalFileName, ref strErrorMessage);
                                     }
                                     else
                                     {
                                         blnSendMail = SendMail(Convert.ToString(drcEmail["ToEmails"]),
                                                     Convert.ToString(drcEmail["CCEmails"]),
                                                     "Field Reports - MFS - Status Report - " + Convert.ToString(drcEmail["PostTypeName"]) + " - " + strISTTime,
-                                                    strText.ToString(), sSMTPServer_IxvoTix, iSMTPPort_IxvoTix, sSMTPUserName_IxvoTix, sSMTPPassword_IxvoTix, blnEnableSSL_IxvoTix, string.Empty, ref strErrorMessage);
+                                                    strText, sSMTPServer_IxvoTix, iSMTPPort_IxvoTix, sSMTPUserName_IxvoTix, sSMTPPassword_IxvoTix, blnEnableSSL_IxvoTix, string.Empty, ref strErrorMessage);
                                     }
                                     // Status '1' takes the request off the queue, and '0' leaves
                                     // it for the next pass. If SendMail throws, neither update
@@ -1201,7 +1201,7 @@ namespace QuickSMSSync
                                 {
                                     try
                                     {
-                                        string strEmailStatusId = string.Empty, strURL = string.Empty, strErrorMessage = string.Empty;
+                                        string strErrorMessage = string.Empty;
                                         DateTime dtIST = DateTime.UtcNow;
                                         dtIST = dtIST.AddMinutes(330);
                                         string strISTTime = dtIST.ToString("dd-MMM-yyyy HH:mm");
@@ -1212,7 +1212,7 @@ namespace QuickSMSSync
                                         blnSendMail = SendMail(Convert.ToString(drcEmail["ToEmails"]),
                                                     Convert.ToString(drcEmail["CCEmails"]),
                                                     "Field Reports - MFS - " + Convert.ToString(drcEmail["PostTypeName"]) + " - " + strISTTime,
-                                                    strText.ToString(), sSMTPServer_IxvoTix, iSMTPPort_IxvoTix, sSMTPUserName_IxvoTix, sSMTPPassword_IxvoTix, blnEnableSSL_IxvoTix, string.Empty, ref strErrorMessage);
+                                                    strText, sSMTPServer_IxvoTix, iSMTPPort_IxvoTix, sSMTPUserName_IxvoTix, sSMTPPassword_IxvoTix, blnEnableSSL_IxvoTix, string.Empty, ref strErrorMessage);
 
                                         if (blnSendMail)
                                         {
@@ -1559,7 +1559,7 @@ namespace QuickSMSSync
                                         catch { }
                                         #endregion
 
-                                        string strEmailStatusId = string.Empty, strURL = string.Empty, strErrorMessage = string.Empty;
+                                        string strErrorMessage = string.Empty;
                                         DateTime dtIST = DateTime.UtcNow;
                                         dtIST = dtIST.AddMinutes(330);
                                         string strISTTime = dtIST.ToString("dd-MMM-yyyy HH:mm");
@@ -1568,7 +1568,7 @@ namespace QuickSMSSync
                                         blnSendMail = SendMail(Convert.ToString(drcEmail["ToEmails"]),
                                                     Convert.ToString(drcEmail["CCEmails"]),
                                                     "Field Reports - MFS - " + Convert.ToString(drcEmail["PostTypeName"]) + " - " + strISTTime,
-                                                    strText.ToString(), sSMTPServer_IxvoTix, iSMTPPort_IxvoTix, sSMTPUserName_IxvoTix, sSMTPPassword_IxvoTix, blnEnableSSL_IxvoTix, strLocalFileName_Attachment, ref strErrorMessage);
+                                                    strText, sSMTPServer_IxvoTix, iSMTPPort_IxvoTix, sSMTPUserName_IxvoTix, sSMTPPassword_IxvoTix, blnEnableSSL_IxvoTix, strLocalFileName_Attachment, ref strErrorMessage);
 
                                         if (blnSendMail)
                                         {
@@ -1886,7 +1886,7 @@ namespace QuickSMSSync
                                     {
                                         try
                                         {
-                                            string strEmailStatusId = string.Empty, strURL = string.Empty, strErrorMessage = string.Empty;
+                                            string strErrorMessage = string.Empty;
 
                                             DateTime dtIST = DateTime.UtcNow;
                                             dtIST = dtIST.AddMinutes(330);
@@ -1901,14 +1901,14 @@ namespace QuickSMSSync
                                                 blnSendMail = SendMail(Convert.ToString(drcEmail["ToEmails"]),
                                                             Convert.ToString(drcEmail["CCEmails"]),
                                                             "Field Reports - MFS - Status Report - Summary - " + Convert.ToString(drcEmail["PostTypeName"]) + " - " + strISTTime,
-                                                            strText_Attachment_Summary.ToString(), sSMTPServer_IxvoTix, iSMTPPort_IxvoTix, sSMTPUserName_IxvoTix, sSMTPPassword_IxvoTix, blnEnableSSL_IxvoTix, strLocalFileName_Summary, ref strErrorMessage);
+                                                            strText_Attachment_Summary, sSMTPServer_IxvoTix, iSMTPPort_IxvoTix, sSMTPUserName_IxvoTix, sSMTPPassword_IxvoTix, blnEnableSSL_IxvoTix, strLocalFileName_Summary, ref strErrorMessage);
                                             }
                                             else
                                             {
                                                 blnSendMail = SendMail(Convert.ToString(drcEmail["ToEmails"]),
                                                             Convert.ToString(drcEmail["CCEmails"]),
                                                             "Field Reports - MFS - Status Report - Summary - " + Convert.ToString(drcEmail["PostTypeName"]) + " - " + strISTTime,
-                                                            strText_Summary.ToString(), sSMTPServer_IxvoTix, iSMTPPort_IxvoTix, sSMTPUserName_IxvoTix, sSMTPPassword_IxvoTix, blnEnableSSL_IxvoTix, string.Empty, ref strErrorMessage);
+                                                            strText_Summary, sSMTPServer_IxvoTix, iSMTPPort_IxvoTix, sSMTPUserName_IxvoTix, sSMTPPassword_IxvoTix, blnEnableSSL_IxvoTix, string.Empty, ref strErrorMessage);
                                             }
                                             if (blnSendMail && blnMainSent)
                                             {
@@ -1932,9 +1932,8 @@ namespace QuickSMSSync
                                 #region Total Post - Other Type
                                 // iPromoterRowSpan holds the PromoterId of the last row written,
                                 // and 0 means no row has been written yet.
-                                int iPromoterRowSpan, iPromoterTotal;
+                                int iPromoterRowSpan;
                                 iPromoterRowSpan = 0;
-                                iPromoterTotal = 0;
                                 string strText = string.Empty, strText_Attachment = string.Empty, strLocalFileName = string.Empty;
 
                                 try
@@ -2472,7 +2471,7 @@ namespace QuickSMSSync
                                 {
                                     try
                                     {
-                                        string strEmailStatusId = string.Empty, strURL = string.Empty, strErrorMessage = string.Empty;
+                                        string strErrorMessage = string.Empty;
                                         DateTime dtIST = DateTime.UtcNow;
                                         dtIST = dtIST.AddMinutes(330);
                                         string strISTTime = dtIST.ToString("dd-MMM-yyyy HH:mm");
@@ -2485,14 +2484,14 @@ namespace QuickSMSSync
                                             blnSendMail = SendMail(Convert.ToString(drcEmail["ToEmails"]),
                                                         Convert.ToString(drcEmail["CCEmails"]),
                                                         "Field Reports - MFS - Status Report - " + Convert.ToString(drcEmail["PostTypeName"]) + " - " + strISTTime,
-                                                        strText_Attachment.ToString(), sSMTPServer_IxvoTix, iSMTPPort_IxvoTix, sSMTPUserName_IxvoTix, sSMTPPassword_IxvoTix, blnEnableSSL_IxvoTix, strLocalFileName, ref strErrorMessage);
+                                                        strText_Attachment, sSMTPServer_IxvoTix, iSMTPPort_IxvoTix, sSMTPUserName_IxvoTix, sSMTPPassword_IxvoTix, blnEnableSSL_IxvoTix, strLocalFileName, ref strErrorMessage);
                                         }
                                         else
                                         {
                                             blnSendMail = SendMail(Convert.ToString(drcEmail["ToEmails"]),
                                                         Convert.ToString(drcEmail["CCEmails"]),
                                                         "Field Reports - MFS - Status Report - " + Convert.ToString(drcEmail["PostTypeName"]) + " - " + strISTTime,
-                                                        strText.ToString(), sSMTPServer_IxvoTix, iSMTPPort_IxvoTix, sSMTPUserName_IxvoTix, sSMTPPassword_IxvoTix, blnEnableSSL_IxvoTix, string.Empty, ref strErrorMessage);
+                                                        strText, sSMTPServer_IxvoTix, iSMTPPort_IxvoTix, sSMTPUserName_IxvoTix, sSMTPPassword_IxvoTix, blnEnableSSL_IxvoTix, string.Empty, ref strErrorMessage);
                                         }
                                         // Status '1' takes the request off the queue, and '0'
                                         // leaves it for the next pass. An exception from SendMail
@@ -2807,7 +2806,7 @@ namespace QuickSMSSync
                                     {
                                         try
                                         {
-                                            string strEmailStatusId = string.Empty, strURL = string.Empty, strErrorMessage = string.Empty;
+                                            string strErrorMessage = string.Empty;
 
                                             DateTime dtIST = DateTime.UtcNow;
                                             dtIST = dtIST.AddMinutes(330);
@@ -2822,14 +2821,14 @@ namespace QuickSMSSync
                                                 blnSendMail = SendMail(Convert.ToString(drcEmail["ToEmails"]),
                                                             Convert.ToString(drcEmail["CCEmails"]),
                                                             "Field Reports - MFS - Status Report - Summary - " + Convert.ToString(drcEmail["PostTypeName"]) + " - " + strISTTime,
-                                                            strText_Attachment_Summary.ToString(), sSMTPServer_IxvoTix, iSMTPPort_IxvoTix, sSMTPUserName_IxvoTix, sSMTPPassword_IxvoTix, blnEnableSSL_IxvoTix, strLocalFileName_Summary, ref strErrorMessage);
+                                                            strText_Attachment_Summary, sSMTPServer_IxvoTix, iSMTPPort_IxvoTix, sSMTPUserName_IxvoTix, sSMTPPassword_IxvoTix, blnEnableSSL_IxvoTix, strLocalFileName_Summary, ref strErrorMessage);
                                             }
                                             else
                                             {
                                                 blnSendMail = SendMail(Convert.ToString(drcEmail["ToEmails"]),
                                                             Convert.ToString(drcEmail["CCEmails"]),
                                                             "Field Reports - MFS - Status Report - Summary - " + Convert.ToString(drcEmail["PostTypeName"]) + " - " + strISTTime,
-                                                            strText_Summary.ToString(), sSMTPServer_IxvoTix, iSMTPPort_IxvoTix, sSMTPUserName_IxvoTix, sSMTPPassword_IxvoTix, blnEnableSSL_IxvoTix, string.Empty, ref strErrorMessage);
+                                                            strText_Summary, sSMTPServer_IxvoTix, iSMTPPort_IxvoTix, sSMTPUserName_IxvoTix, sSMTPPassword_IxvoTix, blnEnableSSL_IxvoTix, string.Empty, ref strErrorMessage);
                                             }
                                             if (blnSendMail && blnMainSent)
                                             {

@@ -360,18 +360,7 @@ namespace QuickSMSSync
                                 {
                                     try
                                     {
-                                        string sMailStatus_EveryDay_Agency = string.Empty;
-                                        string sCurMailDT_EveryDay_Agency = string.Empty;
                                         string sMessage_EveryDay_Agency = string.Empty;
-                                        string strAttachment_EveryDay_Agency = string.Empty;
-
-                                        DateTime dtmNow_EveryDay_Agency = DateTime.UtcNow;
-                                        // Adds 330 minutes to UTC, a fixed +5:30 offset with no
-                                        // daylight saving. For example, 18:45 UTC becomes 00:15 on
-                                        // the next calendar day. The formatted value is not used
-                                        // in this attendance mail.
-                                        dtmNow_EveryDay_Agency = dtmNow_EveryDay_Agency.AddMinutes(330);
-                                        string sCurDateTime_EveryDay_Agency = dtmNow_EveryDay_Agency.ToString("dd-MMM-yyyy HH:mm");
 
                                         // The To address is taken as stored for the agency. A
                                         // blank or malformed address makes SendMail fail, and the
@@ -382,7 +371,7 @@ namespace QuickSMSSync
                                         string sTest_Subject_EveryDay_Agency = "Brightmark Promo - Khichdi - MFS - Attendance Report - " + Convert.ToString(oDatatable_EveryDay_Agency.Rows[iCount_EveryDay_Agency]["AgencyName"]) + " - " + Convert.ToDateTime(oDatatable.Rows[iCount_Everyday]["ForDate"]).ToString("dd-MMM-yyyy");
 
                                         if (SendMail(sTest_ToAddress_EveryDay_Agency, sTest_CCEmails_EveryDay_Agency,
-                                                    sTest_Subject_EveryDay_Agency, sEMailBody_EveryDay_Agency.ToString(),
+                                                    sTest_Subject_EveryDay_Agency, sEMailBody_EveryDay_Agency,
                                                     sSMTPServer_IxvoTix, iSMTPPort_IxvoTix,
                                                     sSMTPUserName_IxvoTix, sSMTPPassword_IxvoTix, blnEnableSSL_IxvoTix,
                                                     string.Empty,
@@ -551,14 +540,7 @@ namespace QuickSMSSync
                                 {
                                     try
                                     {
-                                        string sMailStatus_EveryDay_Agency = string.Empty;
-                                        string sCurMailDT_EveryDay_Agency = string.Empty;
                                         string sMessage_EveryDay_Agency = string.Empty;
-                                        string strAttachment_EveryDay_Agency = string.Empty;
-
-                                        DateTime dtmNow_EveryDay_Agency = DateTime.UtcNow;
-                                        dtmNow_EveryDay_Agency = dtmNow_EveryDay_Agency.AddMinutes(330);
-                                        string sCurDateTime_EveryDay_Agency = dtmNow_EveryDay_Agency.ToString("dd-MMM-yyyy HH:mm");
 
                                         string sTest_ToAddress_EveryDay_Agency = Convert.ToString(oDatatable_EveryDay_Agency.Rows[iCount_EveryDay_Agency]["AgencyEmailId"]);
 
@@ -566,7 +548,7 @@ namespace QuickSMSSync
                                         string sTest_Subject_EveryDay_Agency = "Brightmark Promo - Khichdi - MFS - Absent Report - " + Convert.ToString(oDatatable_EveryDay_Agency.Rows[iCount_EveryDay_Agency]["AgencyName"]) + " - " + Convert.ToDateTime(oDatatable.Rows[iCount_Everyday]["ForDate"]).ToString("dd-MMM-yyyy");
 
                                         if (SendMail(sTest_ToAddress_EveryDay_Agency, sTest_CCEmails_EveryDay_Agency,
-                                                    sTest_Subject_EveryDay_Agency, sEMailBody_EveryDay_Agency.ToString(),
+                                                    sTest_Subject_EveryDay_Agency, sEMailBody_EveryDay_Agency,
                                                     sSMTPServer_IxvoTix, iSMTPPort_IxvoTix,
                                                     sSMTPUserName_IxvoTix, sSMTPPassword_IxvoTix, blnEnableSSL_IxvoTix,
                                                     string.Empty,
@@ -1288,10 +1270,7 @@ namespace QuickSMSSync
                             {
                                 try
                                 {
-                                    string sMailStatus = string.Empty;
-                                    string sCurMailDT = string.Empty;
                                     string sMessage = string.Empty;
-                                    string strAttachment = string.Empty;
 
                                     DateTime dtmNow = DateTime.UtcNow;
                                     // The same +5:30 shift stamps the subject. For example, 20:10
@@ -1308,7 +1287,7 @@ namespace QuickSMSSync
                                     if (Convert.ToInt32(drEmail["AttchType"]) == 1)
                                     {
                                         blnStatus = SendMail(Convert.ToString(drEmail["ToEmails"]), Convert.ToString(drEmail["CCEmails"]),
-                                                    "Brightmark Promo - MFS - " + Convert.ToString(drEmail["PostTypeName"]) + " - " + sCurDateTime, sEMailBody_Campaign.ToString(),
+                                                    "Brightmark Promo - MFS - " + Convert.ToString(drEmail["PostTypeName"]) + " - " + sCurDateTime, sEMailBody_Campaign,
                                                     sSMTPServer_IxvoTix, iSMTPPort_IxvoTix,
                                                     sSMTPUserName_IxvoTix, sSMTPPassword_IxvoTix, blnEnableSSL_IxvoTix,
                                                     sHTMLAttachment,
@@ -1317,7 +1296,7 @@ namespace QuickSMSSync
                                     else
                                     {
                                         blnStatus = SendMail(Convert.ToString(drEmail["ToEmails"]), Convert.ToString(drEmail["CCEmails"]),
-                                                    "Brightmark Promo - MFS - " + Convert.ToString(drEmail["PostTypeName"]) + " - " + sCurDateTime, sEMailBody_Campaign.ToString(),
+                                                    "Brightmark Promo - MFS - " + Convert.ToString(drEmail["PostTypeName"]) + " - " + sCurDateTime, sEMailBody_Campaign,
                                                     sSMTPServer_IxvoTix, iSMTPPort_IxvoTix,
                                                     sSMTPUserName_IxvoTix, sSMTPPassword_IxvoTix, blnEnableSSL_IxvoTix,
                                                     string.Empty,
@@ -1628,10 +1607,7 @@ namespace QuickSMSSync
                                 {
                                     try
                                     {
-                                        string sMailStatus_Summary = string.Empty;
-                                        string sCurMailDT_Summary = string.Empty;
                                         string sMessage_Summary = string.Empty;
-                                        string strAttachment_Summary = string.Empty;
 
                                         DateTime dtmNow_Summary = DateTime.UtcNow;
                                         // The summary subject uses its own +5:30 timestamp, taken
@@ -1644,7 +1620,7 @@ namespace QuickSMSSync
                                         if (Convert.ToInt32(drEmail["AttchType"]) == 1)
                                         {
                                             blnStatus_Summary = SendMail(Convert.ToString(drEmail["ToEmails"]), Convert.ToString(drEmail["CCEmails"]),
-                                                        "Brightmark Promo - Khichdi - MFS - Status Report - Summary - " + Convert.ToString(drEmail["PostTypeName"]) + " - " + sCurDateTime_Summary, sEMailBody_Summary.ToString(),
+                                                        "Brightmark Promo - Khichdi - MFS - Status Report - Summary - " + Convert.ToString(drEmail["PostTypeName"]) + " - " + sCurDateTime_Summary, sEMailBody_Summary,
                                                         sSMTPServer_IxvoTix, iSMTPPort_IxvoTix,
                                                         sSMTPUserName_IxvoTix, sSMTPPassword_IxvoTix, blnEnableSSL_IxvoTix,
                                                         sHTMLAttachment_Summary,
@@ -1653,7 +1629,7 @@ namespace QuickSMSSync
                                         else
                                         {
                                             blnStatus_Summary = SendMail(Convert.ToString(drEmail["ToEmails"]), Convert.ToString(drEmail["CCEmails"]),
-                                                        "Brightmark Promo - Khichdi - MFS - Status Report - Summary - " + Convert.ToString(drEmail["PostTypeName"]) + " - " + sCurDateTime_Summary, sEMailBody_Summary.ToString(),
+                                                        "Brightmark Promo - Khichdi - MFS - Status Report - Summary - " + Convert.ToString(drEmail["PostTypeName"]) + " - " + sCurDateTime_Summary, sEMailBody_Summary,
                                                         sSMTPServer_IxvoTix, iSMTPPort_IxvoTix,
                                                         sSMTPUserName_IxvoTix, sSMTPPassword_IxvoTix, blnEnableSSL_IxvoTix,
                                                         string.Empty,

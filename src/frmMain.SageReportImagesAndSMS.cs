@@ -51,7 +51,7 @@ namespace QuickSMSSync
                 int fieldcounter = 0;
                 string scriptDir1 = string.Empty;
                 sQry = "Select * From tblEmail_EveryDay Where ForDate <= GetDate() And IsSent = 0";
-                DataTable dt1 = BeanHelper.DBHelper.FillTable(strprovider, constring, sQry); ;
+                DataTable dt1 = BeanHelper.DBHelper.FillTable(strprovider, constring, sQry);
                 if (dt1 != null && dt1.Rows.Count > 0)
                 {
                     for (int rCounter = 0; rCounter < dt1.Rows.Count; rCounter++)
@@ -82,7 +82,7 @@ namespace QuickSMSSync
                                 {
                                     Body += "<Td style=\"padding: .75pt .75pt .75pt .75pt\">";
                                     Body += "<B>";
-                                    Body += dc.ColumnName.ToString();
+                                    Body += dc.ColumnName;
                                     Body += "</B>";
                                     Body += "</td>";
 
@@ -113,37 +113,37 @@ namespace QuickSMSSync
                                                 if (Convert.ToDecimal(dr[dts.Tables[tCounter].Columns.Count - 2]) != Convert.ToDecimal(dr[dts.Tables[tCounter].Columns.Count - 1]))
                                                 {
                                                     Body += "<Td style=\"padding: .75pt .75pt .75pt .75pt; text-align: right; background-color: yellow;\">";
-                                                    Body += FormatCurrency(dr[dc.ColumnName.ToString()]);
+                                                    Body += FormatCurrency(dr[dc.ColumnName]);
                                                     Body += "</td>";
                                                 }
                                                 else
                                                 {
                                                     Body += "<Td style=\"padding: .75pt .75pt .75pt .75pt; text-align: right;\">";
-                                                    Body += FormatCurrency(dr[dc.ColumnName.ToString()]);
+                                                    Body += FormatCurrency(dr[dc.ColumnName]);
                                                     Body += "</td>";
                                                 }
 
                                                 if (fieldcounter == dts.Tables[tCounter].Columns.Count)
                                                 {
-                                                    grandtotal = grandtotal + Convert.ToDecimal(dr[dc.ColumnName.ToString()]);
+                                                    grandtotal = grandtotal + Convert.ToDecimal(dr[dc.ColumnName]);
                                                 }
                                             }
                                             else
                                             {
                                                 Body += "<Td style=\"padding: .75pt .75pt .75pt .75pt; text-align: right;\">";
-                                                Body += FormatCurrency(dr[dc.ColumnName.ToString()]);
+                                                Body += FormatCurrency(dr[dc.ColumnName]);
                                                 Body += "</td>";
 
                                                 if (fieldcounter == dts.Tables[tCounter].Columns.Count)
                                                 {
-                                                    grandtotal = grandtotal + Convert.ToDecimal(dr[dc.ColumnName.ToString()]);
+                                                    grandtotal = grandtotal + Convert.ToDecimal(dr[dc.ColumnName]);
                                                 }
                                             }
                                         }
                                         else
                                         {
                                             Body += "<Td style=\"padding: .75pt .75pt .75pt .75pt\">";
-                                            Body += Convert.ToString(dr[dc.ColumnName.ToString()]);
+                                            Body += Convert.ToString(dr[dc.ColumnName]);
                                             Body += "</td>";
                                         }
                                     }
@@ -184,10 +184,8 @@ namespace QuickSMSSync
                             {
                                 try
                                 {
-                                    string sEMail_Attachment = string.Empty;
-                                    string sEmailAttchPath = string.Empty;
                                     string sOutPut = string.Empty;
-                                    if (SendMail(sToEmailId, string.Empty, "Daily Report - " + Convert.ToDateTime(dt1.Rows[rCounter]["ForDate"]).ToString("dd-MMM-yyyy"), Body.ToString(), sSMTPServer_IxvoTix, sSMTPPort, sSMTPUserName_IxvoTix, sSMTPPassword_IxvoTix, sSSL, string.Empty, ref sOutPut) == true)
+                                    if (SendMail(sToEmailId, string.Empty, "Daily Report - " + Convert.ToDateTime(dt1.Rows[rCounter]["ForDate"]).ToString("dd-MMM-yyyy"), Body, sSMTPServer_IxvoTix, sSMTPPort, sSMTPUserName_IxvoTix, sSMTPPassword_IxvoTix, sSSL, string.Empty, ref sOutPut))
                                     {
                                         sQry = "Update tblEmail_EveryDay Set IsSent = 1 Where EveryDayId = " + Convert.ToString(dt1.Rows[rCounter]["EveryDayId"]);
                                         BeanHelper.DBHelper.ExecuteNonQuery(sQry, constring, strprovider);
