@@ -417,7 +417,6 @@ namespace QuickSMSSync
                                     {
                                         try
                                         {
-                                            string sError = string.Empty;
                                             string sErrorDescription = string.Empty;
 
                                             DateTime dServerDateTime = DateTime.UtcNow;
@@ -634,7 +633,6 @@ namespace QuickSMSSync
                                     {
                                         try
                                         {
-                                            string sError = string.Empty;
                                             string sErrorDescription = string.Empty;
 
                                             DateTime dServerDateTime = DateTime.UtcNow;
@@ -755,7 +753,6 @@ namespace QuickSMSSync
 
                             string sHTMLReport = string.Empty;
                             string sHTMLReport_Attach = string.Empty;
-                            string sChatReport = string.Empty;
                             string sChatFile = string.Empty;
                             if (dtPost != null && dtPost.Rows.Count > 0)
                             {
@@ -1140,7 +1137,6 @@ namespace QuickSMSSync
                             {
                                 try
                                 {
-                                    string sError = string.Empty;
                                     string sErrorDescription = string.Empty;
                                     bool isMsgSent = false;
 
@@ -1466,7 +1462,6 @@ namespace QuickSMSSync
                                 {
                                     try
                                     {
-                                        string sError = string.Empty;
                                         string sErrorDescription = string.Empty;
 
                                         #region Subject
@@ -1908,7 +1903,6 @@ namespace QuickSMSSync
 
                                         #endregion Write To File If Summary First
 
-                                        string sError = string.Empty;
                                         string sErrorDescription = string.Empty;
 
                                         #region Subject
@@ -2291,7 +2285,6 @@ namespace QuickSMSSync
                                     {
                                         try
                                         {
-                                            string sError = string.Empty;
                                             string sErrorDescription = string.Empty;
 
                                             #region Subject
@@ -3020,7 +3013,6 @@ namespace QuickSMSSync
                                 {
                                     try
                                     {
-                                        string sError = string.Empty;
                                         string sErrorDescription = string.Empty;
 
                                         #region Subject
@@ -3423,7 +3415,6 @@ namespace QuickSMSSync
                                     {
                                         try
                                         {
-                                            string sError = string.Empty;
                                             string sErrorDescription = string.Empty;
 
                                             #region Subject

@@ -20,7 +20,6 @@ namespace QuickSMSSync
                 String DBConnection;
                 String DBProvider;
                 String sSQL;
-                String strError;
                 String strHTMLPath;
 
                 DataTable dtResult;
@@ -41,7 +40,6 @@ namespace QuickSMSSync
 
                 DBConnection = DatabaseHelper.QuickSMSConnectionString;
                 DBProvider = "System.Data.SqlClient";
-                strError = String.Empty;
 
                 DumpImagestoHarddisk_FoodApp(DBConnection, DBProvider);
                 DumpImagestoHarddisk_Promoter_FoodApp(DBConnection, DBProvider);
@@ -373,8 +371,6 @@ namespace QuickSMSSync
 
                                         try
                                         {
-                                            string strMessageFilePath = string.Empty;
-                                            string strMessageFilePath_Att = string.Empty;
 
                                             strEmailSubject = "Promo Portal - Khichdi - Food App - Attendance Report - " + Convert.ToString(dtLevel_2.Rows[j]["AgencyName"]) + " - " +
                                                                         Convert.ToDateTime(dtResult.Rows[i]["ForDate"]).ToString("dd-MMM-yyyy");
@@ -570,7 +566,6 @@ namespace QuickSMSSync
 
                                         try
                                         {
-                                            string strMessageFilePath = string.Empty;
 
                                             strEmailSubject_Absent = "Promo Portal - Khichdi - Food App - Absent Report - " + Convert.ToString(dtLevel_2.Rows[j]["AgencyName"]) + " - " +
                                                                         Convert.ToDateTime(dtResult.Rows[i]["ForDate"]).ToString("dd-MMM-yyyy");

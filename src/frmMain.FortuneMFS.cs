@@ -1018,7 +1018,7 @@ namespace QuickSMSSync
                             // branch at the end.
                             if (Convert.ToInt32(drcEmail["PromoterType"]) == 11 && Convert.ToInt32(drcEmail["Level"]) == 1)
                             {
-                                string strText = string.Empty, strText_Attachment = string.Empty, strLocalFileName = string.Empty;
+                                string strText = string.Empty, strText_Attachment = string.Empty;
 
                                 #region City-Wise
                                 try
@@ -1230,7 +1230,7 @@ namespace QuickSMSSync
                             }
                             else if (Convert.ToInt32(drcEmail["PromoterType"]) == 11 && Convert.ToInt32(drcEmail["Level"]) == 2)
                             {
-                                string strText = string.Empty, strText_Attachment = string.Empty, strLocalFileName = string.Empty;
+                                string strText = string.Empty, strText_Attachment = string.Empty;
 
                                 #region Promoter-Wise
                                 try
