@@ -12,11 +12,11 @@ namespace QuickSMSSync
         private System.Windows.Forms.Panel pnlSave;
         private System.Windows.Forms.Button btnClose;
         private System.Windows.Forms.Button btnCompress;
-        private System.Windows.Forms.Panel panel3;
+        private System.Windows.Forms.Panel pnlFolders;
         private System.Windows.Forms.TextBox txtDestination;
         private System.Windows.Forms.TextBox txtSource;
-        private System.Windows.Forms.Label label34;
-        private System.Windows.Forms.Label lblLoginId;
+        private System.Windows.Forms.Label lblDestination;
+        private System.Windows.Forms.Label lblSource;
         private System.Windows.Forms.ProgressBar pg;
         private System.Windows.Forms.Label lbl;
         private System.Windows.Forms.Button btnDestination;
@@ -132,40 +132,40 @@ namespace QuickSMSSync
         private void InitializeComponent()
         {
             ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(frmCompressImage));
-            this.panel3 = new System.Windows.Forms.Panel();
+            this.pnlFolders = new System.Windows.Forms.Panel();
             this.chkThumbnail = new System.Windows.Forms.CheckBox();
             this.btnDestination = new System.Windows.Forms.Button();
             this.btnSouce = new System.Windows.Forms.Button();
             this.txtDestination = new System.Windows.Forms.TextBox();
             this.txtSource = new System.Windows.Forms.TextBox();
-            this.label34 = new System.Windows.Forms.Label();
-            this.lblLoginId = new System.Windows.Forms.Label();
+            this.lblDestination = new System.Windows.Forms.Label();
+            this.lblSource = new System.Windows.Forms.Label();
             this.pnlSave = new System.Windows.Forms.Panel();
             this.lbl = new System.Windows.Forms.Label();
             this.pg = new System.Windows.Forms.ProgressBar();
             this.btnClose = new System.Windows.Forms.Button();
             this.btnCompress = new System.Windows.Forms.Button();
             this.fld = new System.Windows.Forms.FolderBrowserDialog();
-            this.panel3.SuspendLayout();
+            this.pnlFolders.SuspendLayout();
             this.pnlSave.SuspendLayout();
             this.SuspendLayout();
             // 
-            // panel3
+            // pnlFolders
             // 
-            this.panel3.Anchor = AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right;
-            this.panel3.BackColor = System.Drawing.Color.FromArgb(250, 250, 250);
-            this.panel3.BorderStyle = System.Windows.Forms.BorderStyle.FixedSingle;
-            this.panel3.Controls.Add(this.chkThumbnail);
-            this.panel3.Controls.Add(this.btnDestination);
-            this.panel3.Controls.Add(this.btnSouce);
-            this.panel3.Controls.Add(this.txtDestination);
-            this.panel3.Controls.Add(this.txtSource);
-            this.panel3.Controls.Add(this.label34);
-            this.panel3.Controls.Add(this.lblLoginId);
-            this.panel3.Location = new System.Drawing.Point(7, 7);
-            this.panel3.Name = "panel3";
-            this.panel3.Size = new System.Drawing.Size(624, 119);
-            this.panel3.TabIndex = 0;
+            this.pnlFolders.Anchor = AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right;
+            this.pnlFolders.BackColor = System.Drawing.Color.FromArgb(250, 250, 250);
+            this.pnlFolders.BorderStyle = System.Windows.Forms.BorderStyle.FixedSingle;
+            this.pnlFolders.Controls.Add(this.chkThumbnail);
+            this.pnlFolders.Controls.Add(this.btnDestination);
+            this.pnlFolders.Controls.Add(this.btnSouce);
+            this.pnlFolders.Controls.Add(this.txtDestination);
+            this.pnlFolders.Controls.Add(this.txtSource);
+            this.pnlFolders.Controls.Add(this.lblDestination);
+            this.pnlFolders.Controls.Add(this.lblSource);
+            this.pnlFolders.Location = new System.Drawing.Point(7, 7);
+            this.pnlFolders.Name = "pnlFolders";
+            this.pnlFolders.Size = new System.Drawing.Size(624, 119);
+            this.pnlFolders.TabIndex = 0;
             // 
             // chkThumbnail
             // 
@@ -215,25 +215,25 @@ namespace QuickSMSSync
             this.txtSource.Size = new System.Drawing.Size(445, 21);
             this.txtSource.TabIndex = 2;
             // 
-            // label34
+            // lblDestination
             // 
-            this.label34.AutoSize = true;
-            this.label34.Font = new System.Drawing.Font("Tahoma", 8.25F);
-            this.label34.Location = new System.Drawing.Point(28, 68);
-            this.label34.Name = "label34";
-            this.label34.Size = new System.Drawing.Size(98, 13);
-            this.label34.TabIndex = 4;
-            this.label34.Text = "Destination Folder:";
+            this.lblDestination.AutoSize = true;
+            this.lblDestination.Font = new System.Drawing.Font("Tahoma", 8.25F);
+            this.lblDestination.Location = new System.Drawing.Point(28, 68);
+            this.lblDestination.Name = "lblDestination";
+            this.lblDestination.Size = new System.Drawing.Size(98, 13);
+            this.lblDestination.TabIndex = 4;
+            this.lblDestination.Text = "Destination Folder:";
             // 
-            // lblLoginId
+            // lblSource
             // 
-            this.lblLoginId.AutoSize = true;
-            this.lblLoginId.Font = new System.Drawing.Font("Tahoma", 8.25F);
-            this.lblLoginId.Location = new System.Drawing.Point(28, 32);
-            this.lblLoginId.Name = "lblLoginId";
-            this.lblLoginId.Size = new System.Drawing.Size(77, 13);
-            this.lblLoginId.TabIndex = 1;
-            this.lblLoginId.Text = "Source Folder:";
+            this.lblSource.AutoSize = true;
+            this.lblSource.Font = new System.Drawing.Font("Tahoma", 8.25F);
+            this.lblSource.Location = new System.Drawing.Point(28, 32);
+            this.lblSource.Name = "lblSource";
+            this.lblSource.Size = new System.Drawing.Size(77, 13);
+            this.lblSource.TabIndex = 1;
+            this.lblSource.Text = "Source Folder:";
             // 
             // pnlSave
             // 
@@ -295,14 +295,14 @@ namespace QuickSMSSync
             this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
             this.ClientSize = new System.Drawing.Size(636, 201);
-            this.Controls.Add(this.panel3);
+            this.Controls.Add(this.pnlFolders);
             this.Controls.Add(this.pnlSave);
             this.Icon = ((System.Drawing.Icon)(resources.GetObject("$this.Icon")));
             this.Name = "frmCompressImage";
             this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
             this.Text = "Compress Images";
-            this.panel3.ResumeLayout(false);
-            this.panel3.PerformLayout();
+            this.pnlFolders.ResumeLayout(false);
+            this.pnlFolders.PerformLayout();
             this.pnlSave.ResumeLayout(false);
             this.ResumeLayout(false);
         }

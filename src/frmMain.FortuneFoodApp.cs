@@ -753,7 +753,7 @@ namespace QuickSMSSync
 
                             string sHTMLReport = string.Empty;
                             string sHTMLReport_Attach = string.Empty;
-                            string sChatFile = string.Empty;
+                            string sReportFile = string.Empty;
                             if (dtPost != null && dtPost.Rows.Count > 0)
                             {
                                 // With AttchType 1 the body holds only the criteria and
@@ -939,11 +939,11 @@ namespace QuickSMSSync
                                         // File names are unique only to the second. A second
                                         // report in the same second reuses the name, and
                                         // FileMode.Create overwrites the file after the first
-                                        // email has gone. sChatFile is set before the write, so a
+                                        // email has gone. sReportFile is set before the write, so a
                                         // failed write still passes the path to SendMail.
-                                        sChatFile = "C:\\HostingSpaces\\contoso\\foodapp.contoso-merch.example\\wwwroot\\WebService\\HTML\\NordeLix_" + DateTime.Now.ToString("ddMMyyyy_HHmmss") + ".html";
+                                        sReportFile = "C:\\HostingSpaces\\contoso\\foodapp.contoso-merch.example\\wwwroot\\WebService\\HTML\\NordeLix_" + DateTime.Now.ToString("ddMMyyyy_HHmmss") + ".html";
 
-                                        using (FileStream fs = new FileStream(sChatFile, FileMode.Create))
+                                        using (FileStream fs = new FileStream(sReportFile, FileMode.Create))
                                         {
                                             using (StreamWriter w = new StreamWriter(fs, Encoding.UTF8))
                                             {
@@ -1151,7 +1151,7 @@ namespace QuickSMSSync
                                     string sEmailSubject = dServerDateTime.ToString("dd-MMM-yyyy HH:mm");
                                     #endregion Subject
 
-                                    // With AttchType 1 the short header is the body and sChatFile
+                                    // With AttchType 1 the short header is the body and sReportFile
                                     // is the attachment; otherwise the full table is the body and
                                     // nothing is attached.
                                     if (Convert.ToInt32(dr["AttchType"]) == 1)
@@ -1165,7 +1165,7 @@ namespace QuickSMSSync
                                                                         sSMTPUserName_IxvoTix,
                                                                         sSMTPPassword_IxvoTix,
                                                                         blnEnableSSL_IxvoTix,
-                                                                        sChatFile,
+                                                                        sReportFile,
                                                                         ref sErrorDescription
                                                                         );
                                     }
@@ -1668,11 +1668,11 @@ namespace QuickSMSSync
                                         // columns are produced. The same loop bounds are used at
                                         // the second header row and in each data row, which keeps
                                         // headers and cells aligned.
-                                        for (DateTime dYourDate = dFromDate; dYourDate <= dToDate; dYourDate = dYourDate.AddDays(1))
+                                        for (DateTime dDate = dFromDate; dDate <= dToDate; dDate = dDate.AddDays(1))
                                         {
                                             sHTMLReport = sHTMLReport + "<th colspan='" + iFirstTotalCol + "' style='text-align: center;'>";
                                             sHTMLReport = sHTMLReport + "<B>";
-                                            sHTMLReport = sHTMLReport + dYourDate.ToString("dd-MMM-yyyy");
+                                            sHTMLReport = sHTMLReport + dDate.ToString("dd-MMM-yyyy");
                                             sHTMLReport = sHTMLReport + "</B>";
                                             sHTMLReport = sHTMLReport + "</th>";
                                         }
@@ -1703,7 +1703,7 @@ namespace QuickSMSSync
                                         // For each date, one column per product, in the same order
                                         // as Tables[2], matching the colspan of that date's
                                         // header.
-                                        for (DateTime dYourDate = dFromDate; dYourDate <= dToDate; dYourDate = dYourDate.AddDays(1))
+                                        for (DateTime dDate = dFromDate; dDate <= dToDate; dDate = dDate.AddDays(1))
                                         {
                                             foreach (DataRow drProduct in dsData.Tables[2].Rows)
                                             {
@@ -1815,7 +1815,7 @@ namespace QuickSMSSync
                                             // Same date range and product order as the header
                                             // rows, so each daily cell lands under its date and
                                             // product.
-                                            for (DateTime dYourDate = dFromDate; dYourDate <= dToDate; dYourDate = dYourDate.AddDays(1))
+                                            for (DateTime dDate = dFromDate; dDate <= dToDate; dDate = dDate.AddDays(1))
                                             {
                                                 foreach (DataRow drProduct in dsData.Tables[2].Rows)
                                                 {
@@ -1827,7 +1827,7 @@ namespace QuickSMSSync
                                                     // produced here.
                                                     dsData.Tables[3].DefaultView.RowFilter = "PromoterId = " + Convert.ToString(drSummary["PromoterId"]) + " \r\n" +
                                                                                                                     "And ProductId = " + Convert.ToString(drProduct["ProductId"]) + " \r\n" +
-                                                                                                                    "And PostFilterDate = '" + dYourDate.ToString("dd/MM/yyyy") + "'";
+                                                                                                                    "And PostFilterDate = '" + dDate.ToString("dd/MM/yyyy") + "'";
                                                     // A day with no row for this promoter and product
                                                     // shows 0.
                                                     if (dsData.Tables[3].DefaultView.ToTable().Rows.Count > 0)
@@ -1951,7 +1951,7 @@ namespace QuickSMSSync
                                     #region Summary
 
                                     string sHTMLReport_Plain = string.Empty;
-                                    string sChatReport = string.Empty;
+                                    string sSummaryFile = string.Empty;
                                     string sHTMLReport_Attach_Plain = string.Empty;
                                     string sHTMLReport_Attach_Summary = string.Empty;
 
@@ -2121,9 +2121,9 @@ namespace QuickSMSSync
                                                     // file after its email has already gone. The path is
                                                     // assigned before the write, so SendMail receives it
                                                     // even if the write fails.
-                                                    sChatReport = "C:\\HostingSpaces\\contoso\\foodapp.contoso-merch.example\\wwwroot\\WebService\\HTML\\NordeLix_" + DateTime.Now.ToString("ddMMyyyy_HHmmss") + "_Summary.html";
+                                                    sSummaryFile = "C:\\HostingSpaces\\contoso\\foodapp.contoso-merch.example\\wwwroot\\WebService\\HTML\\NordeLix_" + DateTime.Now.ToString("ddMMyyyy_HHmmss") + "_Summary.html";
 
-                                                    using (FileStream fs = new FileStream(sChatReport, FileMode.Create))
+                                                    using (FileStream fs = new FileStream(sSummaryFile, FileMode.Create))
                                                     {
                                                         using (StreamWriter w = new StreamWriter(fs, Encoding.UTF8))
                                                         {
@@ -2295,7 +2295,7 @@ namespace QuickSMSSync
 
                                             bool isMsgSent = false;
                                             // With AttchType 1 the short header is the body and
-                                            // sChatReport is the attachment.
+                                            // sSummaryFile is the attachment.
                                             if (Convert.ToInt32(dr["AttchType"]) == 1)
                                             {
                                                 isMsgSent = SendMail(Convert.ToString(dr["ToEmails"]),
@@ -2307,7 +2307,7 @@ namespace QuickSMSSync
                                                                                 sSMTPUserName_IxvoTix,
                                                                                 sSMTPPassword_IxvoTix,
                                                                                 blnEnableSSL_IxvoTix,
-                                                                                sChatReport,
+                                                                                sSummaryFile,
                                                                                 ref sErrorDescription
                                                                                 );
                                             }
@@ -2368,7 +2368,7 @@ namespace QuickSMSSync
 
                                 string sHTMLReport = string.Empty;
                                 string sHTMLReport_Attach = string.Empty;
-                                string sChatFile = string.Empty;
+                                string sReportFile = string.Empty;
 
                                 try
                                 {
@@ -2694,9 +2694,9 @@ namespace QuickSMSSync
                                                 // only to the second, overwritten by a later write
                                                 // with the same name. The path stays set even if the
                                                 // write fails.
-                                                sChatFile = "C:\\HostingSpaces\\contoso\\foodapp.contoso-merch.example\\wwwroot\\WebService\\HTML\\NordeLix_" + DateTime.Now.ToString("ddMMyyyy_HHmmss") + ".html";
+                                                sReportFile = "C:\\HostingSpaces\\contoso\\foodapp.contoso-merch.example\\wwwroot\\WebService\\HTML\\NordeLix_" + DateTime.Now.ToString("ddMMyyyy_HHmmss") + ".html";
 
-                                                using (FileStream fs = new FileStream(sChatFile, FileMode.Create))
+                                                using (FileStream fs = new FileStream(sReportFile, FileMode.Create))
                                                 {
                                                     using (StreamWriter w = new StreamWriter(fs, Encoding.UTF8))
                                                     {
@@ -3023,7 +3023,7 @@ namespace QuickSMSSync
 
                                         bool isMsgSent = false;
                                         // With AttchType 1 the short header is the body and
-                                        // sChatFile is the attachment; otherwise the full table is
+                                        // sReportFile is the attachment; otherwise the full table is
                                         // the body.
                                         if (Convert.ToInt32(dr["AttchType"]) == 1)
                                         {
@@ -3036,7 +3036,7 @@ namespace QuickSMSSync
                                                                             sSMTPUserName_IxvoTix,
                                                                             sSMTPPassword_IxvoTix,
                                                                             blnEnableSSL_IxvoTix,
-                                                                            sChatFile,
+                                                                            sReportFile,
                                                                             ref sErrorDescription
                                                                             );
                                         }
@@ -3246,14 +3246,14 @@ namespace QuickSMSSync
 
                                                 try
                                                 {
-                                                    // Replaces sChatFile. The main report's attachment
+                                                    // Replaces sReportFile. The main report's attachment
                                                     // was already sent above, so only the summary send
                                                     // below uses this path. Within the same second this
                                                     // name can match a summary file written for another
                                                     // request.
-                                                    sChatFile = "C:\\HostingSpaces\\contoso\\foodapp.contoso-merch.example\\wwwroot\\WebService\\HTML\\NordeLix_" + DateTime.Now.ToString("ddMMyyyy_HHmmss") + "_Summary.html";
+                                                    sReportFile = "C:\\HostingSpaces\\contoso\\foodapp.contoso-merch.example\\wwwroot\\WebService\\HTML\\NordeLix_" + DateTime.Now.ToString("ddMMyyyy_HHmmss") + "_Summary.html";
 
-                                                    using (FileStream fs = new FileStream(sChatFile, FileMode.Create))
+                                                    using (FileStream fs = new FileStream(sReportFile, FileMode.Create))
                                                     {
                                                         using (StreamWriter w = new StreamWriter(fs, Encoding.UTF8))
                                                         {
@@ -3425,7 +3425,7 @@ namespace QuickSMSSync
 
                                             bool isMsgSent = false;
                                             // With AttchType 1 the short header is the body and
-                                            // the summary file in sChatFile is attached.
+                                            // the summary file in sReportFile is attached.
                                             if (Convert.ToInt32(dr["AttchType"]) == 1)
                                             {
                                                 isMsgSent = SendMail(Convert.ToString(dr["ToEmails"]),
@@ -3437,7 +3437,7 @@ namespace QuickSMSSync
                                                                                 sSMTPUserName_IxvoTix,
                                                                                 sSMTPPassword_IxvoTix,
                                                                                 blnEnableSSL_IxvoTix,
-                                                                                sChatFile,
+                                                                                sReportFile,
                                                                                 ref sErrorDescription
                                                                                 );
                                             }

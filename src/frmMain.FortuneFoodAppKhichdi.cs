@@ -1155,9 +1155,9 @@ namespace QuickSMSSync
                                             {
                                                 strMessageFilePath = @"C:\HostingSpaces\portal\foodapp.promo-portal.example\wwwroot\WebService\HTML\NordeLix_" + DateTime.Now.ToString("ddMMyyyy_HHmmss") + ".html";
 
-                                                using (FileStream fsBookingConf = new FileStream(strMessageFilePath, FileMode.Create))
+                                                using (FileStream fsReport = new FileStream(strMessageFilePath, FileMode.Create))
                                                 {
-                                                    using (StreamWriter writer = new StreamWriter(fsBookingConf, System.Text.Encoding.UTF8))
+                                                    using (StreamWriter writer = new StreamWriter(fsReport, System.Text.Encoding.UTF8))
                                                     {
                                                         writer.WriteLine(strMessage);
                                                     }
@@ -1600,9 +1600,9 @@ namespace QuickSMSSync
                                             {
                                                 strMessageFilePath_Att = @"C:\HostingSpaces\portal\foodapp.promo-portal.example\wwwroot\WebService\HTML\NordeLix_" + DateTime.Now.ToString("ddMMyyyy_HHmmss") + "_Summary.html";
 
-                                                using (FileStream fsBookingConf = new FileStream(strMessageFilePath_Att, FileMode.Create))
+                                                using (FileStream fsReport = new FileStream(strMessageFilePath_Att, FileMode.Create))
                                                 {
-                                                    using (StreamWriter writer = new StreamWriter(fsBookingConf, System.Text.Encoding.UTF8))
+                                                    using (StreamWriter writer = new StreamWriter(fsReport, System.Text.Encoding.UTF8))
                                                     {
                                                         writer.WriteLine(strMessage_Att_Email);
                                                     }

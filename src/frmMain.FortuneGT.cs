@@ -57,12 +57,12 @@ namespace QuickSMSSync
                     {
                         foreach (DataRow dr in dt.Rows)
                         {
-                            string sQuery1 = "1 = 1";
+                            string sWhereClause = "1 = 1";
 
                             if (!string.IsNullOrEmpty(Convert.ToString(dr["from_date"])))
-                                sQuery1 = "DATE_FORMAT(WP.post_date, \"%Y-%m-%d\") BETWEEN '" + EscapeSqlValue(Convert.ToString(dr["from_date"])) + "' And '" + EscapeSqlValue(Convert.ToString(dr["to_date"])) + "'";
+                                sWhereClause = "DATE_FORMAT(WP.post_date, \"%Y-%m-%d\") BETWEEN '" + EscapeSqlValue(Convert.ToString(dr["from_date"])) + "' And '" + EscapeSqlValue(Convert.ToString(dr["to_date"])) + "'";
                             else
-                                sQuery1 = "DATE_FORMAT(WP.post_date, \"%Y-%m-%d\") BETWEEN '" + DateTime.UtcNow.AddMinutes(330).ToString("yyyy-MM-dd") + "' And '" + DateTime.UtcNow.AddMinutes(330).ToString("yyyy-MM-dd") + "'";
+                                sWhereClause = "DATE_FORMAT(WP.post_date, \"%Y-%m-%d\") BETWEEN '" + DateTime.UtcNow.AddMinutes(330).ToString("yyyy-MM-dd") + "' And '" + DateTime.UtcNow.AddMinutes(330).ToString("yyyy-MM-dd") + "'";
 
                             if (!string.IsNullOrEmpty(Convert.ToString(dr["city"])))
                             {
@@ -83,28 +83,28 @@ namespace QuickSMSSync
 
                                 if (!string.IsNullOrEmpty(sCity))
                                 {
-                                    sQuery1 += " And WP_City.City In (" + sCity + ")";
+                                    sWhereClause += " And WP_City.City In (" + sCity + ")";
                                 }
                             }
 
                             if (!string.IsNullOrEmpty(Convert.ToString(dr["posttitle"])))
                             {
                                 if (Convert.ToString(dr["posttitle"]) == "Total Issue")
-                                    sQuery1 += " And WP.post_title In ('Any Other','Display Not Allowed','Stock Not Available','Window Height Issue','Window location issue')";
+                                    sWhereClause += " And WP.post_title In ('Any Other','Display Not Allowed','Stock Not Available','Window Height Issue','Window location issue')";
                                 else if (Convert.ToString(dr["posttitle"]) == "Total Posts")
                                 { }
                                 else
-                                    sQuery1 += " And WP.post_title = '" + EscapeSqlValue(Convert.ToString(dr["posttitle"])) + "'";
+                                    sWhereClause += " And WP.post_title = '" + EscapeSqlValue(Convert.ToString(dr["posttitle"])) + "'";
                             }
 
                             if (!string.IsNullOrEmpty(Convert.ToString(dr["merchandiser"])))
                             {
-                                sQuery1 += " And WU.ID In (" + SanitizeIdList(Convert.ToString(dr["merchandiser"])) + ")";
+                                sWhereClause += " And WU.ID In (" + SanitizeIdList(Convert.ToString(dr["merchandiser"])) + ")";
                             }
 
                             if (!string.IsNullOrEmpty(Convert.ToString(dr["product"])))
                             {
-                                sQuery1 += " And (WP_Product.ProductName Is Null Or WP_Product.ProductName = '" + EscapeSqlValue(Convert.ToString(dr["product"])) + "')";
+                                sWhereClause += " And (WP_Product.ProductName Is Null Or WP_Product.ProductName = '" + EscapeSqlValue(Convert.ToString(dr["product"])) + "')";
                             }
 
                             string sMYSQLQry = "Select Max(WP_Store.StoreName) as StoreName, IFNULL(WP_Store.StoreId, 0) As StoreId,IFNULL(WP_Store.StoreCode, 0) as StoreCode, WP.post_name As post_url, \r\n" +
@@ -138,7 +138,7 @@ namespace QuickSMSSync
                                             "\t\t\t\t\t\t\t\t                                            Group By post_id\r\n" +
                                             "\t\t\t\t\t\t\t\t                                            Having Min(meta_id) <> Max(meta_id)) WP1 \r\n" +
                                             "\t\t\t\t\t\t\t\t                                            Inner Join wp_postmeta WP On WP1.post_id = WP.post_id And WP1.meta_id = WP.meta_id) WPM4 ON WP.ID = WPM4.post_id\r\n" +
-                                            "                                                Where WP.post_type = 'post' and WP.post_status = 'publish' and " + sQuery1 + "\r\n" +
+                                            "                                                Where WP.post_type = 'post' and WP.post_status = 'publish' and " + sWhereClause + "\r\n" +
                                             "\t                                            Group By IFNULL(WP_Store.StoreId, 0) \r\n" +
                                             "                                            ORDER BY post_date ASC";
 

@@ -26,7 +26,7 @@ namespace QuickSMSSync
         {
             try
             {
-                string strConnection, strDBConfiguration, strSQL, strWhereCondition;
+                string strConnection, strProvider, strSQL, strSPQuery;
                 DataTable dtTable;
                 try
                 {
@@ -48,18 +48,18 @@ namespace QuickSMSSync
                 // Every DBHelper call in this method receives this provider name together with the
                 // connection string.
                 strConnection = DatabaseHelper.QuickSMSConnectionString;
-                strDBConfiguration = "System.Data.SqlClient";
+                strProvider = "System.Data.SqlClient";
                 strSQL = string.Empty;
 
                 // Both calls use the connection set above. An exception from either one reaches
                 // the outer catch, and none of the reports below is sent in that run.
-                DumpImagestoHarddisk(strConnection, strDBConfiguration);
-                DumpImagestoHarddisk_Promoter(strConnection, strDBConfiguration);
+                DumpImagestoHarddisk(strConnection, strProvider);
+                DumpImagestoHarddisk_Promoter(strConnection, strProvider);
 
                 // Takes every day row, up to now by the database server's clock, whose attendance
                 // flag is still 0. Days missed by earlier runs are included as well.
                 strSQL = "Select * From tblEmail_EveryDay Where ForDate <= GetDate() And IsSent = 0";
-                dtTable = DBHelper.FillTable(strDBConfiguration, strConnection, strSQL);
+                dtTable = DBHelper.FillTable(strProvider, strConnection, strSQL);
                 if (dtTable != null && dtTable.Rows.Count > 0)
                 {
                     for (int i = 0; i < dtTable.Rows.Count; i++)
@@ -72,7 +72,7 @@ namespace QuickSMSSync
                                                 From tblAgency AM
 	                                                Left Outer Join (Select * From tblEmail_Sent Where EveryDayId = " + Convert.ToString(dtTable.Rows[i]["EveryDayId"]) + @") SM On AM.AgencyId = SM.AgencyId
                                                 Where AM.AgencyId <> 6 And AM.EndDate Is Null And SM.AgencyId Is Null";
-                        DataTable dtAgency = DBHelper.FillTable(strDBConfiguration, strConnection, strSQL);
+                        DataTable dtAgency = DBHelper.FillTable(strProvider, strConnection, strSQL);
                         if (dtAgency != null && dtAgency.Rows.Count > 0)
                         {
                             bool blnAgencyFailed = false;
@@ -86,8 +86,8 @@ namespace QuickSMSSync
                                 // AgencyId goes in as an int and ForDate as dd-MMM-yyyy text. MMM
                                 // takes month names from the current culture, and SQL Server has
                                 // to parse that text under its own language setting.
-                                strWhereCondition = "Exec [uspPostInfo_Attendance] @AgencyId = " + Convert.ToInt32(dtAgency.Rows[j]["AgencyId"]) + ", @ForDate = '" + Convert.ToDateTime(dtTable.Rows[i]["ForDate"]).ToString("dd-MMM-yyyy") + "'";
-                                DataTable dtData = DBHelper.FillTable(strDBConfiguration, strConnection, strWhereCondition);
+                                strSPQuery = "Exec [uspPostInfo_Attendance] @AgencyId = " + Convert.ToInt32(dtAgency.Rows[j]["AgencyId"]) + ", @ForDate = '" + Convert.ToDateTime(dtTable.Rows[i]["ForDate"]).ToString("dd-MMM-yyyy") + "'";
+                                DataTable dtData = DBHelper.FillTable(strProvider, strConnection, strSPQuery);
                                 // Encodes the text before it is concatenated into the table. The
                                 // photo columns are not listed, because they are only used to
                                 // build file paths. InTime, MidDay and OutTime are changed in
@@ -360,9 +360,9 @@ namespace QuickSMSSync
                                                 // row is what keeps this agency out of the join above
                                                 // for the same day.
                                                 strSQL = "Update tblEmail_EveryDay Set IsSent = " + (blnAgencyFailed ? 0 : 1) + " Where EveryDayId = " + Convert.ToString(dtTable.Rows[i]["EveryDayId"]);
-                                                DBHelper.ExecuteNonQuery(strSQL, strConnection, strDBConfiguration);
+                                                DBHelper.ExecuteNonQuery(strSQL, strConnection, strProvider);
                                                 strSQL = "Insert Into tblEmail_Sent (EveryDayId, AgencyId) Values (" + Convert.ToString(dtTable.Rows[i]["EveryDayId"]) + ", " + Convert.ToString(dtAgency.Rows[j]["AgencyId"]) + ")";
-                                                DBHelper.ExecuteNonQuery(strSQL, strConnection, strDBConfiguration);
+                                                DBHelper.ExecuteNonQuery(strSQL, strConnection, strProvider);
                                             }
                                             else
                                             {
@@ -371,7 +371,7 @@ namespace QuickSMSSync
                                                 // agency gets no tblEmail_Sent row, so it is among
                                                 // those tried again.
                                                 strSQL = "Update tblEmail_EveryDay Set IsSent = 0 Where EveryDayId = " + Convert.ToString(dtTable.Rows[i]["EveryDayId"]);
-                                                DBHelper.ExecuteNonQuery(strSQL, strConnection, strDBConfiguration);
+                                                DBHelper.ExecuteNonQuery(strSQL, strConnection, strProvider);
                                                 blnAgencyFailed = true;
                                             }
                                         }
@@ -384,7 +384,7 @@ namespace QuickSMSSync
                                     // The agency is recorded as done without a mail, so it is not
                                     // queried again for this day. The day flag is left as it is.
                                     strSQL = "Insert Into tblEmail_Sent (EveryDayId, AgencyId) Values (" + Convert.ToString(dtTable.Rows[i]["EveryDayId"]) + ", " + Convert.ToString(dtAgency.Rows[j]["AgencyId"]) + ")";
-                                    DBHelper.ExecuteNonQuery(strSQL, strConnection, strDBConfiguration);
+                                    DBHelper.ExecuteNonQuery(strSQL, strConnection, strProvider);
                                 }
                             }
                         }
@@ -395,7 +395,7 @@ namespace QuickSMSSync
                 // IsAbsentSent, and its own tracking table, tblEmail_Absent. Either report can be
                 // complete for a day while the other is still pending.
                 strSQL = "Select * From tblEmail_EveryDay Where ForDate <= GetDate() And IsAbsentSent = 0";
-                dtTable = DBHelper.FillTable(strDBConfiguration, strConnection, strSQL);
+                dtTable = DBHelper.FillTable(strProvider, strConnection, strSQL);
                 if (dtTable != null && dtTable.Rows.Count > 0)
                 {
                     for (int i = 0; i < dtTable.Rows.Count; i++)
@@ -406,7 +406,7 @@ namespace QuickSMSSync
                                                 Where AM.AgencyId <> 6 And AM.EndDate Is Null And SM.AgencyId Is Null";
                         // The same anti-join as above, against tblEmail_Absent, so agencies
                         // already handled for this day's absence mail are skipped.
-                        DataTable dtAgency = DBHelper.FillTable(strDBConfiguration, strConnection, strSQL);
+                        DataTable dtAgency = DBHelper.FillTable(strProvider, strConnection, strSQL);
                         if (dtAgency != null && dtAgency.Rows.Count > 0)
                         {
                             bool blnAgencyFailed = false;
@@ -415,8 +415,8 @@ namespace QuickSMSSync
                                 string strText = string.Empty;
                                 int iCount = 0;
 
-                                strWhereCondition = "Exec [uspPostInfo_Absent] @AgencyId = " + Convert.ToInt32(dtAgency.Rows[j]["AgencyId"]) + ", @ForDate = '" + Convert.ToDateTime(dtTable.Rows[i]["ForDate"]).ToString("dd-MMM-yyyy") + "'";
-                                DataTable dtData = DBHelper.FillTable(strDBConfiguration, strConnection, strWhereCondition);
+                                strSPQuery = "Exec [uspPostInfo_Absent] @AgencyId = " + Convert.ToInt32(dtAgency.Rows[j]["AgencyId"]) + ", @ForDate = '" + Convert.ToDateTime(dtTable.Rows[i]["ForDate"]).ToString("dd-MMM-yyyy") + "'";
+                                DataTable dtData = DBHelper.FillTable(strProvider, strConnection, strSPQuery);
                                 // Only the name and store columns are listed, because this result
                                 // has no time, stock or photo columns.
                                 HtmlEncodeColumns(dtData, "AgencyName", "SupervisorName", "CityName", "PromoterName", "StoreName", "StoreCode", "StoreAddress");
@@ -530,16 +530,16 @@ namespace QuickSMSSync
                                                 // gets a tblEmail_Absent row, which keeps it out of
                                                 // the join above for this day.
                                                 strSQL = "Update tblEmail_EveryDay Set IsAbsentSent = " + (blnAgencyFailed ? 0 : 1) + " Where EveryDayId = " + Convert.ToString(dtTable.Rows[i]["EveryDayId"]);
-                                                DBHelper.ExecuteNonQuery(strSQL, strConnection, strDBConfiguration);
+                                                DBHelper.ExecuteNonQuery(strSQL, strConnection, strProvider);
                                                 strSQL = "Insert Into tblEmail_Absent (EveryDayId, AgencyId) Values (" + Convert.ToString(dtTable.Rows[i]["EveryDayId"]) + ", " + Convert.ToString(dtAgency.Rows[j]["AgencyId"]) + ")";
-                                                DBHelper.ExecuteNonQuery(strSQL, strConnection, strDBConfiguration);
+                                                DBHelper.ExecuteNonQuery(strSQL, strConnection, strProvider);
                                             }
                                             else
                                             {
                                                 // A failed send sets IsAbsentSent back to 0, so the
                                                 // day is picked up again on the next run.
                                                 strSQL = "Update tblEmail_EveryDay Set IsAbsentSent = 0 Where EveryDayId = " + Convert.ToString(dtTable.Rows[i]["EveryDayId"]);
-                                                DBHelper.ExecuteNonQuery(strSQL, strConnection, strDBConfiguration);
+                                                DBHelper.ExecuteNonQuery(strSQL, strConnection, strProvider);
                                                 blnAgencyFailed = true;
                                             }
                                         }
@@ -551,7 +551,7 @@ namespace QuickSMSSync
                                     // No absence rows for this agency: it is recorded as done
                                     // without a mail, so it is not queried again for this day.
                                     strSQL = "Insert Into tblEmail_Absent (EveryDayId, AgencyId) Values (" + Convert.ToString(dtTable.Rows[i]["EveryDayId"]) + ", " + Convert.ToString(dtAgency.Rows[j]["AgencyId"]) + ")";
-                                    DBHelper.ExecuteNonQuery(strSQL, strConnection, strDBConfiguration);
+                                    DBHelper.ExecuteNonQuery(strSQL, strConnection, strProvider);
                                 }
                             }
                         }
@@ -579,7 +579,7 @@ namespace QuickSMSSync
                     // other value gives NULL, which becomes an empty part of the subject.
                     // AttchType is made 0 when NULL, so Convert.ToInt32 below never sees DBNull.
                     // Status is compared as the text '0'.
-                    DataTable dtEmail = DBHelper.FillTable(strDBConfiguration, strConnection, strSQL);
+                    DataTable dtEmail = DBHelper.FillTable(strProvider, strConnection, strSQL);
                     if (dtEmail != null && dtEmail.Rows.Count > 0)
                     {
                         foreach (DataRow drcEmail in dtEmail.Rows)
@@ -597,7 +597,7 @@ namespace QuickSMSSync
                                                                     @PostType = " + Convert.ToString(drcEmail["PostType"]) + @",
                                                                     @ToDate = '" + EscapeSqlText(drcEmail["To_Date"]) + @"', 
                                                                     @OpType = 'Detail'";
-                            DataTable dtPost = DBHelper.FillTable(strDBConfiguration, strConnection, strWhereClause);
+                            DataTable dtPost = DBHelper.FillTable(strProvider, strConnection, strWhereClause);
                             // Encodes every text column written into the table. Criteria is not in
                             // the list and is appended without encoding.
                             HtmlEncodeColumns(dtPost, "CityName", "StoreName", "StoreCode", "AgencyName", "SupervisorName", "PromoterName", "PostTypeName", "CreatedOn", "ProductName", "StockValue", "MTD");
@@ -935,7 +935,7 @@ namespace QuickSMSSync
                                 // done without a mail, so it leaves the queue instead of being run
                                 // again on every pass.
                                 strSQL = "Update EmailStatus Set Status = '1' Where EmailStatusId = " + Convert.ToString(drcEmail["EmailStatusId"]);
-                                DBHelper.ExecuteNonQuery(strSQL, strConnection, strDBConfiguration);
+                                DBHelper.ExecuteNonQuery(strSQL, strConnection, strProvider);
                             }
 
                             // strText_Attachment is only filled together with strText, so this
@@ -974,12 +974,12 @@ namespace QuickSMSSync
                                     if (blnSendMail)
                                     {
                                         strSQL = "Update EmailStatus Set Status = '1' Where EmailStatusId = " + Convert.ToString(drcEmail["EmailStatusId"]);
-                                        DBHelper.ExecuteNonQuery(strSQL, strConnection, strDBConfiguration);
+                                        DBHelper.ExecuteNonQuery(strSQL, strConnection, strProvider);
                                     }
                                     else
                                     {
                                         strSQL = "Update EmailStatus Set Status = '0' Where EmailStatusId = " + Convert.ToString(drcEmail["EmailStatusId"]);
-                                        DBHelper.ExecuteNonQuery(strSQL, strConnection, strDBConfiguration);
+                                        DBHelper.ExecuteNonQuery(strSQL, strConnection, strProvider);
                                     }
                                 }
                                 catch { }
@@ -1006,7 +1006,7 @@ namespace QuickSMSSync
                     // Posts' and handled by the last branch. IsNull keeps PromoterType, AttchType,
                     // IsSummary and Level from arriving as DBNull at the Convert.ToInt32 calls.
                     // ChannelId arrives as '' when NULL.
-                    DataTable dtEmail = DBHelper.FillTable(strDBConfiguration, strConnection, strSQL);
+                    DataTable dtEmail = DBHelper.FillTable(strProvider, strConnection, strSQL);
                     if (dtEmail != null && dtEmail.Rows.Count > 0)
                     {
                         foreach (DataRow drcEmail in dtEmail.Rows)
@@ -1040,7 +1040,7 @@ namespace QuickSMSSync
                                     // channel and product, and Tables[2] the product list. The
                                     // guard only checks for one table; if a later index is
                                     // missing, the access throws into the catch below.
-                                    DataSet dtsVivo = DBHelper.FillDataset(strDBConfiguration, strConnection, strWhereClause_Vivo, ref strErrorMsg_Vivo);
+                                    DataSet dtsVivo = DBHelper.FillDataset(strProvider, strConnection, strWhereClause_Vivo, ref strErrorMsg_Vivo);
                                     if (dtsVivo != null && dtsVivo.Tables.Count > 0)
                                     {
                                         #region Final HTML
@@ -1191,7 +1191,7 @@ namespace QuickSMSSync
                                         // No result sets were returned. The request is marked done
                                         // so it is not retried on every pass.
                                         strSQL = "Update EmailStatus Set Status = '1' Where EmailStatusId = " + Convert.ToString(drcEmail["EmailStatusId"]);
-                                        DBHelper.ExecuteNonQuery(strSQL, strConnection, strDBConfiguration);
+                                        DBHelper.ExecuteNonQuery(strSQL, strConnection, strProvider);
                                     }
                                 }
                                 catch { strText = string.Empty; strText_Attachment = string.Empty; }
@@ -1217,12 +1217,12 @@ namespace QuickSMSSync
                                         if (blnSendMail)
                                         {
                                             strSQL = "Update EmailStatus Set Status = '1' Where EmailStatusId = " + Convert.ToString(drcEmail["EmailStatusId"]);
-                                            DBHelper.ExecuteNonQuery(strSQL, strConnection, strDBConfiguration);
+                                            DBHelper.ExecuteNonQuery(strSQL, strConnection, strProvider);
                                         }
                                         else
                                         {
                                             strSQL = "Update EmailStatus Set Status = '0' Where EmailStatusId = " + Convert.ToString(drcEmail["EmailStatusId"]);
-                                            DBHelper.ExecuteNonQuery(strSQL, strConnection, strDBConfiguration);
+                                            DBHelper.ExecuteNonQuery(strSQL, strConnection, strProvider);
                                         }
                                     }
                                     catch { }
@@ -1256,7 +1256,7 @@ namespace QuickSMSSync
                                     // promoter and Tables[1] sales per promoter and product.
                                     // Tables[2] is the product list and Tables[3] stock per
                                     // promoter, product and day.
-                                    DataSet dtsVivo = DBHelper.FillDataset(strDBConfiguration, strConnection, strWhereClause_Vivo, ref strErrorMsg_Vivo);
+                                    DataSet dtsVivo = DBHelper.FillDataset(strProvider, strConnection, strWhereClause_Vivo, ref strErrorMsg_Vivo);
                                     if (dtsVivo != null && dtsVivo.Tables.Count > 0)
                                     {
                                         #region Final HTML
@@ -1529,7 +1529,7 @@ namespace QuickSMSSync
                                     else
                                     {
                                         strSQL = "Update EmailStatus Set Status = '1' Where EmailStatusId = " + Convert.ToString(drcEmail["EmailStatusId"]);
-                                        DBHelper.ExecuteNonQuery(strSQL, strConnection, strDBConfiguration);
+                                        DBHelper.ExecuteNonQuery(strSQL, strConnection, strProvider);
                                         blnMainSent = true;
                                     }
                                 }
@@ -1573,13 +1573,13 @@ namespace QuickSMSSync
                                         if (blnSendMail)
                                         {
                                             strSQL = "Update EmailStatus Set Status = '1' Where EmailStatusId = " + Convert.ToString(drcEmail["EmailStatusId"]);
-                                            DBHelper.ExecuteNonQuery(strSQL, strConnection, strDBConfiguration);
+                                            DBHelper.ExecuteNonQuery(strSQL, strConnection, strProvider);
                                             blnMainSent = true;
                                         }
                                         else
                                         {
                                             strSQL = "Update EmailStatus Set Status = '0' Where EmailStatusId = " + Convert.ToString(drcEmail["EmailStatusId"]);
-                                            DBHelper.ExecuteNonQuery(strSQL, strConnection, strDBConfiguration);
+                                            DBHelper.ExecuteNonQuery(strSQL, strConnection, strProvider);
                                         }
                                     }
                                     catch { }
@@ -1610,7 +1610,7 @@ namespace QuickSMSSync
 
                                         // The summary procedure gets the same filters as the main
                                         // report, except ChannelId.
-                                        DataTable dtVivo_Summary = DBHelper.FillTable(strDBConfiguration, strConnection, strWhereClause_Vivo_Summary, ref strErrorMsg_Vivo_Summary);
+                                        DataTable dtVivo_Summary = DBHelper.FillTable(strProvider, strConnection, strWhereClause_Vivo_Summary, ref strErrorMsg_Vivo_Summary);
                                         // StockValue, TotalDays and MTD are encoded only when the
                                         // procedure returns them as text.
                                         HtmlEncodeColumns(dtVivo_Summary, "PromoterName", "CityName", "StoreCode", "StoreName", "StoreAddress", "AgencyName", "SupervisorName", "AgencyPersonName", "StockValue", "TotalDays", "MTD");
@@ -1876,7 +1876,7 @@ namespace QuickSMSSync
                                             // No summary rows were returned, so a request whose
                                             // main mail went is marked done without a summary mail.
                                             strSQL = "Update EmailStatus Set Status = '1' Where EmailStatusId = " + Convert.ToString(drcEmail["EmailStatusId"]);
-                                            DBHelper.ExecuteNonQuery(strSQL, strConnection, strDBConfiguration);
+                                            DBHelper.ExecuteNonQuery(strSQL, strConnection, strProvider);
                                         }
                                     }
                                     catch { strText_Summary = string.Empty; strText_Attachment_Summary = string.Empty; }
@@ -1913,12 +1913,12 @@ namespace QuickSMSSync
                                             if (blnSendMail && blnMainSent)
                                             {
                                                 strSQL = "Update EmailStatus Set Status = '1' Where EmailStatusId = " + Convert.ToString(drcEmail["EmailStatusId"]);
-                                                DBHelper.ExecuteNonQuery(strSQL, strConnection, strDBConfiguration);
+                                                DBHelper.ExecuteNonQuery(strSQL, strConnection, strProvider);
                                             }
                                             else if (!blnMainSent)
                                             {
                                                 strSQL = "Update EmailStatus Set Status = '0' Where EmailStatusId = " + Convert.ToString(drcEmail["EmailStatusId"]);
-                                                DBHelper.ExecuteNonQuery(strSQL, strConnection, strDBConfiguration);
+                                                DBHelper.ExecuteNonQuery(strSQL, strConnection, strProvider);
                                             }
                                         }
                                         catch { }
@@ -1949,7 +1949,7 @@ namespace QuickSMSSync
                                                     @FromDate = '" + EscapeSqlText(drcEmail["From_Date"]) + @"', 
                                                     @ToDate = '" + EscapeSqlText(drcEmail["To_Date"]) + @"'";
 
-                                    DataTable dtPost = DBHelper.FillTable(strDBConfiguration, strConnection, strWhereClause, ref strErrorMsg);
+                                    DataTable dtPost = DBHelper.FillTable(strProvider, strConnection, strWhereClause, ref strErrorMsg);
                                     // ForDate is listed here because this report covers several
                                     // days and prints the date on every row.
                                     HtmlEncodeColumns(dtPost, "ForDate", "AgencyName", "SupervisorName", "CityName", "PromoterName", "StoreName", "StoreCode", "StoreAddress", "InTime", "MidDay", "OutTime", "TimeDiffDisp", "StockValue", "MTD");
@@ -2461,7 +2461,7 @@ namespace QuickSMSSync
                                         // The procedure returned no rows, so the request is marked
                                         // done without a mail.
                                         strSQL = "Update EmailStatus Set Status = '1' Where EmailStatusId = " + Convert.ToString(drcEmail["EmailStatusId"]);
-                                        DBHelper.ExecuteNonQuery(strSQL, strConnection, strDBConfiguration);
+                                        DBHelper.ExecuteNonQuery(strSQL, strConnection, strProvider);
                                         blnMainSent = true;
                                     }
                                 }
@@ -2499,13 +2499,13 @@ namespace QuickSMSSync
                                         if (blnSendMail)
                                         {
                                             strSQL = "Update EmailStatus Set Status = '1' Where EmailStatusId = " + Convert.ToString(drcEmail["EmailStatusId"]);
-                                            DBHelper.ExecuteNonQuery(strSQL, strConnection, strDBConfiguration);
+                                            DBHelper.ExecuteNonQuery(strSQL, strConnection, strProvider);
                                             blnMainSent = true;
                                         }
                                         else
                                         {
                                             strSQL = "Update EmailStatus Set Status = '0' Where EmailStatusId = " + Convert.ToString(drcEmail["EmailStatusId"]);
-                                            DBHelper.ExecuteNonQuery(strSQL, strConnection, strDBConfiguration);
+                                            DBHelper.ExecuteNonQuery(strSQL, strConnection, strProvider);
                                         }
                                     }
                                     catch { }
@@ -2534,7 +2534,7 @@ namespace QuickSMSSync
                                                     @FromDate = '" + EscapeSqlText(drcEmail["From_Date"]) + @"', 
                                                     @ToDate = '" + EscapeSqlText(drcEmail["To_Date"]) + @"'";
 
-                                        DataTable dtVivo_Summary = DBHelper.FillTable(strDBConfiguration, strConnection, strWhereClause_Vivo_Summary, ref strErrorMsg_Vivo_Summary);
+                                        DataTable dtVivo_Summary = DBHelper.FillTable(strProvider, strConnection, strWhereClause_Vivo_Summary, ref strErrorMsg_Vivo_Summary);
                                         HtmlEncodeColumns(dtVivo_Summary, "PromoterName", "CityName", "StoreCode", "StoreName", "StoreAddress", "AgencyName", "SupervisorName", "AgencyPersonName", "StockValue", "TotalDays", "MTD");
                                         if (dtVivo_Summary != null && dtVivo_Summary.Rows.Count > 0)
                                         {
@@ -2796,7 +2796,7 @@ namespace QuickSMSSync
                                         else if (blnMainSent)
                                         {
                                             strSQL = "Update EmailStatus Set Status = '1' Where EmailStatusId = " + Convert.ToString(drcEmail["EmailStatusId"]);
-                                            DBHelper.ExecuteNonQuery(strSQL, strConnection, strDBConfiguration);
+                                            DBHelper.ExecuteNonQuery(strSQL, strConnection, strProvider);
                                         }
                                     }
                                     catch { strText_Summary = string.Empty; strText_Attachment_Summary = string.Empty; }
@@ -2833,12 +2833,12 @@ namespace QuickSMSSync
                                             if (blnSendMail && blnMainSent)
                                             {
                                                 strSQL = "Update EmailStatus Set Status = '1' Where EmailStatusId = " + Convert.ToString(drcEmail["EmailStatusId"]);
-                                                DBHelper.ExecuteNonQuery(strSQL, strConnection, strDBConfiguration);
+                                                DBHelper.ExecuteNonQuery(strSQL, strConnection, strProvider);
                                             }
                                             else if (!blnMainSent)
                                             {
                                                 strSQL = "Update EmailStatus Set Status = '0' Where EmailStatusId = " + Convert.ToString(drcEmail["EmailStatusId"]);
-                                                DBHelper.ExecuteNonQuery(strSQL, strConnection, strDBConfiguration);
+                                                DBHelper.ExecuteNonQuery(strSQL, strConnection, strProvider);
                                             }
                                         }
                                         catch { }

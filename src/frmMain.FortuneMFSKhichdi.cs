@@ -365,13 +365,13 @@ namespace QuickSMSSync
                                         // The To address is taken as stored for the agency. A
                                         // blank or malformed address makes SendMail fail, and the
                                         // agency is retried on every pass.
-                                        string sTest_ToAddress_EveryDay_Agency = Convert.ToString(oDatatable_EveryDay_Agency.Rows[iCount_EveryDay_Agency]["AgencyEmailId"]);
+                                        string sToAddress_EveryDay_Agency = Convert.ToString(oDatatable_EveryDay_Agency.Rows[iCount_EveryDay_Agency]["AgencyEmailId"]);
 
-                                        string sTest_CCEmails_EveryDay_Agency = "report.cc1@brightmark.example;report.cc2@brightmark.example;report.cc3@brightmark.example;report.cc4@brightmark.example;report.cc5@brightmark.example;report.cc6@brightmark.example;report.cc7@brightmark.example;report.cc8@brightmark.example";
-                                        string sTest_Subject_EveryDay_Agency = "Brightmark Promo - Khichdi - MFS - Attendance Report - " + Convert.ToString(oDatatable_EveryDay_Agency.Rows[iCount_EveryDay_Agency]["AgencyName"]) + " - " + Convert.ToDateTime(oDatatable.Rows[iCount_Everyday]["ForDate"]).ToString("dd-MMM-yyyy");
+                                        string sCCEmails_EveryDay_Agency = "report.cc1@brightmark.example;report.cc2@brightmark.example;report.cc3@brightmark.example;report.cc4@brightmark.example;report.cc5@brightmark.example;report.cc6@brightmark.example;report.cc7@brightmark.example;report.cc8@brightmark.example";
+                                        string sSubject_EveryDay_Agency = "Brightmark Promo - Khichdi - MFS - Attendance Report - " + Convert.ToString(oDatatable_EveryDay_Agency.Rows[iCount_EveryDay_Agency]["AgencyName"]) + " - " + Convert.ToDateTime(oDatatable.Rows[iCount_Everyday]["ForDate"]).ToString("dd-MMM-yyyy");
 
-                                        if (SendMail(sTest_ToAddress_EveryDay_Agency, sTest_CCEmails_EveryDay_Agency,
-                                                    sTest_Subject_EveryDay_Agency, sEMailBody_EveryDay_Agency,
+                                        if (SendMail(sToAddress_EveryDay_Agency, sCCEmails_EveryDay_Agency,
+                                                    sSubject_EveryDay_Agency, sEMailBody_EveryDay_Agency,
                                                     sSMTPServer_IxvoTix, iSMTPPort_IxvoTix,
                                                     sSMTPUserName_IxvoTix, sSMTPPassword_IxvoTix, blnEnableSSL_IxvoTix,
                                                     string.Empty,
@@ -542,13 +542,13 @@ namespace QuickSMSSync
                                     {
                                         string sMessage_EveryDay_Agency = string.Empty;
 
-                                        string sTest_ToAddress_EveryDay_Agency = Convert.ToString(oDatatable_EveryDay_Agency.Rows[iCount_EveryDay_Agency]["AgencyEmailId"]);
+                                        string sToAddress_EveryDay_Agency = Convert.ToString(oDatatable_EveryDay_Agency.Rows[iCount_EveryDay_Agency]["AgencyEmailId"]);
 
-                                        string sTest_CCEmails_EveryDay_Agency = "report.cc1@brightmark.example;report.cc2@brightmark.example;report.cc3@brightmark.example;report.cc4@brightmark.example;report.cc5@brightmark.example;report.cc6@brightmark.example;report.cc7@brightmark.example;report.cc8@brightmark.example";
-                                        string sTest_Subject_EveryDay_Agency = "Brightmark Promo - Khichdi - MFS - Absent Report - " + Convert.ToString(oDatatable_EveryDay_Agency.Rows[iCount_EveryDay_Agency]["AgencyName"]) + " - " + Convert.ToDateTime(oDatatable.Rows[iCount_Everyday]["ForDate"]).ToString("dd-MMM-yyyy");
+                                        string sCCEmails_EveryDay_Agency = "report.cc1@brightmark.example;report.cc2@brightmark.example;report.cc3@brightmark.example;report.cc4@brightmark.example;report.cc5@brightmark.example;report.cc6@brightmark.example;report.cc7@brightmark.example;report.cc8@brightmark.example";
+                                        string sSubject_EveryDay_Agency = "Brightmark Promo - Khichdi - MFS - Absent Report - " + Convert.ToString(oDatatable_EveryDay_Agency.Rows[iCount_EveryDay_Agency]["AgencyName"]) + " - " + Convert.ToDateTime(oDatatable.Rows[iCount_Everyday]["ForDate"]).ToString("dd-MMM-yyyy");
 
-                                        if (SendMail(sTest_ToAddress_EveryDay_Agency, sTest_CCEmails_EveryDay_Agency,
-                                                    sTest_Subject_EveryDay_Agency, sEMailBody_EveryDay_Agency,
+                                        if (SendMail(sToAddress_EveryDay_Agency, sCCEmails_EveryDay_Agency,
+                                                    sSubject_EveryDay_Agency, sEMailBody_EveryDay_Agency,
                                                     sSMTPServer_IxvoTix, iSMTPPort_IxvoTix,
                                                     sSMTPUserName_IxvoTix, sSMTPPassword_IxvoTix, blnEnableSSL_IxvoTix,
                                                     string.Empty,

@@ -22,23 +22,23 @@ namespace QuickSMSSync
                 string strprovider = "System.Data.SqlClient";
                 string sQry = string.Empty;
                 string sToEmailId = string.Empty;
-                int sSMTPPort = 0;
-                bool sSSL = false;
+                int iSMTPPort = 0;
+                bool blnSSL = false;
 
                 string strDocumentPath = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
                 if (File.Exists(strDocumentPath + Path.DirectorySeparatorChar.ToString() + "SignCabProfilesettings.xml"))
                 {
-                    DataSet obj = new DataSet();
-                    obj.ReadXml(Environment.GetFolderPath(Environment.SpecialFolder.Personal) + Path.DirectorySeparatorChar.ToString() + "SignCabProfilesettings.xml");
+                    DataSet dsSettings = new DataSet();
+                    dsSettings.ReadXml(Environment.GetFolderPath(Environment.SpecialFolder.Personal) + Path.DirectorySeparatorChar.ToString() + "SignCabProfilesettings.xml");
                     try
                     {
                         QuickSMSDatabaseConfiguration.Configurations.DatabaseSecurity objDS = new QuickSMSDatabaseConfiguration.Configurations.DatabaseSecurity();
-                        sSMTPUserName_IxvoTix = obj.Tables[0].Rows[0]["Id"].ToString();
-                        sSMTPPassword_IxvoTix = objDS.DecryptString(obj.Tables[0].Rows[0]["pass"].ToString());
-                        sSMTPPort = Convert.ToInt32(obj.Tables[0].Rows[0]["port"]);
-                        sSMTPServer_IxvoTix = obj.Tables[0].Rows[0]["server"].ToString();
-                        sToEmailId = obj.Tables[0].Rows[0]["receiver"].ToString();
-                        sSSL = Convert.ToBoolean(obj.Tables[0].Rows[0]["ssl"]);
+                        sSMTPUserName_IxvoTix = dsSettings.Tables[0].Rows[0]["Id"].ToString();
+                        sSMTPPassword_IxvoTix = objDS.DecryptString(dsSettings.Tables[0].Rows[0]["pass"].ToString());
+                        iSMTPPort = Convert.ToInt32(dsSettings.Tables[0].Rows[0]["port"]);
+                        sSMTPServer_IxvoTix = dsSettings.Tables[0].Rows[0]["server"].ToString();
+                        sToEmailId = dsSettings.Tables[0].Rows[0]["receiver"].ToString();
+                        blnSSL = Convert.ToBoolean(dsSettings.Tables[0].Rows[0]["ssl"]);
                     }
                     catch
                     {
@@ -49,7 +49,7 @@ namespace QuickSMSSync
                 decimal grandtotal = 0;
 
                 int fieldcounter = 0;
-                string scriptDir1 = string.Empty;
+                string sError = string.Empty;
                 sQry = "Select * From tblEmail_EveryDay Where ForDate <= GetDate() And IsSent = 0";
                 DataTable dt1 = BeanHelper.DBHelper.FillTable(strprovider, constring, sQry);
                 if (dt1 != null && dt1.Rows.Count > 0)
@@ -60,7 +60,7 @@ namespace QuickSMSSync
                         int counter = 0;
 
                         sQry = "Exec [uspSage_ReportGet] @CurrDate = '" + Convert.ToDateTime(dt1.Rows[rCounter]["ForDate"]).ToString("dd-MMM-yyyy") + "'";
-                        DataSet dts = BeanHelper.DBHelper.FillDataset(strprovider, constring, sQry, ref scriptDir1);
+                        DataSet dts = BeanHelper.DBHelper.FillDataset(strprovider, constring, sQry, ref sError);
                         if (dts != null && dts.Tables.Count > 0)
                         {
                             Body = "<!DOCTYPE HTML PUBLIC \"-//W3C//DTD HTML 4.0 Transitional//EN\">";
@@ -185,7 +185,7 @@ namespace QuickSMSSync
                                 try
                                 {
                                     string sOutPut = string.Empty;
-                                    if (SendMail(sToEmailId, string.Empty, "Daily Report - " + Convert.ToDateTime(dt1.Rows[rCounter]["ForDate"]).ToString("dd-MMM-yyyy"), Body, sSMTPServer_IxvoTix, sSMTPPort, sSMTPUserName_IxvoTix, sSMTPPassword_IxvoTix, sSSL, string.Empty, ref sOutPut))
+                                    if (SendMail(sToEmailId, string.Empty, "Daily Report - " + Convert.ToDateTime(dt1.Rows[rCounter]["ForDate"]).ToString("dd-MMM-yyyy"), Body, sSMTPServer_IxvoTix, iSMTPPort, sSMTPUserName_IxvoTix, sSMTPPassword_IxvoTix, blnSSL, string.Empty, ref sOutPut))
                                     {
                                         sQry = "Update tblEmail_EveryDay Set IsSent = 1 Where EveryDayId = " + Convert.ToString(dt1.Rows[rCounter]["EveryDayId"]);
                                         BeanHelper.DBHelper.ExecuteNonQuery(sQry, constring, strprovider);
@@ -594,10 +594,10 @@ namespace QuickSMSSync
         private void UpdateSMSCredit()
         {
             string sAPICredit = string.Empty;
-            DataTable dtCSId = BeanHelper.DBHelper.FillTable("Select API_Credit From SMSAPI");
-            if (dtCSId != null && dtCSId.Rows.Count > 0)
+            DataTable dtAPI = BeanHelper.DBHelper.FillTable("Select API_Credit From SMSAPI");
+            if (dtAPI != null && dtAPI.Rows.Count > 0)
             {
-                sAPICredit = Convert.ToString(dtCSId.Rows[0]["API_Credit"]);
+                sAPICredit = Convert.ToString(dtAPI.Rows[0]["API_Credit"]);
             }
 
             string sUserName = string.Empty;
@@ -607,11 +607,11 @@ namespace QuickSMSSync
             DataTable dtSMSSettings = BeanHelper.DBHelper.FillTable("Select ID, UserName, UserPassword From SMSSettings");
             if (dtSMSSettings != null && dtSMSSettings.Rows.Count > 0)
             {
-                foreach (DataRow sDr in dtSMSSettings.Rows)
+                foreach (DataRow dr in dtSMSSettings.Rows)
                 {
                     sZibraErrorMsg = string.Empty;
-                    sUserName = Convert.ToString(sDr["UserName"]);
-                    sUserPassword = QuickSMS.BusinessAccess.GlobalFunctions.Decrypt(Convert.ToString(sDr["UserPassword"]));
+                    sUserName = Convert.ToString(dr["UserName"]);
+                    sUserPassword = QuickSMS.BusinessAccess.GlobalFunctions.Decrypt(Convert.ToString(dr["UserPassword"]));
 
                     string sBalance = ApplicationHelper.CommonHelper.CheckCreditBalance(sAPICredit, sUserName, sUserPassword, ref sZibraErrorMsg);
                     
@@ -619,19 +619,19 @@ namespace QuickSMSSync
                     {
                         int iStart = sBalance.IndexOf("<credit>");
                         int iEnd = sBalance.IndexOf("</credit>");
-                        string sPos = sBalance.Substring(iStart + 8, iEnd - iStart - 8);
-                        decimal sCredit = 0;
-                        if (decimal.TryParse(sPos, out sCredit))
+                        string sCredit = sBalance.Substring(iStart + 8, iEnd - iStart - 8);
+                        decimal dcmCredit = 0;
+                        if (decimal.TryParse(sCredit, out dcmCredit))
                         {
-                            BeanHelper.DBHelper.ExecuteNonQuery("Update SMSSettings Set TotalSMS = " + sPos + " Where ID = " + Convert.ToString(sDr["ID"]));
+                            BeanHelper.DBHelper.ExecuteNonQuery("Update SMSSettings Set TotalSMS = " + sCredit + " Where ID = " + Convert.ToString(dr["ID"]));
                         }
                     }
                     else
                     {
-                        decimal sCreditBalance = 0;
-                        if (decimal.TryParse(sBalance, out sCreditBalance))
+                        decimal dcmCreditBalance = 0;
+                        if (decimal.TryParse(sBalance, out dcmCreditBalance))
                         {
-                            BeanHelper.DBHelper.ExecuteNonQuery("Update SMSSettings Set TotalSMS = " + sBalance + " Where ID = " + Convert.ToString(sDr["ID"]));
+                            BeanHelper.DBHelper.ExecuteNonQuery("Update SMSSettings Set TotalSMS = " + sBalance + " Where ID = " + Convert.ToString(dr["ID"]));
                         }
                     }
                 }
